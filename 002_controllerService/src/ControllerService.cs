@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 using Contract;
 
@@ -121,7 +122,7 @@ namespace controllerService
         {
         }
 
-        private void ControllerComm1()
+        private void ControllerComm()
         {
             while (true)
             {
@@ -184,7 +185,7 @@ namespace controllerService
                                         if (ct.CompleteDelegate != null)
                                         {
                                             controllerData.ipAddress = ct.IPAddress;
-                                            ct.CompleteDelegate(controllerData);
+                                            ct.CompleteDelegate(controllerData, ct.IPAddress);
                                         }
                                     }
                                     break;
@@ -217,13 +218,41 @@ namespace controllerService
                                         // null data, so a discovery scan still counts an address
                                         // that did not answer. This call is outside the null check
                                         // above and needs CompleteDelegate to be set.
-                                        ct.CompleteDelegate(controllerData);
+                                        ct.CompleteDelegate(controllerData, ct.IPAddress);
                                     }
                                     break;
                                 case CommAction.GetTunings:
                                     {
                                         TuningsVM controllerData = GetController<TuningsVM>(ct.Path, ct.IPAddress);
-                                        ct.CompleteDelegate(controllerData);
+                                        ct.CompleteDelegate(controllerData, ct.IPAddress);
+                                    }
+                                    break;
+                                case CommAction.PostHeartbeat:
+                                    {
+                                        HeartbeatVM controllerData = PostControllerWithReturnData<HeartbeatVM>(ct.Path, ct.Data, ct.IPAddress);
+                                        controllerData.ipAddress = ct.IPAddress;
+                                        ct.CompleteDelegate?.Invoke(controllerData, ct.IPAddress);
+                                    }
+                                    break;
+                                case CommAction.GetSpeedCalib:
+                                    ct.CompleteDelegate?.Invoke(GetController<SpeedCalibVM>(ct.Path, ct.IPAddress), ct.IPAddress);
+                                    break;
+                                case CommAction.GetSoundSchedules:
+                                    ct.CompleteDelegate?.Invoke(GetController<Contract.Model.DeviceSoundScheduleM>(ct.Path, ct.IPAddress), ct.IPAddress);
+                                    break;
+                                case CommAction.GetScheduledSound:
+                                    ct.CompleteDelegate?.Invoke(GetController<Contract.Model.DeviceScheduledSoundVM>(ct.Path, ct.IPAddress), ct.IPAddress);
+                                    break;
+                                case CommAction.GetLayoutHeartbeat:
+                                case CommAction.PostSettings:
+                                    {
+                                        // The reply's fields stay JValues; the task adds where it was sent.
+                                        JObject reply = ct.Action == CommAction.PostSettings ? PostControllerWithReturnData<JObject>(ct.Path, ct.Data, ct.IPAddress) : GetController<JObject>(ct.Path, ct.IPAddress);
+                                        IDictionary<string, object> controllerData = reply.Properties().ToDictionary(p => p.Name, p => (object)p.Value);
+                                        controllerData["IpAddress"] = ct.IPAddress;
+                                        controllerData["Channel"] = ct.Channel;
+                                        controllerData["CapabilityTypeId"] = ct.CapabilityTypeId;
+                                        ct.CompleteDelegate?.Invoke(controllerData, ct.IPAddress);
                                     }
                                     break;
                                 case CommAction.PostData:
@@ -236,7 +265,7 @@ namespace controllerService
                                         PostController(ct.Path, ct.Data, ct.IPAddress);
                                         if (ct.CompleteDelegate != null)
                                         {
-                                            ct.CompleteDelegate(null);
+                                            ct.CompleteDelegate(null, ct.IPAddress);
                                         }
                                     }
                                     break;
@@ -248,11 +277,6 @@ namespace controllerService
                             {
                                 ct.FailDelegate(ct);
                             }
-
-                            // Rethrowing skips any tasks left in this batch; the outer catch logs
-                            // the error and the finally clears the batch, so those tasks are never
-                            // sent.
-                            throw e;
                         }
                     }
 

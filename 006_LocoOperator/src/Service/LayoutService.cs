@@ -1,9 +1,7 @@
 using Contract;
 using Contract.Enum;
 using Contract.Interface;
-using Contract.Messages;
 using Contract.Model;
-using Contract.Service;
 using controllerService;
 using Newtonsoft.Json.Linq;
 using System;
@@ -91,7 +89,7 @@ namespace LocoOperator.Service
             _heartBeatDelegate = heartBeatDelegate;
             _heartbeatTask = new CommTask
             {
-                Action = CommAction.heartbeat,
+                Action = CommAction.GetLayoutHeartbeat,
                 CompleteDelegate = HeartbeatComplete,
                 FailDelegate = HeartbeatFail,
                 Path = "/heartbeat?channel=0"
@@ -116,7 +114,7 @@ namespace LocoOperator.Service
                     foreach (var capability in LayoutCapabilities.Where(cb => !cb.Waiting && (cb.CapabilityCategoryId == CapabilityCategory || CapabilityCategory == 0)))
                     {
                         CommTask task = new CommTask();
-                        task.Action = CommAction.update;
+                        task.Action = CommAction.GetLayoutHeartbeat;
                         task.Channel = capability.ControllerChannel;
                         task.Path = $"/{capability.SettingsCommand}?channel={capability.ControllerChannel}";
                         task.Name = "update";
@@ -350,7 +348,7 @@ namespace LocoOperator.Service
                     : attribute.Command;
                 CommTask task = new CommTask
                 {
-                    Action = CommAction.settings,
+                    Action = CommAction.PostSettings,
                     Channel = capability.ControllerChannel,
                     Path = $"/config?command={command}",
                     Name = "update",
@@ -385,7 +383,7 @@ namespace LocoOperator.Service
             {
                 CommTask task = new CommTask
                 {
-                    Action = CommAction.settings,
+                    Action = CommAction.PostSettings,
                     Channel = capability.ControllerChannel,
                     Path = $"/config?command={capability.SettingsCommand}",
                     Name = "settings",
@@ -416,7 +414,7 @@ namespace LocoOperator.Service
             {
                 CommTask task = new CommTask
                 {
-                    Action = CommAction.settings,
+                    Action = CommAction.PostSettings,
                     Channel = capability.ControllerChannel,
                     Path = $"/config?command={capability.SettingsCommand}",
                     Name = "settings",
@@ -434,10 +432,10 @@ namespace LocoOperator.Service
         /// </summary>
         public void RegisterController(string ssid, string password, RegisterDelegate registerDelegate)
         {
-            var localIp = WifiService2.ConnectedIpSubnet();
+            var localIp = WifiService2.ConnectedIpSubnet(1);
             CommTask task = new CommTask
             {
-                Action = CommAction.wifi,
+                Action = CommAction.RegisterController,
                 Channel = 0,
                 Path = "/config?command=wifi",
                 CompleteDelegate = (data, iPAddress) =>
@@ -466,10 +464,10 @@ namespace LocoOperator.Service
         /// </summary>
         public void DeregisterController(RegisterDelegate registerDelegate)
         {
-            var localIp = WifiService2.ConnectedIpSubnet();
+            var localIp = WifiService2.ConnectedIpSubnet(1);
             CommTask task = new CommTask
             {
-                Action = CommAction.wifi,
+                Action = CommAction.RegisterController,
                 Channel = 0,
                 Path = "/config?command=wifi",
                 CompleteDelegate = (data, iPAddress) =>

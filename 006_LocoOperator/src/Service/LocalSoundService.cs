@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Contract;
 using Contract.Interface;
-using Contract.Service;
 using Enum;
 
 using PackFileService;
@@ -177,7 +176,7 @@ namespace LocoOperator.Service
                     {
                         var initiator = scheduledSound.Initiator as RangeScheduledSoundInitiator;
                         var reference = initiator.ReferenceVariable;
-                        if (reference == ReferenceVariable.ScaleEngineSpeed)
+                        if (reference == ReferenceVariable.Speed)
                         {
                             if (activeSchedule.OperatingParameters.ScaleSpeed >= initiator.LowThreshold &&
                                 activeSchedule.OperatingParameters.ScaleSpeed <= initiator.HighThreshold)
@@ -193,7 +192,7 @@ namespace LocoOperator.Service
                     {
                         var cyclicInitiator = scheduledSound.Initiator as CyclicRangeScheduledSoundInitiator;
                         var reference = cyclicInitiator.ReferenceVariable;
-                        if (reference == ReferenceVariable.ScaleEngineSpeed)
+                        if (reference == ReferenceVariable.Speed)
                         {
                             if (activeSchedule.OperatingParameters.ScaleSpeed >= cyclicInitiator.LowThreshold &&
                                 activeSchedule.OperatingParameters.ScaleSpeed <= cyclicInitiator.HighThreshold)

@@ -111,7 +111,7 @@ namespace LocoOperator.Service
             _controllerService = new ControllerService(ipAddress);
 
             _heartBeatDelegate = heartBeatDelegate;
-            _heartbeatTask = new CommTask() { Action = CommAction.GetHeartBeat, CompleteDelegate = HeartbeatComplete, FailDelegate = HeartbeatFail, Path = "/heartbeat?channel=0" };
+            _heartbeatTask = new CommTask() { Action = CommAction.GetHeartbeat, CompleteDelegate = HeartbeatComplete, FailDelegate = HeartbeatFail, Path = "/heartbeat?channel=0" };
         }
 
         private int TranslateTarget(int rawTarget)
@@ -287,7 +287,7 @@ namespace LocoOperator.Service
                     CommTask commTask =
                         new CommTask()
                         {
-                            Action = CommAction.PostDataGetHeartBeat,
+                            Action = CommAction.PostHeartbeat,
                             Channel = channel,
                             Path = path,
                             Name = name,
@@ -594,7 +594,7 @@ namespace LocoOperator.Service
                 CommTask tuningsTask =
                     new CommTask()
                     {
-                        Action = CommAction.GetSoundSchedule,
+                        Action = CommAction.GetSoundSchedules,
                         IPAddress = iPAddress,
                         Name = i.ToString(),
                         Channel = i << 16,
@@ -665,7 +665,7 @@ namespace LocoOperator.Service
             CommTask registerTask =
                 new CommTask()
                 {
-                    Action = CommAction.PostWifiConfig,
+                    Action = CommAction.RegisterController,
                     Channel = 0,
                     Path = "/config?command=wifi",
                     CompleteDelegate = new CommCompleteDelegate((data, iPAddress) =>
@@ -685,7 +685,7 @@ namespace LocoOperator.Service
             CommTask registerTask =
                 new CommTask()
                 {
-                    Action = CommAction.PostWifiConfig,
+                    Action = CommAction.RegisterController,
                     Channel = 0,
                     Path = "/config?command=wifi",
                     CompleteDelegate = new CommCompleteDelegate((data, iPAddress) =>
@@ -713,7 +713,7 @@ namespace LocoOperator.Service
         /// </summary>
         public void FindLocoControllers(ControllerNetVM operatingNetwork, string subnet, int startIp, int endIp, FindLocoControllersCompleteDelegate findControllersComplete, FindLocoControllersProgressDelegate findLocoControllersProgress = null)
         {
-            if (operatingNetwork.NetType == NetworkType.WiFi)
+            if (operatingNetwork.NetType == NetworkType.ControllerAP)
             {
                 FindLocoControllersOnWifiNetwork(subnet, startIp, endIp, findControllersComplete, findLocoControllersProgress);
             }
@@ -757,10 +757,10 @@ namespace LocoOperator.Service
             // Every controller found in the range scan is marked Online before it is handed on.
             _controllerService.FindControllers(subnet, startIp, endIp, (locoList, layoutList, soundList) =>
             {
-                List<OnlineCapabilityVM> locoControllers = locoList.Select(c => new OnlineCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Online }).ToList();
+                List<OnlineCapabilityVM> locoControllers = locoList.Select(c => new OnlineCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Available }).ToList();
                 List<OnlineLayoutCapabilityVM> layoutControllers =
-                    layoutList.Select(c => new OnlineLayoutCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Online }).ToList();
-                List<OnlineSoundCapabilityVM> soundControllers = soundList.Select(c => new OnlineSoundCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Online }).ToList();
+                    layoutList.Select(c => new OnlineLayoutCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Available }).ToList();
+                List<OnlineSoundCapabilityVM> soundControllers = soundList.Select(c => new OnlineSoundCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Available }).ToList();
                 findLocoControllersProgress(1, $"Scan complete. {locoControllers.Count()} Locomotives Found");
 
                 findControllersComplete(locoControllers, layoutControllers, soundControllers);
@@ -809,13 +809,13 @@ namespace LocoOperator.Service
                             if (capability.Capability == "21")
                             {
                                 capability.APSSID = controllerNetworks[i].Ssid;
-                                locoControllers.Add(new OnlineCapabilityVM(capability) { Availability = Contract.Enums.ControllerAvailability.Online });
+                                locoControllers.Add(new OnlineCapabilityVM(capability) { Availability = Contract.Enums.ControllerAvailability.Available });
                             }
                             else
                             {
                                 foreach (var c in JsonConvert.DeserializeObject<CapabilityVM[]>(capability.Capability).Where(cjm => cjm.Capability == "21").Select(cjm => new CapabilityVM() { DisplayName = cjm?.DisplayName ?? capability.DisplayName, Capability = cjm.Capability, Product = capability.Product, IPAddress = capability.IPAddress, MacAddress = capability.MacAddress, SSid = capability.SSid, Channel = cjm.Channel, DccAddr = cjm.DccAddr, APSSID = controllerNetworks[i].Ssid, }).ToArray())
                                 {
-                                    locoControllers.Add(new OnlineCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Online });
+                                    locoControllers.Add(new OnlineCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Available });
                                 }
                             }
                             // If ConnectAndCheck fails, it reduces retries instead. Each network
@@ -1056,7 +1056,7 @@ namespace LocoOperator.Service
 
                     CommTask heartbeatTask = new CommTask()
                     {
-                        Action = CommAction.PostDataGetHeartBeat,
+                        Action = CommAction.PostHeartbeat,
                         Channel = 0,
                         Path = "/config?command=lococab",
                         Name = "update",
@@ -1126,7 +1126,7 @@ namespace LocoOperator.Service
 
                         // Consist heartbeats have no fail delegate, so a member that stops
                         // answering is not counted down by this loop.
-                        CommTask heartbeatTask = new CommTask() { Action = CommAction.PostDataGetHeartBeat, Channel = 0, Path = "/config?command=lococab", Name = "update", Data = data, IPAddress = locoCapability.IPAddress, CompleteDelegate = HeartbeatComplete };
+                        CommTask heartbeatTask = new CommTask() { Action = CommAction.PostHeartbeat, Channel = 0, Path = "/config?command=lococab", Name = "update", Data = data, IPAddress = locoCapability.IPAddress, CompleteDelegate = HeartbeatComplete };
                         _controllerService.QueueTask(heartbeatTask);
                     }
                 }
@@ -2311,7 +2311,7 @@ namespace LocoOperator.Service
                     CommTask registerTask =
                             new CommTask()
                             {
-                                Action = CommAction.PostWifiConfig,
+                                Action = CommAction.RegisterController,
                                 Channel = 0,
                                 Path = "/config?command=wifi",
                                 CompleteDelegate = new CommCompleteDelegate((data, iPAddress) =>
