@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Util;
 using Android.Views;
-using Contract.Interfaces;
 
 namespace LocoOperator.Droid.Controls
 {

@@ -6,7 +6,6 @@ using Android.Util;
 using Android.Views;
 using LocoOperator.Controls;
 using Contract;
-using Contract.Interfaces;
 
 namespace LocoOperator.Droid.Controls
 {

@@ -128,7 +128,7 @@ namespace LocoOperator.Droid
                 }
                 else
                 {
-                    return connection.Query<CapabilityVM>("select cp.*, dr.DisplayName, dr.* from " + nameof(CapabilityVM) + " cp inner join DrivableVM dr on dr.DrivableId = cp.DrivableId where APNetType = ?", NetworkType.Controltower);
+                    return connection.Query<CapabilityVM>("select cp.*, dr.DisplayName, dr.* from " + nameof(CapabilityVM) + " cp inner join DrivableVM dr on dr.DrivableId = cp.DrivableId where APNetType = ?", NetworkType.ControllerAP);
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace PermissionService.Droid
 
             switch (permission)
             {
-                case Permission.Storage:
+                case Permission.AccessStorage:
                     permName = global::Android.Manifest.Permission.WriteExternalStorage;
                     break;
             }

@@ -1,0 +1,70 @@
+// Stands in for the Java.Lang, Java.IO and Java.Util types of Mono.Android that the Android head uses.
+using System;
+
+namespace Java.Lang
+{
+    public class Object : IDisposable
+    {
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+
+    public class Thread : Object
+    {
+        private readonly string _name;
+
+        public Thread(string threadName)
+        {
+            _name = threadName;
+        }
+
+        public string Name => _name;
+
+        public virtual void Start()
+        {
+            var thread = new System.Threading.Thread(Run) { IsBackground = true, Name = _name };
+            thread.Start();
+        }
+
+        public virtual void Run()
+        {
+        }
+    }
+}
+
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path)
+        {
+            AbsolutePath = path;
+        }
+
+        public string AbsolutePath { get; }
+
+        public string Path => AbsolutePath;
+
+        public override string ToString() => AbsolutePath;
+    }
+}
+
+namespace Java.Util
+{
+    public class BitSet : Java.Lang.Object
+    {
+        private System.Collections.Generic.HashSet<int> _bits = new System.Collections.Generic.HashSet<int>();
+
+        public void Set(int bitIndex) => _bits.Add(bitIndex);
+
+        public void Clear(int bitIndex) => _bits.Remove(bitIndex);
+
+        public bool Get(int bitIndex) => _bits.Contains(bitIndex);
+    }
+}
