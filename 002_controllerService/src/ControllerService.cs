@@ -544,7 +544,7 @@ namespace controllerService
                             try
                             {
                                 // Each sub-controller keeps its own capability, channel and DCC
-                                // address and takes product, addresses and SSID from the device
+                                // address and takes product, addresses and SSIDs from the device
                                 // that answered.
                                 CapabilityVM [] controllerList = JsonConvert.DeserializeObject<CapabilityVM[]>(capabilityData.Capability).Select(cjm => new CapabilityVM
                                 {
@@ -554,6 +554,7 @@ namespace controllerService
                                     IPAddress = capabilityData.IPAddress,
                                     MacAddress = capabilityData.MacAddress,
                                     SSid = capabilityData.SSid,
+                                    APSSID = capabilityData.APSSID,
                                     Channel = cjm.Channel,
                                     DccAddr = cjm.DccAddr
                                 }).ToArray();

@@ -68,3 +68,26 @@ namespace Java.Util
         public bool Get(int bitIndex) => _bits.Contains(bitIndex);
     }
 }
+
+namespace Java.Net
+{
+    /// <summary>
+    /// The phone's network adapters. Wired adapters are named by the setting LOCO_WIRED_ADAPTERS,
+    /// e.g. "eth0,eth1"; unset means the phone has none.
+    /// </summary>
+    public class NetworkInterface : Java.Lang.Object
+    {
+        public string Name { get; private set; }
+
+        public bool IsUp => true;
+
+        public static System.Collections.Generic.IEnumerable<NetworkInterface> GetNetworkInterfaces()
+        {
+            string adapters = System.Environment.GetEnvironmentVariable("LOCO_WIRED_ADAPTERS") ?? string.Empty;
+            foreach (string name in adapters.Split(',', System.StringSplitOptions.RemoveEmptyEntries | System.StringSplitOptions.TrimEntries))
+            {
+                yield return new NetworkInterface { Name = name };
+            }
+        }
+    }
+}
