@@ -5,7 +5,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 
-using NeoPixel;
 using Contract;
 using Contract.Enums;
 
@@ -211,8 +210,8 @@ namespace LocoOperator
         /// </summary>
         void UpdateConsistsView()
         {
-            if ((_operatingNetwork == null) || (((_operatingNetwork.NetType != NetworkType.AnalogNet) &&
-               (_operatingNetwork.NetType != NetworkType.Neopixels))))
+            if ((_operatingNetwork == null) || (((_operatingNetwork.NetType != NetworkType.InfrastructureAP) &&
+               (_operatingNetwork.NetType != NetworkType.WiredLAN))))
             {
                 ConsistsUnavailable.IsVisible = true;
                 ConsistsDetail.IsVisible = false;
@@ -434,6 +433,7 @@ namespace LocoOperator
                     ConsistLocoRemove.CommandParameter =
                     ConsistLocoCoupled.CommandParameter =
                     ConsistLocoForward.CommandParameter =
+                    ConsistLocoBackward.CommandParameter =
                     ConsistLocoRange1DeltaUp.CommandParameter =
                     ConsistLocoRange1DeltaDn.CommandParameter =
                     ConsistLocoRange2DeltaUp.CommandParameter =
@@ -448,6 +448,7 @@ namespace LocoOperator
                     ConsistLocoRemove.IsEnabled =
                 ConsistLocoCoupled.IsEnabled =
                 ConsistLocoForward.IsEnabled =
+                ConsistLocoBackward.IsEnabled =
                 ConsistLocoRange1DeltaUp.IsEnabled =
                 ConsistLocoRange1DeltaDn.IsEnabled =
                 ConsistLocoRange2DeltaUp.IsEnabled =
@@ -496,12 +497,14 @@ namespace LocoOperator
                 if (enabled)
                 {
                     ConsistLocoForward.IsEnabled =
+                    ConsistLocoBackward.IsEnabled =
                     ConsistLocoDirection.IsEnabled =
                     ConsistLocoRemove.IsEnabled =
                     ConsistLocoCoupled.IsEnabled = true;
                 }
                 else {
                     ConsistLocoForward.IsEnabled =
+                    ConsistLocoBackward.IsEnabled =
                     ConsistLocoDirection.IsEnabled =
                     ConsistLocoRemove.IsEnabled =
                     ConsistLocoCoupled.IsEnabled = false;

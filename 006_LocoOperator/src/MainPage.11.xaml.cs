@@ -7,9 +7,7 @@ namespace LocoOperator
     using System.Threading;
     using System.Threading.Tasks;
     using Contract;
-    using Contract.ConstDef;
     using Contract.Enums;
-    using Contract.Extensions;
     using Contract.Interface;
     using Contract.Model;
     using Contract.ServiceModel;
@@ -658,7 +656,7 @@ namespace LocoOperator
                     // with three controllers the third check triggers the refresh.
                     this.capabilityCount = this._capabilities.Count();
 
-                    if (this._operatingNetwork != null && this._operatingNetwork.NetType == NetworkType.SingleNet)
+                    if (this._operatingNetwork != null && this._operatingNetwork.NetType == NetworkType.ControllerAP)
                     {
                         // See if we have connection to the Access Point.
                         var networks = this._locoService1.GetAvailableNetworks().ToList();
@@ -674,7 +672,7 @@ namespace LocoOperator
                             // among the visible networks. No ping is made in this branch.
                             locoController.Availability = networks.Any(nw => nw.Ssid == locoController.APSSID)
                                                               ? ControllerAvailability.Available
-                                                              : ControllerAvailability.VoidConnection;
+                                                              : ControllerAvailability.Unavailable;
                             Device.BeginInvokeOnMainThread(
                                 () =>
                                 {
@@ -721,7 +719,7 @@ namespace LocoOperator
                                     capability.SSid ==
                                     locoController.SSid
                                     ? ControllerAvailability.Available
-                                    : ControllerAvailability.VoidConnection;
+                                    : ControllerAvailability.Unavailable;
                                     Device.BeginInvokeOnMainThread(
                                     () =>
                                         {
@@ -762,8 +760,8 @@ namespace LocoOperator
                     var wiredLanService = DependencyService.Get<IWiredLanService>();
                     if (this._operatingNetwork != null)
                     {
-                        if (this._operatingNetwork.NetType == NetworkType.Wifi ||
-                            this._operatingNetwork.NetType == NetworkType.HubNet)
+                        if (this._operatingNetwork.NetType == NetworkType.ControllerAP ||
+                            this._operatingNetwork.NetType == NetworkType.InfrastructureAP)
                         {
                             if (wifiService != null)
                             {
@@ -805,7 +803,7 @@ namespace LocoOperator
 
                     // An OverNet network counts as accessible when its SSID matches the name of a
                     // local wired adapter.
-                    if (this._operatingNetwork != null && this._operatingNetwork.NetType == NetworkType.OverNet &&
+                    if (this._operatingNetwork != null && this._operatingNetwork.NetType == NetworkType.WiredLAN &&
                         wiredLanService != null)
                     {
                         Device.BeginInvokeOnMainThread(
@@ -928,7 +926,7 @@ namespace LocoOperator
                     // Non-single-net networks describe the address range being scanned. The extra
                     // TEXT4 warning is added when the range spans more than 10 addresses; for
                     // example, StartIP 2 and EndIP 20 give a span of 18.
-                    var scanMessage = this._operatingNetwork.NetType != NetworkType.SingleNet
+                    var scanMessage = this._operatingNetwork.NetType != NetworkType.ControllerAP
                                           ? Properties.Resources.AT_LOCOS_SCANHOME_TEXT1 +
                                             this._operatingNetwork.DisplayName +
                                             Properties.Resources.AT_LOCOS_SCANHOME_TEXT2 +
@@ -990,69 +988,12 @@ namespace LocoOperator
                 subnet, 
                 startIp, 
                 endIp, 
-                capabilities =>
+                (capabilities, layoutCapabilities, soundCapabilities) =>
                 {
                     // Scan results arrive off the UI thread, so all view updates are posted to the
                     // main thread.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        // A null result means the scan itself failed. The page is restored to its
-                        // normal state, the controllers are reloaded, and the diagnostic alert
-                        // shows the subnet and range that were attempted.
-                        if (capabilities == null)
-                        {
-                            this.ControllersList.ItemsSource = null;
-                            this.EnableTabs(true);
-                            this.ShowLocoSelectorAvailable(true);
-                            this.PopupMessage.IsVisible = false;
-                            this.ScanProgressGrid.IsVisible = false;
-                            this.NetLocosFrame.IsVisible = true;
-                            this.NetworkLocoDetails.IsVisible = true;
-                            this.NetLocosTitle.IsVisible = true;
-                            this.ScanDone.IsEnabled = true;
-                            this.SetDrivingButtons1Enabled(true);
-                            this.SetDrivingButtons2Enabled(true);
-                            this.LocoScan.IsEnabled = true;
-                            // On an OverNet network the store, refresh and clear buttons remain
-                            // disabled.
-                            this.BuyControllersButton.IsEnabled =
-                                this.GetSupportFilesButton.IsEnabled =
-                                    this.ClearLocos.IsEnabled =
-                                    this.Refresh.IsEnabled = _operatingNetwork.NetType != NetworkType.OverNet;
-
-                            this.ControllersList.IsVisible = true;
-                            this.LoadControllers();
-
-                            DisplayAlert(
-                                Properties.Resources.AT_COMMON_ERROR_TITLE,
-                                Properties.Resources.AT_LOCOS_SCANDIAGNOSTICS_TEXT1 + this._subnet +
-                                Properties.Resources.AT_LOCOS_SCANDIAGNOSTICS_TEXT2 + this._startIp +
-                                Properties.Resources.AT_LOCOS_SCANDIAGNOSTICS_TEXT3 + this._endIp +
-                                Properties.Resources.AT_LOCOS_SCANDIAGNOSTICS_TEXT4,
-                                "OK");
-                            return;
-                        }
-
-                        var diagLines = new StringBuilder();
-                        // Only controllers that supplied diagnostics are listed. Each line ends
-                        // with OK, or with the bad-status text followed by the status string.
-                        foreach (var capability in capabilities.Where(cap => cap.CapabilityDiagnostics != null))
-                        {
-                            diagLines.Append(capability.CapabilityDiagnostics);
-
-                            if (capability.Status == LocoControllerStatus.Ok)
-                            {
-                                diagLines.AppendLine(Properties.Resources.AT_LOCOS_SCANOK_TEXT);
-                            }
-                            else
-                            {
-                                diagLines.Append(Properties.Resources.AT_LOCOS_SCANBAD_TEXT);
-                                diagLines.AppendLine(capability.StatusString);
-                            }
-                        }
-
-                        DisplayAlert(Properties.Resources.AT_LOCOS_SCANDIAGNOSTICS_TITLE, diagLines.ToString(), "OK");
-
                         this.ScanCancel.IsVisible = false;
                         this.ScanContinue.IsVisible = true;
                         this.ScanRetry.IsVisible = true;
@@ -1069,20 +1010,22 @@ namespace LocoOperator
                         }
 
                         this.ShowLocoSelectorAvailable(true);
-                        this.RefreshUpdated();
+                        this._newCapabilities = capabilities;
+                        this._newLayoutCapabilities = layoutCapabilities;
+                        this._newSoundCapabilities = soundCapabilities;
+                        this.ScanComplete();
                     });
                 }, 
-                (finished, count, total) =>
+                (progress, message) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
                       {
-                        this.ScanProgressReport.Text = count + Properties.Resources.AT_LOCOS_SCANOF_TEXT + total;
-                        // This is the fraction of the scan completed; for example, count 25 of
-                        // total 100 gives 0.25. A total of 0 would give NaN or infinity.
-                        this.ScanProgress.Progress = ((double)count) / total;
+                        this.ScanProgressReport.Text = message;
+                        // This is the fraction of the scan completed, from 0 to 1.
+                        this.ScanProgress.Progress = progress;
                         // When the scan finishes, Cancel is swapped for Continue and Retry, and
                         // the user chooses what happens next.
-                        if (finished)
+                        if (progress >= 1)
                         {
                             this.ScanCancel.IsVisible = false;
                             this.ScanContinue.IsVisible = this.ScanRetry.IsVisible = true;

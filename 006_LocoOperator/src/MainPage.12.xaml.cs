@@ -6,13 +6,11 @@ using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Timers;
 using Contract;
-using Contract.DecoderTest;
 using Contract.Enums;
 using Contract.Interface;
 using Contract.Model;
 using Contract.ServiceModel;
 using LocoOperator.Controls;
-using LocoOperator.DataAccess;
 using LocoOperator.Properties;
 using LocoOperator.Service;
 using Xamarin.Forms;
@@ -52,6 +50,10 @@ namespace LocoOperator
 			// The found controllers are saved before LoadControllers so that the reload reads them
 			// back from the repository.
 			_repository.UpdateLocoControllers(_newCapabilities);
+			_repository.UpdateLayoutControllers(_newLayoutCapabilities.GroupBy(c => c.MacAddress).Select(g => new LayoutControllerM { DisplayName = g.First().DisplayName, Product = g.First().Product, IPAddress = g.First().IPAddress, MacAddress = g.Key, SSid = g.First().SSid, APSSID = g.First().APSSID }));
+			_repository.UpdateLayoutCapabilities(_newLayoutCapabilities.ToArray());
+			_repository.UpdateSoundControllers(_newSoundCapabilities.GroupBy(c => c.MacAddress).Select(g => new SoundControllerM { DisplayName = g.First().DisplayName, Product = g.First().Product, IPAddress = g.First().IPAddress, MacAddress = g.Key, SSid = g.First().SSid, APSSID = g.First().APSSID }));
+			_repository.UpdateSoundCapabilities(_newSoundCapabilities.ToArray());
 			LoadControllers();
 
 			scanDone();
@@ -232,10 +234,10 @@ namespace LocoOperator
 			// the OK callback and the UI reload is marshalled back to the main thread.
 			Task.Run(() =>
 			{
-				DisplayAlertOnMainThread(Resources.AT_LOCOS_REMOVE_TITLE, Resources.AT_LOCOS_REMOVE_TEXT,
-					Resources.AT_GENERAL_OK, Resources.AT_GENERAL_CANCEL, () =>
+				DisplayAlertOnMainThread(Properties.Resources.AT_LOCOS_REMOVE_TITLE, Properties.Resources.AT_LOCOS_REMOVE_TEXT,
+					Properties.Resources.AT_GENERAL_OK, Properties.Resources.AT_GENERAL_CANCEL, () =>
 					{
-						var cntrl = sender as ImageButton;
+						var cntrl = sender as LocoOperator.Controls.ImageButton;
 						var controllerNetVM = cntrl.CommandParameter as CapabilityVM;
 						_repository.DeleteLocoControllerById(controllerNetVM.DrivableId);
 
@@ -255,11 +257,11 @@ namespace LocoOperator
 		#region Order/ Buy Page
 		public void OnBuyOpenOnline(object sender, EventArgs e)
 		{
-			Device.OpenUri(new Uri(Resources.PT_BUYCONTROLLERS_URL));
+			Device.OpenUri(new Uri(Properties.Resources.PT_BUYCONTROLLERS_URL));
 		}
 		public void OnFilesOpenOnline(object sender, EventArgs e)
 		{
-			Device.OpenUri(new Uri(Resources.PT_GETSUPPORTFILES_URL));
+			Device.OpenUri(new Uri(Properties.Resources.PT_GETSUPPORTFILES_URL));
 		}
 		#endregion
 		#region Settings Page
@@ -312,7 +314,7 @@ namespace LocoOperator
 							StartIP = (cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? 1 : 2),
 							EndIP = (cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? 1 : 20),
 							NetType = (cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx")
-								? NetworkType.Desktop : NetworkType.Home)
+								? NetworkType.ControllerAP : NetworkType.InfrastructureAP)
 						};
 					}).ToArray();
 					_repository.InsertNewLocoControllerNets(_controllerNets);
@@ -329,12 +331,12 @@ namespace LocoOperator
 			// picks it whenever it passes that picker's filter.
 			_networks.Insert(0, _noneOperatingNetwork);
 			var settings = _repository.GetSettings();
-			NetworkPicker.ItemsSource = _networks.Where(n => n.NetType != NetworkType.Hotspot).ToList();
+			NetworkPicker.ItemsSource = _networks.Where(n => n.NetType != NetworkType.InfrastructureAP).ToList();
 			// NetworkTypePicker lists the enum names in declaration order.
 			// OnSelectedNetworkChanged and OnSelectedNetworkTypeChanged cast between the picker
 			// index and NetworkType, which relies on the enum values being 0, 1, 2 and so on in
 			// that order.
-			NetworkTypePicker.ItemsSource = Enum.GetNames(typeof(NetworkType));
+			NetworkTypePicker.ItemsSource = System.Enum.GetNames(typeof(NetworkType));
 			if (NetworkPicker.Items.Count > 0)
 			{
 				if (_selectedNetwork != null && NetworkPicker.Items.Contains(_selectedNetwork.DisplayName))
@@ -376,7 +378,7 @@ namespace LocoOperator
 				}
 			}
 
-			HomeNetworkPicker.ItemsSource = _networks.Where(n => n.NetType == NetworkType.Home || n.NetType == NetworkType.Hotspot).ToList();
+			HomeNetworkPicker.ItemsSource = _networks.Where(n => n.NetType == NetworkType.InfrastructureAP || n.NetType == NetworkType.InfrastructureAP).ToList();
 			if (HomeNetworkPicker.Items.Count > 0)
 			{
 				if (_homeNetwork != null && HomeNetworkPicker.Items.Contains(_homeNetwork.DisplayName))
@@ -389,11 +391,11 @@ namespace LocoOperator
 					HomeNetworkPicker.SelectedIndex = 0;
 					// First cannot fail here, because the picker's source uses the same filter and
 					// holds at least one item.
-					_homeNetwork = _networks.First(n => n.NetType == NetworkType.Home || n.NetType == NetworkType.Hotspot);
+					_homeNetwork = _networks.First(n => n.NetType == NetworkType.InfrastructureAP || n.NetType == NetworkType.InfrastructureAP);
 				}
 			}
 
-			OperatingNetworkPicker.ItemsSource = _networks.Where(n => n.NetType == NetworkType.Home || n.NetType == NetworkType.Away || n.NetType == NetworkType.Hotspot || n.NetType == NetworkType.Desktop)
+			OperatingNetworkPicker.ItemsSource = _networks.Where(n => n.NetType == NetworkType.InfrastructureAP || n.NetType == NetworkType.InfrastructureAP || n.NetType == NetworkType.InfrastructureAP || n.NetType == NetworkType.ControllerAP)
 				.ToList();
 			if (OperatingNetworkPicker.Items.Count > 0)
 			{
@@ -413,7 +415,7 @@ namespace LocoOperator
 					{
 						OperatingNetworkPicker.SelectedIndex = 0;
 					}
-					_operatingNetwork = _networks.FirstOrDefault(n => n.NetType == NetworkType.Home || n.NetType == NetworkType.Away || n.NetType == NetworkType.Hotspot);
+					_operatingNetwork = _networks.FirstOrDefault(n => n.NetType == NetworkType.InfrastructureAP || n.NetType == NetworkType.InfrastructureAP || n.NetType == NetworkType.InfrastructureAP);
 				}
 			}
 

@@ -44,7 +44,7 @@ namespace LocoOperator
                     }
                     // The home picker lists only Home networks. If the saved home network is gone,
                     // the first Home network becomes the new home network.
-                    HomeNetworkPicker.ItemsSource = _networks.Where(n => n.NetType == NetworkType.Home).ToList();
+                    HomeNetworkPicker.ItemsSource = _networks.Where(n => n.NetType == NetworkType.InfrastructureAP).ToList();
                     if (HomeNetworkPicker.Items.Count > 0)
                     {
                         if (_homeNetwork != null && HomeNetworkPicker.Items.Contains(_homeNetwork.DisplayName))
@@ -55,7 +55,7 @@ namespace LocoOperator
                         else
                         {
                             HomeNetworkPicker.SelectedIndex = 0;
-                            _homeNetwork = _networks.First(n => n.NetType == NetworkType.Home);
+                            _homeNetwork = _networks.First(n => n.NetType == NetworkType.InfrastructureAP);
                         }
                     }
                 }, null);
@@ -223,7 +223,7 @@ namespace LocoOperator
                         Subnet3 = 192,
                         StartIP = 1,
                         EndIP = 20,
-                        NetType = NetworkType.WiredEthernet
+                        NetType = NetworkType.WiredLAN
                     };
                 }).ToArray();
             _repository.InsertNewLocoControllerNets(controllerNets);
@@ -274,7 +274,7 @@ namespace LocoOperator
                                 Subnet3 = 192,
                                 StartIP = cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? 1 : 2,
                                 EndIP = cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? 1 : 20,
-                                NetType = cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? NetworkType.HostedHotspot : NetworkType.Home
+                                NetType = cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? NetworkType.ControllerAP : NetworkType.InfrastructureAP
                             };
                         }).ToArray();
                         _repository.InsertNewLocoControllerNets(_controllerNets);
@@ -393,12 +393,12 @@ namespace LocoOperator
             //Setup Home Network
             InstallerP1.IsVisible = false;
             InstallerP2.IsVisible = true;
-            InstallerP2NetworksList.ItemsSource = _networks.Where(nw => nw.NetType == NetworkType.Home).ToArray();
+            InstallerP2NetworksList.ItemsSource = _networks.Where(nw => nw.NetType == NetworkType.InfrastructureAP).ToArray();
             // The preselection is matched by SSID against all networks. It enables Next only if
             // that network is a Home network.
             InstallerP2NetworksList.SelectedItem = _networks.FirstOrDefault(nw => nw.SSID == _homeNetwork.SSID);
             var net = InstallerP2NetworksList.SelectedItem as ControllerNetVM;
-            InstallP2NextButton.IsEnabled = net != null && net.NetType == NetworkType.Home;
+            InstallP2NextButton.IsEnabled = net != null && net.NetType == NetworkType.InfrastructureAP;
             ShowProgressReport(false);
         }
 

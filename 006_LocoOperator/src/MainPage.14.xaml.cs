@@ -1,4 +1,3 @@
-using Assets.DccConfigService.Interfaces;
 using Contract;
 using Contract.Interface;
 using Contract.Model;
@@ -419,7 +418,7 @@ namespace LocoOperator
             }
 
             // Switch units for speedometer, NOTE: should not be in number boxes since they have SPD labels
-            if (_lengthUnitsSetting == SpeedUnit.Metric)
+            if (_lengthUnitsSetting == SpeedUnit.KPH)
             {
                 Speedometer1.Value = MilesToKilometers * displayVal;
             }
@@ -489,7 +488,7 @@ namespace LocoOperator
 
             // Unlike loco 1, this gauge uses the heartbeat's scale speed, not the consist average
             // computed above.
-            if (_lengthUnitsSetting == SpeedUnit.Metric)
+            if (_lengthUnitsSetting == SpeedUnit.KPH)
             {
                     Speedometer2.Value = MilesToKilometers * _heartbeat2VM.scaleSpeed;
             }

@@ -2,16 +2,13 @@ using System;
 using System.Linq;
 using System.Timers;
 using Contract;
-using LocoOperator.Controller;
 using LocoOperator.Service;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SoundPackService.Contract;
 using Xamarin.Forms;
 using Common;
-using SoundPackService.Service;
 using LocoService = LocoOperator.Service.LocoService;
-using SchedulesController = LocoOperator.Controller.SchedulesController;
 
 namespace LocoOperator
 {

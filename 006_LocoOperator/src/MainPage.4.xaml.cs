@@ -461,8 +461,8 @@ namespace LocoOperator
                 // returns is stored as an int.
                 _currentDrivable1.DrivingMode = (int)_locoService1.SetDrivingMode(
                     stateId == 0
-                        ? LocoService.DrivingMode.Normal
-                        : LocoService.DrivingMode.Hold);
+                        ? LocoService.DrivingMode.Switching
+                        : LocoService.DrivingMode.MainLine);
                 _repository.UpdateDrivable(_currentDrivable1);
 
                 return;
@@ -474,7 +474,7 @@ namespace LocoOperator
 
             // The button is reset from the service's current mode, since the click already
             // advanced it.
-            DriveModeBt1.StateId = _locoService1.GetDrivingMode() == LocoService.DrivingMode.Normal ? 0 : 1;
+            DriveModeBt1.StateId = _locoService1.GetDrivingMode() == LocoService.DrivingMode.Switching ? 0 : 1;
         }
 
         /// <summary>
@@ -561,8 +561,8 @@ namespace LocoOperator
 
                 _currentDrivable2.DrivingMode = (int)_locoService2.SetDrivingMode(
                     stateId == 0
-                        ? LocoService.DrivingMode.Normal
-                        : LocoService.DrivingMode.Hold);
+                        ? LocoService.DrivingMode.Switching
+                        : LocoService.DrivingMode.MainLine);
                 _repository.UpdateDrivable(_currentDrivable2);
 
                 return;
@@ -572,7 +572,7 @@ namespace LocoOperator
                 "You must stop the locomotive before changing driving mode!",
                 "OK");
 
-            DriveModeBt2.StateId = _locoService2.GetDrivingMode() == LocoService.DrivingMode.Normal ? 0 : 1;
+            DriveModeBt2.StateId = _locoService2.GetDrivingMode() == LocoService.DrivingMode.Switching ? 0 : 1;
         }
 
         /// <summary>

@@ -1,12 +1,10 @@
 using System;
 using System.Threading;
 using Contract;
-using Controls;
 using Xamarin.Forms;
 using LocoOperator.Service;
 using Xamarin.Forms.Internals;
 using System.Threading.Tasks;
-using LocoOperator.PlatformSpecific;
 
 namespace LocoOperator
 {

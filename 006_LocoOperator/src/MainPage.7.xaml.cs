@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using System.Security.Cryptography;
 using LocoOperator.Models;
-using LocoOperator.DispatchServiceSoundApply;
 using Newtonsoft.Json;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;

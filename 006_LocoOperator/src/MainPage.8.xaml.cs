@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 using Contract;
 using Common;
 using DataAccess;
-using ControllerService;
 using SoundPackService;
 using DccConfigService;
 

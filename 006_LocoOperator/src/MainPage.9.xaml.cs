@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Contract.Enums;
-using Contract.Messages;
 using LocoOperator.Service;
-using LocoOperator.Service.SoundService;
 using Contract;
 using LocoOperator.Controls;
 
@@ -292,7 +290,7 @@ namespace LocoOperator
                     SSIDNew.IsVisible =
                     SSIDApply.IsVisible =
                     ClearStationApply.IsVisible = false;
-                if (_operatingNetwork.NetType == NetworkType.Wifi)
+                if (_operatingNetwork.NetType == NetworkType.ControllerAP)
                 {
                     // Clear station available for Wifi network
                     ClearStationApply.IsVisible = true;
@@ -319,30 +317,15 @@ namespace LocoOperator
                     // on the main thread.
                     Device.BeginInvokeOnMainThread(() => 
                     {
-                        LowProp.Text = _tuningsVM.lowThrottlePropFactor.ToString();
-                        LowPropThresh.Text = _tuningsVM.lowThrottlePropThreshold.ToString();
-                        MidProp.Text = _tuningsVM.midThrottlePropFactor.ToString();
-                        MidPropThresh.Text = _tuningsVM.midThrottlePropThreshold.ToString();
-                        HighProp.Text = _tuningsVM.highThrottlePropFactor.ToString();
-                        DerivTerm.Text = _tuningsVM.derivativeGain.ToString();
-                        IntegTerm.Text = _tuningsVM.integralGain.ToString();
-                        Momentum.Text = _tuningsVM.momentum.ToString();
-                        CurrentLim.Text = _tuningsVM.currentLimit.ToString();
-                        OverCurrentTime.Text = _tuningsVM.overcurrentTime.ToString();
-                        IdleStop.Text = _tuningsVM.idle_stop_speed.ToString();
-                        MinSpeed.Text = _tuningsVM.minimum_speed.ToString();
-                        Scale.Text = _tuningsVM.scale.ToString();
+                        PaintTuningsData();
                         // This resets the reversed rows after the data arrives. They show for
                         // every DC unit, and for a DCC unit only when it is drivable. That
                         // overrides the earlier DCC hide.
                         ReversedLabel.IsVisible = Reversed.IsVisible = ReversedNew.IsVisible = ReversedApply.IsVisible =
                         LghtsReversedLabel.IsVisible = LghtsReversed.IsVisible = LghtsReversedNew.IsVisible = LghtsReversedApply.IsVisible = !_currentDrivable1.IsDCC || !_currentDrivable1.IsNonDrivable;
                         // Any nonzero value reads as Yes.
-                        Reversed.Text = _tuningsVM.isReversed == 0 ? "No" : "Yes";
-                        LghtsReversed.Text = _tuningsVM.lightsReversed == 0 ? "No" : "Yes";
-                        RestartCount.Text = _tuningsVM.restartCount.ToString();
-                        // A null name shows as empty text.
-                        LocoName.Text = _tuningsVM.locoName == null ? "" : _tuningsVM.locoName.ToString();
+                        Reversed.Text = _tuningsVM.settings.dirRvsd == 0 ? "No" : "Yes";
+                        LghtsReversed.Text = _tuningsVM.settings.lghtRvsd == 0 ? "No" : "Yes";
                     });
                 });
 

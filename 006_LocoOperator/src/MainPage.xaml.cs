@@ -1,13 +1,11 @@
 using Contract;
 using Contract.Enums;
-using Contract.Messages;
 using Contract.Model;
 using DataAccess;
 using DccConfigService;
 using LocoOperator.Controls;
 using LocoOperator.Models;
 using LocoOperator.Service;
-using LocoOperator.Services;
 using SoundPackService;
 using System;
 using System.Collections.Generic;
@@ -29,6 +27,61 @@ namespace LocoOperator
         private Dictionary<Guid, SpecialButtonState> _soundButtonsStates = new Dictionary<Guid, SpecialButtonState>();
         private int _dccAddrs = 1;
         private int _dccAcAddrs = 1;
+        private const string Loco1SoundChan = "Loco1";
+        private const string Loco2SoundChan = "Loco2";
+        private const int SpeedometerMaxMph = 100;
+        private const double MilesToKilometers = 1.609344;
+        private LocoService _locoService1, _locoService2, _dccLocoService;
+        private LocoService _locoService => _locoService1;
+        private LayoutService _layoutService;
+        private LocalSoundService _localSoundService;
+        private RemoteSoundService _remoteSoundService1, _remoteSoundService2, _remoteSoundService3;
+        private ConfigFileManager _configFileManager;
+        private Repository _repository;
+        private PageModel _pageModel;
+        private ControllerNetVM _selectedNetwork, _operatingNetwork, _homeNetwork;
+        private int _tapDelta, _locoTimeout;
+        private SpeedUnit _lengthUnitsSetting;
+        private double _widthScreen;
+        private int _auxButtonRow, _auxButtonStartColumn, _auxLabelColumn;
+        private List<DrivableVM> _allDrivables;
+        private bool reentryPrevent1, reentryPrevent2;
+        private DrivableVM _currentDrivable1, _currentDrivable2;
+        private DrivableVM _currentDrivable => _currentDrivable1;
+        private bool _unsavedData, _tuningsNotSavedToFlash, _tuningsNotSavedNoWarn;
+        private string _drivable1SoundScheduleId, _drivable2SoundScheduleId;
+        private int _maxKAV;
+        private bool _dualMode, _telemetryOn, _controlModeAuto;
+        private ScanDoneDelegate scanDone;
+        private bool tap1InProgress, tap2InProgress;
+        private bool _layoutVisible;
+        private SoundCapabilityListVM _soundCapabilities;
+        private LayoutCapabilityListVM _layoutCapabilities;
+        private Button MoreLessButton;
+        private List<LayoutCapabilityCategoryM> _layoutCapabilityCategories;
+        private int _selectedCapabilityCategoryId;
+        private ControllableLayoutCapabilityVM _editCapability;
+        private bool _editingLayout, _soundVisible;
+        private ManualScheduledSoundListVM _manualScheduledSounds;
+        private DccMode _dCCMode;
+        private AddrsData _dccAdrData;
+        private int _dccData;
+        private TuningsVM _tuningsVM;
+        private SpeedCalibVM _speedCalibVM;
+        private int? _currentEditConsistId, _currentEditConsistDrivableId, _selectedConsistAvailableLocoId;
+        private CababilityListVM _capabilities;
+        private IEnumerable<ControllerNetVM> _controllerNets;
+        private int capabilityCount;
+        private string _subnet;
+        private int _startIp, _endIp;
+        private List<ControllerNetVM> _networks;
+        private bool _loading, _defaultScanDone, _privacyFlag;
+        private LocoOperatingParameters _locoOperatingParameters;
+        private HeartbeatVM _heartbeat1VM, _heartbeat2VM;
+        private int _heartbeatFailStopCount1, _heartbeatFailStopCount2;
+        private List<OnlineCapabilityVM> _newCapabilities;
+        private List<OnlineLayoutCapabilityVM> _newLayoutCapabilities;
+        private List<OnlineSoundCapabilityVM> _newSoundCapabilities;
 
         public MainPage()
         {
@@ -95,7 +148,7 @@ namespace LocoOperator
         {
             // Only Home networks show the controller buttons row; any other type collapses it to
             // zero height.
-            if (_operatingNetwork != null && _operatingNetwork.NetType == NetworkType.Home)
+            if (_operatingNetwork != null && _operatingNetwork.NetType == NetworkType.InfrastructureAP)
             {
                 ControllerButtonsRow.Height = new GridLength(120);
                 if (_homeNetwork != null)
@@ -294,7 +347,7 @@ namespace LocoOperator
         {
             Speedometer1.UnitsText = Speedometer2.UnitsText = _lengthUnitsSetting.ToString();
 
-            if (_lengthUnitsSetting == SpeedUnit.Kph)
+            if (_lengthUnitsSetting == SpeedUnit.KPH)
             {
                 // 161 km/h is the metric counterpart of the mph maximum.
                 Speedometer1.Maximum = Speedometer2.Maximum = 161;
@@ -322,9 +375,9 @@ namespace LocoOperator
             if (_capabilities != null)
             {
                 //  The available locos are really the available capabilities.
-                var allAvailableLocos = _capabilities.Where(cb => cb.Availability == ControllerAvailability.Ready);
+                var allAvailableLocos = _capabilities.Where(cb => cb.Availability == ControllerAvailability.Available);
                 availableItems = allAvailableLocos.Where(cb => !coupledLocos.Contains(cb.DrivableId));
-                var available = _capabilities.Where(cb => cb.Availability == ControllerAvailability.Ready && !coupledLocos.Contains(cb.DrivableId));
+                var available = _capabilities.Where(cb => cb.Availability == ControllerAvailability.Available && !coupledLocos.Contains(cb.DrivableId));
                 var availableDrivableIds = allAvailableLocos.Select(lc => lc.DrivableId);
                 // A consist is offered only if it has at least one loco and every loco in it is
                 // Ready; coupled locos themselves are left out of the single-loco list.
@@ -367,8 +420,8 @@ namespace LocoOperator
                         // networks other than Direct or Layout so is every entry without a
                         // matching APSSID, except those with no IP addresses.
                         if (d.DrivableId == _currentDrivable2.DrivableId
-                            || (_operatingNetwork.NetType != NetworkType.Direct
-                                && _operatingNetwork.NetType != NetworkType.Layout
+                            || (_operatingNetwork.NetType != NetworkType.InfrastructureAP
+                                && _operatingNetwork.NetType != NetworkType.WiredLAN
                                 && (!(_currentDrivable2 is CapabilityVM)
                                     || !(d is CapabilityVM)
                                     || (_currentDrivable2 as CapabilityVM).APSSID != (d as CapabilityVM).APSSID)))
@@ -415,8 +468,8 @@ namespace LocoOperator
                     if (_currentDrivable1 != null)
                     {
                         if (d.DrivableId == _currentDrivable1.DrivableId
-                            || (_operatingNetwork.NetType != NetworkType.Direct
-                                && _operatingNetwork.NetType != NetworkType.Layout
+                            || (_operatingNetwork.NetType != NetworkType.InfrastructureAP
+                                && _operatingNetwork.NetType != NetworkType.WiredLAN
                                 && (!(_currentDrivable1 is CapabilityVM)
                                     || !(d is CapabilityVM)
                                     || (_currentDrivable1 as CapabilityVM).APSSID != (d as CapabilityVM).APSSID)))
@@ -463,7 +516,7 @@ namespace LocoOperator
                 _locoService1.SetRLghts(drivable.RLights);
                 DriveModeBt1.StateId = drivable.DrivingMode;
                 // Any DrivingMode value other than Demand is treated as Address.
-                _locoService1.SetDrivingMode(drivable.DrivingMode == (int)LocoService.DrivingMode.Demand ? LocoService.DrivingMode.Demand : LocoService.DrivingMode.Address);
+                _locoService1.SetDrivingMode(drivable.DrivingMode == (int)LocoService.DrivingMode.Switching ? LocoService.DrivingMode.Switching : LocoService.DrivingMode.MainLine);
                 _locoService1.GetCapability((CapabilityVM data) => {
                     Device.BeginInvokeOnMainThread(UpdateControllerDetails);
                 });
@@ -489,7 +542,7 @@ namespace LocoOperator
                 RearLightBt2.StateId = drivable.RLights;
                 _locoService2.SetRLghts(drivable.RLights);
                 DriveModeBt2.StateId = drivable.DrivingMode;
-                _locoService2.SetDrivingMode(drivable.DrivingMode == (int)LocoService.DrivingMode.Demand ? LocoService.DrivingMode.Demand : LocoService.DrivingMode.Address);
+                _locoService2.SetDrivingMode(drivable.DrivingMode == (int)LocoService.DrivingMode.Switching ? LocoService.DrivingMode.Switching : LocoService.DrivingMode.MainLine);
                 _locoService2.GetCapability((CapabilityVM data) => {
                     Device.BeginInvokeOnMainThread(UpdateControllerDetails);
                 });

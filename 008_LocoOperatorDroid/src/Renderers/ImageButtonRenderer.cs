@@ -17,6 +17,8 @@ using Xamarin.Forms.Platform.Android;
 using ImageView = Android.Widget.ImageView;
 using ImageButton = LocoOperator.Controls.ImageButton;
 
+[assembly: ExportRenderer(typeof(LocoOperator.Controls.ImageButton), typeof(LocoOperator.Droid.Renderers.ImageButtonRenderer))]
+
 namespace LocoOperator.Droid.Renderers
 {
     /// <summary>

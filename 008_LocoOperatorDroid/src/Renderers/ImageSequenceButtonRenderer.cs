@@ -9,6 +9,9 @@ using LocoOperator.Droid.Controls;
 using LocoOperator.Droid.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+
+[assembly: ExportRenderer(typeof(LocoOperator.Controls.ImageSequenceButton), typeof(LocoOperator.Droid.Renderers.ImageSequenceButtonRenderer))]
+
 namespace LocoOperator.Droid.Renderers
 {
     /// <summary>

@@ -15,6 +15,8 @@ using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
 using String = System.String;
 
+[assembly: ExportRenderer(typeof(LocoOperator.Controls.Lever), typeof(LocoOperator.Droid.Renderers.LeverRenderer))]
+
 namespace LocoOperator.Droid.Renderers
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using Contract;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LocoOperator.Android.InfoServiceImplementation))]
 namespace LocoOperator.Android
 {
     public class InfoServiceImplementation : IInfoService

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LocoOperator.Droid.FileService))]
 namespace LocoOperator.Droid
 {
     public class FileService : IFileService

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Install.Droid.DependencyService.WifiService2Implementation))]
 namespace Install.Droid.DependencyService
 {
     /// <summary>

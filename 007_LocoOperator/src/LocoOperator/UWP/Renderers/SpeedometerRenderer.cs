@@ -5,6 +5,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(LocoOperator.Controls.Speedometer), typeof(LocoOperator.UWP.Renderers.SpeedometerRenderer))]
+
 namespace LocoOperator.UWP.Renderers
 {
     public class SpeedometerRenderer : ViewRenderer<Speedometer, SpeedometerView>
