@@ -37,6 +37,9 @@ namespace Xamarin.Forms
         {
             Host.Start();
             Context = activity;
+            // The app's personal folder always exists on a phone; here it is $HOME/Documents, where
+            // .NET's MyDocuments points once the folder exists.
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(global::System.Environment.GetEnvironmentVariable("HOME") ?? string.Empty, "Documents"));
             if (IsInitialized)
             {
                 return;
