@@ -43,6 +43,9 @@ namespace Xamarin.Forms.Platform.Android.StandIn
             {
                 if (Looper.MainLooper == null)
                 {
+                    // The app blocks pool threads while it waits on the network; a phone's runtime
+                    // starts enough threads that this does not hold up its other work.
+                    ThreadPool.SetMinThreads(64, 64);
                     Looper.StartThread("main", true);
                 }
             }

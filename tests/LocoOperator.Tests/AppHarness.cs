@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Contract;
+using Contract.Enums;
+using Controller;
+using DataAccess;
+using LocoOperator.Launcher;
+using Xunit;
+
+namespace LocoOperator.Tests
+{
+    /// <summary>
+    /// The app as the Launcher starts it, on a new phone, with stand-in controllers. Each harness
+    /// has its own loopback subnet 127.0.N, so heartbeats left running by an earlier test's app
+    /// reach no device of this one.
+    /// </summary>
+    internal sealed class AppHarness : IDisposable
+    {
+        private static int s_subnet = 10;
+
+        public readonly Screen Screen = new Screen();
+        public readonly ControllerHost Controllers = new ControllerHost();
+        public readonly int Subnet = Interlocked.Increment(ref s_subnet);
+
+        public AppHarness(string wifiNetworks = "HomeNet=secret")
+        {
+            Phone.Reset(wifiNetworks);
+        }
+
+        /// <summary>Address N on this harness's subnet, e.g. Address(2) = "127.0.11.2".</summary>
+        public string Address(int host) => $"127.0.{Subnet}.{host}";
+
+        /// <summary>
+        /// Stores HomeNet (this harness's subnet, range 2-6) as the home and operating network, as
+        /// the Install and Settings tabs would.
+        /// </summary>
+        public ControllerNetVM StoreOperatingNetwork(string ssid = "HomeNet")
+        {
+            var network = new ControllerNetVM { DisplayName = ssid, SSID = ssid, NetType = NetworkType.InfrastructureAP, Subnet3 = 127, Subnet2 = 0, Subnet1 = Subnet, StartIP = 2, EndIP = 6, Password = "secret" };
+            var repository = new Repository();
+            repository.InsertNewLocoControllerNets(new[] { network });
+            repository.UpdateSettings(new[]
+            {
+                new SettingVM { DisplayName = "Tap Amount", Value = "10" },
+                new SettingVM { DisplayName = "LocoTimeout", Value = "3000" },
+                new SettingVM { DisplayName = "LengthUnits", Value = "0" },
+                new SettingVM { DisplayName = "SelectedNetwork", Value = ssid },
+                new SettingVM { DisplayName = "HomeNetwork", Value = ssid },
+                new SettingVM { DisplayName = "OperatingNetwork", Value = ssid },
+            });
+            return repository.GetLocoControllerNets().Single(n => n.SSID == ssid);
+        }
+
+        public void Start(string link = null)
+        {
+            Controllers.Start();
+            Screen.Start(link);
+        }
+
+        /// <summary>The page's element of that x:Name (or button text), as the Launcher finds it.</summary>
+        public T Find<T>(string name) where T : Xamarin.Forms.Element => (T)Screen.Find(name);
+
+        public bool IsVisible(string name) => Find<Xamarin.Forms.VisualElement>(name).IsVisible;
+
+        /// <summary>Waits until the condition holds, letting the app's main thread run meanwhile.</summary>
+        public void WaitFor(Func<bool> condition, int ms = 15000)
+        {
+            var until = DateTime.Now.AddMilliseconds(ms);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < until, "timed out; the screen shows:\n" + Screen.Show());
+                Screen.Wait(100);
+            }
+        }
+
+        public void Dispose() => Controllers.Dispose();
+    }
+}
