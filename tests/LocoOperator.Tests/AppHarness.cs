@@ -17,7 +17,8 @@ namespace LocoOperator.Tests
     /// </summary>
     internal sealed class AppHarness : IDisposable
     {
-        private static int s_subnet = 10;
+        // LOCO_TEST_SUBNET moves the first subnet, so that test runs side by side don't share addresses.
+        private static int s_subnet = int.TryParse(Environment.GetEnvironmentVariable("LOCO_TEST_SUBNET"), out int first) ? first : 10;
 
         public readonly Screen Screen = new Screen();
         public readonly ControllerHost Controllers = new ControllerHost();
