@@ -471,7 +471,7 @@ namespace LocoOperator
             
             // The local schedule is notified after the remote one, using the channel 1 schedule
             // id.
-            _localSoundService.ManualInitiate(_drivable1SoundScheduleId, button.CommandParameter as string);
+            _localSoundService.ManualInitiate(_drivable1SoundScheduleId, state.ManualInitiator.InitiatorName);
         }
     }
 }
