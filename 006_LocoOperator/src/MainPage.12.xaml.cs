@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -54,9 +55,38 @@ namespace LocoOperator
 			_repository.UpdateLayoutCapabilities(_newLayoutCapabilities.ToArray());
 			_repository.UpdateSoundControllers(_newSoundCapabilities.GroupBy(c => c.MacAddress).Select(g => new SoundControllerM { DisplayName = g.First().DisplayName, Product = g.First().Product, IPAddress = g.First().IPAddress, MacAddress = g.Key, SSid = g.First().SSid, APSSID = g.First().APSSID }));
 			_repository.UpdateSoundCapabilities(_newSoundCapabilities.ToArray());
+			StoreManualScheduledSounds(_newSoundCapabilities.SelectMany(n => _repository.GetSoundCapabilities(n.APSSID).Where(sc => sc.MacAddress == n.MacAddress && sc.ControllerChannel == n.ControllerChannel)).ToList());
+			LoadSoundCapabilities();
 			LoadControllers();
 
 			scanDone();
+		}
+
+		/// <summary>
+		/// Reads each stored sound capability's scheduled sounds from its controller and stores
+		/// them for the sound flyout, which reloads them when next opened. The reads block, so
+		/// they run off the UI thread.
+		/// </summary>
+		private void StoreManualScheduledSounds(List<SoundCapabilityVM> soundCapabilities)
+		{
+			Task.Run(() =>
+			{
+				foreach (var soundCapability in soundCapabilities)
+				{
+					var manualScheduledSounds = new List<DeviceScheduledSoundVM>();
+					_locoService1.GetScheduledSounds(soundCapability.IPAddress, soundCapability.ControllerChannel, scheduledSound =>
+					{
+						scheduledSound.ControllerId = soundCapability.ControllerId;
+						scheduledSound.CapabilityId = soundCapability.CapabilityId;
+						scheduledSound.ControllerChannel = soundCapability.ControllerChannel;
+						scheduledSound.MacAddress = soundCapability.MacAddress;
+						scheduledSound.SSid = soundCapability.SSid;
+						scheduledSound.APSSID = soundCapability.APSSID;
+						manualScheduledSounds.Add(scheduledSound);
+					}, () => _repository.UpdateManualScheduledSounds(manualScheduledSounds));
+				}
+				_manualScheduledSounds = null;
+			});
 		}
 
 		public void OnScanCancel(object sender, EventArgs e)
