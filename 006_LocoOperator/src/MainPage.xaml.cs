@@ -434,7 +434,6 @@ namespace LocoOperator
                 // filling the list does not look like a user choosing a locomotive.
                 LocoPicker1.SelectedIndexChanged -= OnDriveLoco1Changed;
                 LocoPicker1.ItemsSource = available;
-                LocoPicker1.SelectedIndexChanged += OnDriveLoco1Changed;
 
                 if (_currentDrivable1 != null)
                 {
@@ -449,6 +448,7 @@ namespace LocoOperator
                     // that shows the item count.
                     LocoPicker1.SelectedItem = available.FirstOrDefault();
                 }
+                LocoPicker1.SelectedIndexChanged += OnDriveLoco1Changed;
 
                 reentryPrevent1 = false;
             }
