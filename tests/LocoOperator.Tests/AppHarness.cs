@@ -76,5 +76,11 @@ namespace LocoOperator.Tests
         }
 
         public void Dispose() => Controllers.Dispose();
+
+        /// <summary>Stores the device's loco (channel 0) on HomeNet, as a scan would.</summary>
+        public void StoreLoco(ControllerDevice device)
+        {
+            new Repository().UpdateLocoControllers(new[] { new CapabilityVM { Capability = "21", DisplayName = device.Name, IPAddress = device.Address, MacAddress = device.MacAddress, SSid = device.SSid, APSSID = "HomeNet", Channel = 0 } });
+        }
     }
 }
