@@ -331,12 +331,14 @@ namespace LocoOperator
 			// picks it whenever it passes that picker's filter.
 			_networks.Insert(0, _noneOperatingNetwork);
 			var settings = _repository.GetSettings();
-			NetworkPicker.ItemsSource = _networks.Where(n => n.NetType != NetworkType.InfrastructureAP).ToList();
+			NetworkPicker.ItemsSource = _networks.Where(n => n.NetType != NetworkType.None).ToList();
 			// NetworkTypePicker lists the enum names in declaration order.
 			// OnSelectedNetworkChanged and OnSelectedNetworkTypeChanged cast between the picker
 			// index and NetworkType, which relies on the enum values being 0, 1, 2 and so on in
 			// that order.
+			_loading = true;
 			NetworkTypePicker.ItemsSource = System.Enum.GetNames(typeof(NetworkType));
+			_loading = false;
 			if (NetworkPicker.Items.Count > 0)
 			{
 				if (_selectedNetwork != null && NetworkPicker.Items.Contains(_selectedNetwork.DisplayName))
