@@ -69,7 +69,7 @@ namespace LocoOperator
         private TuningsVM _tuningsVM;
         private SpeedCalibVM _speedCalibVM;
         private int? _currentEditConsistId, _currentEditConsistDrivableId, _selectedConsistAvailableLocoId;
-        private CababilityListVM _capabilities;
+        private CababilityListVM _capabilities = new CababilityListVM();
         private IEnumerable<ControllerNetVM> _controllerNets;
         private int capabilityCount;
         private string _subnet;
