@@ -75,6 +75,13 @@ namespace LocoOperator.Tests
             }
         }
 
+        /// <summary>Waits for the alert (a background task may raise it a little later) and answers it.</summary>
+        public void Answer(bool accept)
+        {
+            WaitFor(() => Xamarin.Forms.Platform.Android.StandIn.Host.PendingAlert != null);
+            Screen.Answer(accept);
+        }
+
         public void Dispose() => Controllers.Dispose();
     }
 }

@@ -66,8 +66,7 @@ namespace LocoOperator.Tests
 
                 app.Screen.Tap("InstallP4NextButton");
                 app.Screen.Tap("InstallP5ScanButton");
-                app.Screen.Wait(100);
-                app.Screen.Answer(true);
+                app.Answer(true);
                 app.WaitFor(() => app.Find<Button>("ScanDone").IsEnabled, 30000);
                 app.Screen.Tap("ScanContinue");
                 app.Screen.Tap("ScanDone");

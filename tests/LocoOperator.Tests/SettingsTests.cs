@@ -39,7 +39,7 @@ namespace LocoOperator.Tests
                 var repository = StartOnSettings(app, "HomeNet");
                 app.Screen.Tap("SettingsPage2Button");
                 app.Screen.Tap("NetScan");
-                app.Screen.Answer(true);
+                app.Answer(true);
 
                 app.WaitFor(() => app.Find<Picker>("NetworkPicker").Items.SequenceEqual(new[] { "HomeNet", "ESP_01" }));
                 var esp = repository.GetLocoControllerNets().Single(n => n.SSID == "ESP_01");
@@ -62,9 +62,9 @@ namespace LocoOperator.Tests
                 app.Screen.Type("WifiPassword", "secret");
                 app.Screen.Tap("SaveSettingsButton");
                 Assert.Equal("Privacy", Host.PendingAlert.Title);
-                app.Screen.Answer(true);
+                app.Answer(true);
                 Assert.Equal("Settings Saved", Host.PendingAlert.Title);
-                app.Screen.Answer(false);
+                app.Answer(false);
 
                 Host.Reset();
                 Host.Invoke(() => Forms.Init(global::Android.App.Application.Context, null));
@@ -87,7 +87,7 @@ namespace LocoOperator.Tests
                 app.Screen.Tap("SettingsPage2Button");
                 app.Screen.Pick("NetworkPicker", 1);
                 app.Screen.Tap("ForgetNetwork");
-                app.Screen.Answer(true);
+                app.Answer(true);
                 app.Screen.Wait(100);
                 Assert.DoesNotContain("ESP_01", app.Find<Picker>("NetworkPicker").Items);
 
@@ -166,17 +166,15 @@ namespace LocoOperator.Tests
                 StartOnSettings(app, "HomeNet", "ESP_01");
                 app.Screen.Type("TapAmount", "20");
                 app.Screen.Tap("Loco");
-                app.Screen.Wait(100);
+                app.WaitFor(() => Host.PendingAlert != null);
                 Assert.Equal("Unsaved Changes", Host.PendingAlert.Title);
-                app.Screen.Answer(false);
+                app.Answer(false);
                 app.Screen.Wait(100);
                 Assert.True(app.IsVisible("SettingsView"));
 
                 app.Screen.Tap("Loco");
-                app.Screen.Wait(100);
-                app.Screen.Answer(true);
-                app.Screen.Wait(100);
-                Assert.True(app.IsVisible("DrivingView"));
+                app.Answer(true);
+                app.WaitFor(() => app.IsVisible("DrivingView"));
             }
         }
     }
