@@ -331,7 +331,7 @@ namespace LocoOperator
 			// picks it whenever it passes that picker's filter.
 			_networks.Insert(0, _noneOperatingNetwork);
 			var settings = _repository.GetSettings();
-			NetworkPicker.ItemsSource = _networks.Where(n => n.NetType != NetworkType.None).ToList();
+			NetworkPicker.ItemsSource = _networks.Where(n => n.NetType != NetworkType.Unknown).ToList();
 			// NetworkTypePicker lists the enum names in declaration order.
 			// OnSelectedNetworkChanged and OnSelectedNetworkTypeChanged cast between the picker
 			// index and NetworkType, which relies on the enum values being 0, 1, 2 and so on in

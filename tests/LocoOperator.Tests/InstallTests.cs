@@ -73,6 +73,8 @@ namespace LocoOperator.Tests
                 Assert.True(app.IsVisible("InstallP5FinishButton"));
                 Assert.Equal("1", app.Find<Label>("InstallP5NumberFound").Text);
 
+                // The drive picker offers the loco once its ping has answered.
+                app.WaitFor(() => app.Find<Picker>("LocoPicker1").Items.Count == 2);
                 app.Screen.Tap("InstallP5DriveButton");
                 Assert.True(app.IsVisible("DrivingView"));
                 var picker = app.Find<Picker>("LocoPicker1");

@@ -41,7 +41,7 @@ namespace LocoOperator.Tests
                 app.Screen.Tap("NetScan");
                 app.Answer(true);
 
-                app.WaitFor(() => app.Find<Picker>("NetworkPicker").Items.SequenceEqual(new[] { "HomeNet", "ESP_01" }));
+                app.WaitFor(() => app.Find<Picker>("NetworkPicker").Items.SequenceEqual(new[] { "None", "HomeNet", "ESP_01" }));
                 var esp = repository.GetLocoControllerNets().Single(n => n.SSID == "ESP_01");
                 Assert.Equal((NetworkType.ControllerAP, 4, 1, 1), (esp.NetType, esp.Subnet1, esp.StartIP, esp.EndIP));
                 Assert.Equal(NetworkType.InfrastructureAP, repository.GetLocoControllerNets().Single(n => n.SSID == "HomeNet").NetType);
@@ -55,7 +55,7 @@ namespace LocoOperator.Tests
             {
                 StartOnSettings(app, "HomeNet", "ESP_01");
                 app.Screen.Tap("SettingsPage2Button");
-                app.Screen.Pick("NetworkPicker", 0);
+                app.Screen.Pick("NetworkPicker", 1);
                 app.Screen.Type("SA1", "5");
                 app.Screen.Type("StartIP", "3");
                 app.Screen.Type("EndIP", "12");
@@ -85,7 +85,7 @@ namespace LocoOperator.Tests
             {
                 var repository = StartOnSettings(app, "HomeNet", "ESP_01");
                 app.Screen.Tap("SettingsPage2Button");
-                app.Screen.Pick("NetworkPicker", 1);
+                app.Screen.Pick("NetworkPicker", 2);
                 app.Screen.Tap("ForgetNetwork");
                 app.Answer(true);
                 app.Screen.Wait(100);
@@ -96,7 +96,7 @@ namespace LocoOperator.Tests
                 Assert.Equal(new[] { "HomeNet" }, repository.GetLocoControllerNets().Select(n => n.SSID));
                 Assert.Empty(Host.Errors);
                 Assert.Equal(5, app.Find<Picker>("NetworkTypePicker").Items.Count);
-                Assert.Equal(new[] { "HomeNet" }, app.Find<Picker>("NetworkPicker").Items);
+                Assert.Equal(new[] { "None", "HomeNet" }, app.Find<Picker>("NetworkPicker").Items);
             }
         }
 
@@ -147,6 +147,7 @@ namespace LocoOperator.Tests
             {
                 var repository = StartOnSettings(app, "HomeNet", "ESP_01");
                 app.Screen.Tap("SettingsPage2Button");
+                app.Screen.Pick("NetworkPicker", 1);
                 app.Screen.Type("SA3", "300");
                 app.Screen.Type("SA1", "7");
                 app.Screen.Tap("SaveSettingsButton");
