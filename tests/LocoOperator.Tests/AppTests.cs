@@ -28,6 +28,7 @@ namespace LocoOperator.Tests
 
                 Assert.True(app.IsVisible("DrivingView"));
                 Assert.False(app.IsVisible("InstallView"));
+                app.WaitFor(() => app.Find<Picker>("LocoPicker1").Items.Count > 0);
                 Assert.Contains("(0 available)", Assert.Single(app.Find<Picker>("LocoPicker1").Items));
             }
         }
