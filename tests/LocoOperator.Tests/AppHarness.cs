@@ -75,6 +75,14 @@ namespace LocoOperator.Tests
             }
         }
 
+        /// <summary>Stand-in locos at Address(2), Address(3), ... stored on HomeNet, as a Locos scan would.</summary>
+        public ControllerDevice[] StoreLocos(params string[] names)
+        {
+            var devices = names.Select((name, i) => Controllers.AddLoco(Address(2 + i), name)).ToArray();
+            new Repository().UpdateLocoControllers(devices.Select(d => new CapabilityVM { Capability = "21", DisplayName = d.Name, IPAddress = d.Addresses.First(), MacAddress = d.MacAddress, SSid = d.SSid, APSSID = "HomeNet", Channel = 0 }).ToList());
+            return devices;
+        }
+
         public void Dispose() => Controllers.Dispose();
     }
 }

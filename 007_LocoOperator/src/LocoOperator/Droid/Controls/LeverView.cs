@@ -20,8 +20,9 @@ namespace LocoOperator.Droid.Controls
 
     /// <summary>
     /// Vertical lever: the top of the track is Max, the bottom Min. Dragging moves Progress with
-    /// the finger and raises TrackingTouchMove; a tap moves Target by TapDelta towards the tapped
-    /// side of the handle (or, with a TapDelta of 0, to the tapped place) and raises TrackingTap.
+    /// the finger and raises TrackingTouchMove; a tap moves Progress by TapDelta towards the tapped
+    /// side of the handle and raises TrackingTouchMove, or, with a TapDelta of 0 (auto mode), moves
+    /// Target to the tapped place and raises TrackingTap.
     /// </summary>
     public class LeverView : View
     {
@@ -162,8 +163,8 @@ namespace LocoOperator.Droid.Controls
                     else
                     {
                         // Above the handle is towards Max.
-                        Target = Clamp(_target + (e.GetY() < ValueToY(_progress) ? TapDelta : -TapDelta));
-                        TrackingTap?.Invoke(this, new LeverEventArgs(this));
+                        Progress = Clamp(_progress + (e.GetY() < ValueToY(_progress) ? TapDelta : -TapDelta));
+                        TrackingTouchMove?.Invoke(this, new LeverEventArgs(this));
                     }
                     break;
 
