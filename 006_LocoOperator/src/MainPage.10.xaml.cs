@@ -204,9 +204,9 @@ namespace LocoOperator
         }
 
         /// <summary>
-        /// Consists are shown only on an analog or NeoPixel network. With no operating network, or
-        /// any other network type, the panel shows the unavailable message and stops before the
-        /// repository is queried.
+        /// Consists are shown only on an InfrastructureAP or WiredLAN network. With no operating
+        /// network, or any other network type, the panel shows the unavailable message and stops
+        /// before the repository is queried.
         /// </summary>
         void UpdateConsistsView()
         {

@@ -457,8 +457,8 @@ namespace LocoOperator
                 var but = sender as Controls.ImageSequenceButton;
                 var stateId = but.StateId;
 
-                // State 0 selects Normal and any other state selects Hold. The enum the service
-                // returns is stored as an int.
+                // State 0 selects Switching and any other state selects MainLine. The enum the
+                // service returns is stored as an int.
                 _currentDrivable1.DrivingMode = (int)_locoService1.SetDrivingMode(
                     stateId == 0
                         ? LocoService.DrivingMode.Switching

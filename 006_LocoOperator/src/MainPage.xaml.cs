@@ -380,7 +380,7 @@ namespace LocoOperator
                 var available = _capabilities.Where(cb => cb.Availability == ControllerAvailability.Available && !coupledLocos.Contains(cb.DrivableId));
                 var availableDrivableIds = allAvailableLocos.Select(lc => lc.DrivableId);
                 // A consist is offered only if it has at least one loco and every loco in it is
-                // Ready; coupled locos themselves are left out of the single-loco list.
+                // Available; coupled locos themselves are left out of the single-loco list.
                 availableConsists = consists.Where(cs => cs.Locos.Any() && cs.Locos.All(lc => availableDrivableIds.Contains(lc.DrivableId)));
             }
             else
@@ -417,8 +417,8 @@ namespace LocoOperator
                     if (_currentDrivable2 != null)
                     {
                         // While driver 2 holds a drivable, its own entry is hidden, and on
-                        // networks other than Direct or Layout so is every entry without a
-                        // matching APSSID, except those with no IP addresses.
+                        // networks other than InfrastructureAP or WiredLAN so is every entry
+                        // without a matching APSSID, except those with no IP addresses.
                         if (d.DrivableId == _currentDrivable2.DrivableId
                             || (_operatingNetwork.NetType != NetworkType.InfrastructureAP
                                 && _operatingNetwork.NetType != NetworkType.WiredLAN
@@ -515,7 +515,7 @@ namespace LocoOperator
                 RearLightBt1.StateId = drivable.RLights;
                 _locoService1.SetRLghts(drivable.RLights);
                 DriveModeBt1.StateId = drivable.DrivingMode;
-                // Any DrivingMode value other than Demand is treated as Address.
+                // Any DrivingMode value other than Switching is treated as MainLine.
                 _locoService1.SetDrivingMode(drivable.DrivingMode == (int)LocoService.DrivingMode.Switching ? LocoService.DrivingMode.Switching : LocoService.DrivingMode.MainLine);
                 _locoService1.GetCapability((CapabilityVM data) => {
                     Device.BeginInvokeOnMainThread(UpdateControllerDetails);
