@@ -1,3 +1,5 @@
+using System.Linq;
+using Contract;
 using Controller;
 using DataAccess;
 using LocoOperator.Controls;
@@ -37,6 +39,29 @@ namespace LocoOperator.Tests
                 app.Screen.Tap("Speed1");
                 Assert.Equal(490, app.Find<Lever>("Speed1").Value);
                 app.WaitFor(() => locos[0].Demand == 245);
+            }
+        }
+
+        [Fact]
+        public void TheSpeedometerShowsKilometresWhenChosenAndTelemetryShowsTheHeartbeatValues()
+        {
+            using (var app = new AppHarness())
+            {
+                app.StoreOperatingNetwork();
+                var repository = new Repository();
+                repository.UpdateSettings(repository.GetSettings().Select(s => s.DisplayName == "LengthUnits" ? new SettingVM { DisplayName = s.DisplayName, Value = "1" } : s).ToList());
+                var locos = app.StoreLocos("Loco1");
+                app.Start();
+                app.WaitFor(() => app.Find<Picker>("LocoPicker1").Items.Count == 2);
+                app.Screen.Pick("LocoPicker1", 1);
+                app.Screen.Slide("Speed1", 500);
+
+                var speedometer = app.Find<Speedometer>("Speedometer1");
+                app.WaitFor(() => speedometer.Value > 0);
+                Assert.Equal((25 * 1.609344, "KPH", 161), (speedometer.Value, speedometer.UnitsText, speedometer.Maximum));
+                app.Screen.Tap("Telemetry");
+                Assert.True(app.IsVisible("TelemetryView") && !app.IsVisible("SpeedoView"));
+                Assert.Equal(("25", "250"), (app.Find<Label>("CurSpeed").Text, app.Find<Label>("Demand").Text));
             }
         }
 

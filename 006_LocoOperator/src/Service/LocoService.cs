@@ -1124,9 +1124,8 @@ namespace LocoOperator.Service
                             data = new { channel = locoCapability.Channel, demand = eFD[i++], dir = (locoCapability.Forward ? _forward : _forward == 1 ? 0 : 1), fLghts = _fLghts, rLghts = _rLghts }
                         };
 
-                        // Consist heartbeats have no fail delegate, so a member that stops
-                        // answering is not counted down by this loop.
-                        CommTask heartbeatTask = new CommTask() { Action = CommAction.PostHeartbeat, Channel = 0, Path = "/config?command=lococab", Name = "update", Data = data, IPAddress = locoCapability.IPAddress, CompleteDelegate = HeartbeatComplete };
+                        // A member that stops answering is counted down by HeartbeatFail.
+                        CommTask heartbeatTask = new CommTask() { Action = CommAction.PostHeartbeat, Channel = 0, Path = "/config?command=lococab", Name = "update", Data = data, IPAddress = locoCapability.IPAddress, CompleteDelegate = HeartbeatComplete, FailDelegate = HeartbeatFail };
                         _controllerService.QueueTask(heartbeatTask);
                     }
                 }
