@@ -62,9 +62,9 @@ namespace LocoOperator.Tests
                 app.Screen.Slide("Speed1", 200);
                 app.Screen.Tap("Speed1");
 
-                // The tap lands above the handle, so the target steps up by the tap amount.
-                Assert.Equal(200, lever.Value);
-                Assert.Equal(new double[] { 10 }, taps);
+                // The tap lands above the handle, so the lever and its target step up by the tap amount.
+                Assert.Equal(210, lever.Value);
+                Assert.Equal(new double[] { 210 }, taps);
             }
         }
     }

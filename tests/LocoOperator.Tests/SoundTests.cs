@@ -39,7 +39,7 @@ namespace LocoOperator.Tests
         private static void PickLoco1(AppHarness app)
         {
             app.Screen.Tap("Loco");
-            app.WaitFor(() => app.IsVisible("LocoPicker1"));
+            app.WaitFor(() => app.IsVisible("LocoPicker1") && app.Find<Xamarin.Forms.Picker>("LocoPicker1").Items.Count > 1);
             app.Screen.Pick("LocoPicker1", 1);
         }
 
