@@ -54,6 +54,8 @@ namespace LocoOperator
 			_repository.UpdateLayoutCapabilities(_newLayoutCapabilities.ToArray());
 			_repository.UpdateSoundControllers(_newSoundCapabilities.GroupBy(c => c.MacAddress).Select(g => new SoundControllerM { DisplayName = g.First().DisplayName, Product = g.First().Product, IPAddress = g.First().IPAddress, MacAddress = g.Key, SSid = g.First().SSid, APSSID = g.First().APSSID }));
 			_repository.UpdateSoundCapabilities(_newSoundCapabilities.ToArray());
+			LoadLayoutCapabilities();
+			LoadSoundCapabilities();
 			LoadControllers();
 
 			scanDone();
