@@ -70,6 +70,7 @@ namespace LocoOperator
 		void ConfigureCapabilityGrid()
 		{
 			LayoutControlGrid.Children.Clear();
+			LayoutControlGrid.RowDefinitions.Clear();
 			int row = 0;
 			// A selected category id of 0 means "show all"; any other value shows only
 			// capabilities in that category.
