@@ -713,7 +713,7 @@ namespace LocoOperator
 
                                     // A controller is available only if it answered and reported
                                     // the same SSID as the stored record. A null reply, or a
-                                    // different SSID, is marked VoidConnection.
+                                    // different SSID, is marked Unavailable.
                                     locoController.Availability =
                                     capability != null &&
                                     capability.SSid ==

@@ -31,15 +31,30 @@ namespace LocoOperator.Tests
             return app;
         }
 
-        /// <summary>Scan, Continue, Done, as the user does; returns once both locos are listed.</summary>
+        /// <summary>Scan, Continue, Done, as the user does; returns once both locos are listed and pinged.</summary>
         internal static void ScanAndDone(AppHarness app)
         {
             app.Screen.Tap("LocoScan");
-            app.Screen.Answer(true);
+            Accept(app);
             app.WaitFor(() => app.Find<Button>("ScanDone").IsEnabled);
             app.Screen.Tap("ScanContinue");
             app.Screen.Tap("ScanDone");
-            app.WaitFor(() => app.IsVisible("ControllersList") && Listed(app).Count == 2);
+            WaitForPings(app);
+            Assert.Equal(2, Listed(app).Count);
+        }
+
+        /// <summary>Accepts the alert, which the app raises from a worker task.</summary>
+        internal static void Accept(AppHarness app)
+        {
+            app.WaitFor(() => Host.PendingAlert != null);
+            app.Screen.Answer(true);
+        }
+
+        // Each listed loco's ping answered (or not), and the list shown again after the last.
+        private static void WaitForPings(AppHarness app)
+        {
+            app.WaitFor(() => Listed(app).Count > 0 && Listed(app).All(c => c.Availability != ControllerAvailability.Unknown));
+            app.Screen.Wait(300);
         }
 
         private static List<OnlineCapabilityVM> Listed(AppHarness app)
@@ -91,7 +106,7 @@ namespace LocoOperator.Tests
                 ScanAndDone(app);
                 app.Screen.Select("ControllersList", 1);
                 app.Screen.Tap("Remove");
-                app.Screen.Answer(true);
+                Accept(app);
 
                 app.WaitFor(() => Listed(app).Count == 1);
                 Assert.Equal("Loco1", Listed(app).Single().DisplayName);
@@ -106,7 +121,7 @@ namespace LocoOperator.Tests
             {
                 ScanAndDone(app);
                 app.Screen.Tap("ClearLocos");
-                app.Screen.Answer(true);
+                Accept(app);
 
                 app.WaitFor(() => app.IsVisible("ControllerNoneMessage"));
                 Assert.Empty(Listed(app));
@@ -123,7 +138,7 @@ namespace LocoOperator.Tests
                 app.Controllers.Find(app.Address(3)).Stop();
                 app.Screen.Tap("Refresh");
 
-                app.WaitFor(() => Listed(app).All(c => c.Availability != ControllerAvailability.Unknown));
+                WaitForPings(app);
                 Assert.Equal(new[] { ControllerAvailability.Available, ControllerAvailability.Unavailable }, Listed(app).Select(c => c.Availability));
             }
         }
