@@ -52,9 +52,9 @@ namespace LocoOperator
 			_repository.UpdateLocoControllers(_newCapabilities);
 			_repository.UpdateLayoutControllers(_newLayoutCapabilities.GroupBy(c => c.MacAddress).Select(g => new LayoutControllerM { DisplayName = g.First().DisplayName, Product = g.First().Product, IPAddress = g.First().IPAddress, MacAddress = g.Key, SSid = g.First().SSid, APSSID = g.First().APSSID }));
 			_repository.UpdateLayoutCapabilities(_newLayoutCapabilities.ToArray());
+			LoadLayoutCapabilities();
 			_repository.UpdateSoundControllers(_newSoundCapabilities.GroupBy(c => c.MacAddress).Select(g => new SoundControllerM { DisplayName = g.First().DisplayName, Product = g.First().Product, IPAddress = g.First().IPAddress, MacAddress = g.Key, SSid = g.First().SSid, APSSID = g.First().APSSID }));
 			_repository.UpdateSoundCapabilities(_newSoundCapabilities.ToArray());
-			LoadLayoutCapabilities();
 			LoadSoundCapabilities();
 			LoadControllers();
 
