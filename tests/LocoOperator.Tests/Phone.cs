@@ -23,6 +23,9 @@ namespace LocoOperator.Tests
             Environment.SetEnvironmentVariable("LOCO_WIFI_NETWORKS", wifiNetworks);
             // The head's assembly carries the platform's [assembly: Dependency] registrations.
             typeof(LocoOperator.Droid.MainActivity).Assembly.GetTypes();
+            // Each app started in this process keeps its controller workers, which hold pool
+            // threads for good; enough threads stay ready that later apps don't wait for them.
+            System.Threading.ThreadPool.SetMinThreads(1000, 1000);
             Host.Start();
             Host.Reset();
             Host.Invoke(() => Forms.Init(global::Android.App.Application.Context, null));
