@@ -133,7 +133,7 @@ namespace LocoOperator
                     // Only the page buttons are set here. The pages' own visibility keeps whatever
                     // state it had before.
                     TuningPage1Button.IsVisible = true;
-                    TuningPage3Button.IsVisible = false;
+                    TuningPage3Button.IsVisible = true;
 
                     // Fixed for DC
                     ScaleLabel.IsVisible = 

@@ -76,5 +76,20 @@ namespace LocoOperator.Tests
         }
 
         public void Dispose() => Controllers.Dispose();
+
+        /// <summary>
+        /// A stand-in loco at Address(2), stored on HomeNet with that product and DCC map; starts
+        /// the app and picks the loco in LocoPicker1.
+        /// </summary>
+        public ControllerDevice StartWithLoco(string product = "LOCO-1", Guid dccConfig = default)
+        {
+            StoreOperatingNetwork();
+            ControllerDevice device = Controllers.AddLoco(Address(2), "Loco1", product);
+            new Repository().UpdateLocoControllers(new[] { new CapabilityVM { Capability = "21", DisplayName = "Loco1", IPAddress = Address(2), MacAddress = device.MacAddress, SSid = device.SSid, APSSID = "HomeNet", Product = product, DccConfigGuid = dccConfig, Channel = 0 } });
+            Start();
+            WaitFor(() => IsVisible("LocoPicker1"));
+            Screen.Pick("LocoPicker1", 1);
+            return device;
+        }
     }
 }
