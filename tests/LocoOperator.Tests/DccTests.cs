@@ -38,6 +38,9 @@ namespace LocoOperator.Tests
                 app.Screen.Tap("Bell");
                 app.WaitFor(() => device.LastDccValues == "81");
                 Assert.Equal(Color.Red, app.Find<Button>("Bell").TextColor);
+                Keys(app, "Dcc1");
+                Assert.Equal(Color.Red, app.Find<Button>("Dcc1Button").TextColor);
+                Keys(app, "Dcc1");
 
                 app.Screen.Tap("Horn");
                 app.WaitFor(() => device.DccValues.Contains("83") && device.LastDccValues == "81");
