@@ -86,16 +86,40 @@ namespace LocoOperator.Tests
         public ControllerDevice[] StoreLocos(params string[] names)
         {
             var devices = names.Select((name, i) => Controllers.AddLoco(Address(2 + i), name)).ToArray();
-            new Repository().UpdateLocoControllers(devices.Select(d => new CapabilityVM { Capability = "21", DisplayName = d.Name, IPAddress = d.Addresses.First(), MacAddress = d.MacAddress, SSid = d.SSid, APSSID = "HomeNet", Channel = 0 }).ToList());
+            foreach (var device in devices)
+            {
+                StoreLoco(device);
+            }
             return devices;
         }
 
         public void Dispose() => Controllers.Dispose();
 
         /// <summary>Stores the device's loco (channel 0) on HomeNet, as a scan would.</summary>
-        public void StoreLoco(ControllerDevice device)
+        public void StoreLoco(ControllerDevice device, Guid dccConfig = default)
         {
-            new Repository().UpdateLocoControllers(new[] { new CapabilityVM { Capability = "21", DisplayName = device.Name, IPAddress = device.Address, MacAddress = device.MacAddress, SSid = device.SSid, APSSID = "HomeNet", Channel = 0 } });
+            new Repository().UpdateLocoControllers(new[] { new CapabilityVM { Capability = "21", DisplayName = device.Name, IPAddress = device.Address, MacAddress = device.MacAddress, SSid = device.SSid, APSSID = "HomeNet", Product = device.Product, DccConfigGuid = dccConfig, Channel = 0 } });
+        }
+
+        /// <summary>Picks the first stored loco in LocoPicker1, once the app has pinged it.</summary>
+        public void PickLoco1()
+        {
+            WaitFor(() => IsVisible("LocoPicker1") && Find<Xamarin.Forms.Picker>("LocoPicker1").Items.Count > 1);
+            Screen.Pick("LocoPicker1", 1);
+        }
+
+        /// <summary>
+        /// A stand-in loco at Address(2), stored on HomeNet with that product and DCC map; starts
+        /// the app and picks the loco in LocoPicker1.
+        /// </summary>
+        public ControllerDevice StartWithLoco(string product = "LOCO-1", Guid dccConfig = default)
+        {
+            StoreOperatingNetwork();
+            ControllerDevice device = Controllers.AddLoco(Address(2), "Loco1", product);
+            StoreLoco(device, dccConfig);
+            Start();
+            PickLoco1();
+            return device;
         }
     }
 }

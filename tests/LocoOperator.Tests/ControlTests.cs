@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Contract;
-using DataAccess;
 using LocoOperator.Controls;
 using Xamarin.Forms;
 using Xunit;
@@ -49,12 +47,7 @@ namespace LocoOperator.Tests
         {
             using (var app = new AppHarness())
             {
-                app.StoreOperatingNetwork();
-                var device = app.Controllers.AddLoco(app.Address(2), "Loco1");
-                new Repository().UpdateLocoControllers(new[] { new CapabilityVM { Capability = "21", DisplayName = "Loco1", IPAddress = app.Address(2), MacAddress = device.MacAddress, SSid = device.SSid, APSSID = "HomeNet" } });
-                app.Start();
-                app.WaitFor(() => app.Find<Picker>("LocoPicker1").Items.Count > 1);
-                app.Screen.Pick("LocoPicker1", 1);
+                app.StartWithLoco();
                 var lever = app.Find<Lever>("Speed1");
                 var taps = new List<double>();
                 lever.Tap += (sender, e) => taps.Add(e.NewValue);

@@ -12,12 +12,7 @@ namespace LocoOperator.Tests
         {
             using (var app = new AppHarness())
             {
-                ControllerDevice loco = app.Controllers.AddLoco(app.Address(2), "Loco1");
-                app.StoreOperatingNetwork();
-                app.StoreLoco(loco);
-                app.Start();
-                app.WaitFor(() => app.IsVisible("LocoPicker1"));
-                app.Screen.Pick("LocoPicker1", 1);
+                ControllerDevice loco = app.StartWithLoco();
                 app.Screen.Slide("Speed1", 400);
                 app.WaitFor(() => loco.Demand > 0);
 

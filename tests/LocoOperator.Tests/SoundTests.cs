@@ -39,8 +39,7 @@ namespace LocoOperator.Tests
         private static void PickLoco1(AppHarness app)
         {
             app.Screen.Tap("Loco");
-            app.WaitFor(() => app.IsVisible("LocoPicker1") && app.Find<Xamarin.Forms.Picker>("LocoPicker1").Items.Count > 1);
-            app.Screen.Pick("LocoPicker1", 1);
+            app.PickLoco1();
         }
 
         // Scans HomeNet from the Locos tab and stores what it found.
