@@ -87,7 +87,7 @@ namespace LocoOperator.Tests
             using (var app = OpenFlyout())
             {
                 app.Screen.Tap("Clear");
-                LocosTests.Accept(app);
+                app.Answer(true);
 
                 app.WaitFor(() => Rows(app).Length == 0);
                 Assert.Empty(new Repository().GetLayoutCapabilities("HomeNet"));

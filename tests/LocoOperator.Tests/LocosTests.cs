@@ -35,19 +35,12 @@ namespace LocoOperator.Tests
         internal static void ScanAndDone(AppHarness app)
         {
             app.Screen.Tap("LocoScan");
-            Accept(app);
+            app.Answer(true);
             app.WaitFor(() => app.Find<Button>("ScanDone").IsEnabled);
             app.Screen.Tap("ScanContinue");
             app.Screen.Tap("ScanDone");
             WaitForPings(app);
             Assert.Equal(2, Listed(app).Count);
-        }
-
-        /// <summary>Accepts the alert, which the app raises from a worker task.</summary>
-        internal static void Accept(AppHarness app)
-        {
-            app.WaitFor(() => Host.PendingAlert != null);
-            app.Screen.Answer(true);
         }
 
         // Each listed loco's ping answered (or not), and the list shown again after the last.
@@ -106,7 +99,7 @@ namespace LocoOperator.Tests
                 ScanAndDone(app);
                 app.Screen.Select("ControllersList", 1);
                 app.Screen.Tap("Remove");
-                Accept(app);
+                app.Answer(true);
 
                 app.WaitFor(() => Listed(app).Count == 1);
                 Assert.Equal("Loco1", Listed(app).Single().DisplayName);
@@ -121,7 +114,7 @@ namespace LocoOperator.Tests
             {
                 ScanAndDone(app);
                 app.Screen.Tap("ClearLocos");
-                Accept(app);
+                app.Answer(true);
 
                 app.WaitFor(() => app.IsVisible("ControllerNoneMessage"));
                 Assert.Empty(Listed(app));
