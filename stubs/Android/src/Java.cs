@@ -1,4 +1,4 @@
-// Stands in for the Java.Lang, Java.IO and Java.Util types of Mono.Android that the Android head uses.
+// Stands in for the Java.Lang, Java.IO, Java.Util and Java.Net types of Mono.Android that the Android head uses.
 using System;
 
 namespace Java.Lang
