@@ -93,6 +93,16 @@ namespace LocoOperator.Tests
             return devices;
         }
 
+        /// <summary>Stores HomeNet and these locos, starts the app and waits until LocoPicker1 lists them all.</summary>
+        public ControllerDevice[] StartWithLocos(params string[] names)
+        {
+            StoreOperatingNetwork();
+            var devices = StoreLocos(names);
+            Start();
+            WaitFor(() => Find<Xamarin.Forms.Picker>("LocoPicker1").Items.Count == names.Length + 1);
+            return devices;
+        }
+
         public void Dispose() => Controllers.Dispose();
 
         /// <summary>Stores the device's loco (channel 0) on HomeNet, as a scan would.</summary>

@@ -13,10 +13,7 @@ namespace LocoOperator.Tests
         // is renamed "Freight". The second member stays selected.
         private static ControllerDevice[] BuildFreight(AppHarness app)
         {
-            app.StoreOperatingNetwork();
-            var locos = app.StoreLocos("Loco1", "Loco2");
-            app.Start();
-            app.WaitFor(() => app.Find<Picker>("LocoPicker1").Items.Count == 3);
+            var locos = app.StartWithLocos("Loco1", "Loco2");
             app.Screen.Tap("Consists");
             app.Screen.Tap("NewConsist");
             app.Screen.Tap("AddLoco");

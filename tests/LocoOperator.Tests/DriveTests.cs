@@ -14,10 +14,7 @@ namespace LocoOperator.Tests
         // throttle 500 is demand 250 (LocoService's translation table).
         private static ControllerDevice[] PickLoco1(AppHarness app)
         {
-            app.StoreOperatingNetwork();
-            var locos = app.StoreLocos("Loco1", "Loco2");
-            app.Start();
-            app.WaitFor(() => app.Find<Picker>("LocoPicker1").Items.Count == 3);
+            var locos = app.StartWithLocos("Loco1", "Loco2");
             app.Screen.Pick("LocoPicker1", 1);
             return locos;
         }
