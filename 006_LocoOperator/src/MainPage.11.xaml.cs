@@ -579,12 +579,12 @@ namespace LocoOperator
                         var controllerNet = ldri.CommandParameter as CapabilityVM;
 
                         // The store is cleared first, and the list is then rebuilt from what the
-                        // repository still returns for the selected network.
+                        // repository still returns for the operating network.
                         this._repository.ClearLocoControllers();
                         this._capabilities = new CababilityListVM();
 
                         foreach (var ctrl in this._repository.GetLocoControllers(
-                            this._selectedNetwork.SSID).Select(lc => new OnlineCapabilityVM(lc))
+                            this._operatingNetwork.SSID).Select(lc => new OnlineCapabilityVM(lc))
                             .Where(c => c.MacAddress != controllerNet.MacAddress))
                         {
                             this._capabilities.Add(ctrl);

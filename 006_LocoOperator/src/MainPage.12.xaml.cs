@@ -275,7 +275,7 @@ namespace LocoOperator
 						_capabilities = new CababilityListVM();
 						// The removed controller's MAC address is also filtered out of the rebuilt
 						// list, so it is excluded even if the repository still returns it.
-						foreach (var cap in _repository.GetLocoControllers(_selectedNetwork.SSID)
+						foreach (var cap in _repository.GetLocoControllers(_operatingNetwork.SSID)
 							.Select(lc => new OnlineCapabilityVM(lc)).Where(c => c.MacAddress != controllerNetVM.MacAddress))
 						{
 							_capabilities.Add(cap);

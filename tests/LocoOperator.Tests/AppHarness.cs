@@ -34,9 +34,9 @@ namespace LocoOperator.Tests
 
         /// <summary>
         /// Stores HomeNet (this harness's subnet, range 2-6) as the home and operating network, as
-        /// the Install and Settings tabs would.
+        /// the Install and Settings tabs would; the Install wizard leaves SelectedNetwork "None".
         /// </summary>
-        public ControllerNetVM StoreOperatingNetwork(string ssid = "HomeNet")
+        public ControllerNetVM StoreOperatingNetwork(string ssid = "HomeNet", string selectedNetwork = null)
         {
             var network = new ControllerNetVM { DisplayName = ssid, SSID = ssid, NetType = NetworkType.InfrastructureAP, Subnet3 = 127, Subnet2 = 0, Subnet1 = Subnet, StartIP = 2, EndIP = 6, Password = "secret" };
             var repository = new Repository();
@@ -46,7 +46,7 @@ namespace LocoOperator.Tests
                 new SettingVM { DisplayName = "Tap Amount", Value = "10" },
                 new SettingVM { DisplayName = "LocoTimeout", Value = "3000" },
                 new SettingVM { DisplayName = "LengthUnits", Value = "0" },
-                new SettingVM { DisplayName = "SelectedNetwork", Value = ssid },
+                new SettingVM { DisplayName = "SelectedNetwork", Value = selectedNetwork ?? ssid },
                 new SettingVM { DisplayName = "HomeNetwork", Value = ssid },
                 new SettingVM { DisplayName = "OperatingNetwork", Value = ssid },
             });

@@ -18,10 +18,10 @@ namespace LocoOperator.Tests
         /// and a light (channel 2) at .4 and a sound controller at .5, all installed on HomeNet; the
         /// app started on the Locos tab.
         /// </summary>
-        internal static AppHarness StartWithControllers()
+        internal static AppHarness StartWithControllers(string selectedNetwork = null)
         {
             var app = new AppHarness();
-            app.StoreOperatingNetwork();
+            app.StoreOperatingNetwork(selectedNetwork: selectedNetwork);
             app.Controllers.AddLoco(app.Address(2), "Loco1").APSSID = "HomeNet";
             app.Controllers.AddLoco(app.Address(3), "Loco2", "WDMI-24").APSSID = "HomeNet";
             app.Controllers.AddLayout(app.Address(4), "Yard", new DeviceCapability(10, 1, "Switch1"), new DeviceCapability(20, 2, "Light1")).APSSID = "HomeNet";
@@ -92,9 +92,9 @@ namespace LocoOperator.Tests
         }
 
         [Fact]
-        public void RemoveDeletesTheSelectedLocoAfterAsking()
+        public void RemoveDeletesTheSelectedLocoAfterAskingWhenSettingsEditNoNetwork()
         {
-            using (var app = StartWithControllers())
+            using (var app = StartWithControllers("None"))
             {
                 ScanAndDone(app);
                 app.Screen.Select("ControllersList", 1);
@@ -108,9 +108,9 @@ namespace LocoOperator.Tests
         }
 
         [Fact]
-        public void ClearLocosDeletesThemAllAfterAsking()
+        public void ClearLocosDeletesThemAllAfterAskingWhenSettingsEditNoNetwork()
         {
-            using (var app = StartWithControllers())
+            using (var app = StartWithControllers("None"))
             {
                 ScanAndDone(app);
                 app.Screen.Tap("ClearLocos");
