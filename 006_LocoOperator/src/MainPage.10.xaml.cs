@@ -76,8 +76,8 @@ namespace LocoOperator
 
             // Speed calibration only applies to non-DCC drivables. These values are written
             // straight into the calibration view model, not into the copy above, so they are kept
-            // even when another field fails and the error branch is taken. They are also not sent
-            // to the loco service here.
+            // even when another field fails and the error branch is taken. The second pass sends
+            // the whole calibration when any point was filled in.
             if (!_currentDrivable1.IsDCC)
             { 
                 if (SpeedCal0New.Text.Length > 0)
@@ -168,6 +168,9 @@ namespace LocoOperator
                     _locoService1.SetOtherCabAddr1(mgr.settings.cb1Addr);
                 if (CABAddr2New.Text.Length > 0)
                     _locoService1.SetOtherCabAddr2(mgr.settings.cb2Addr);
+                if (!_currentDrivable1.IsDCC && new[] { SpeedCal0New, SpeedCal1New, SpeedCal2New, SpeedCal3New, SpeedCal4New, SpeedCal5New, SpeedCal6New, SpeedCal7New,
+                    SpeedCal8New, SpeedCal9New, SpeedCal10New, SpeedCal11New, SpeedCal12New, SpeedCal13New, SpeedCal14New }.Any(entry => entry.Text.Length > 0))
+                    _locoService1.SetAllSpeedCalib(_speedCalibVM);
 
                 UpdateTuningView(true);
             }

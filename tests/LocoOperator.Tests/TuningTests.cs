@@ -124,16 +124,21 @@ namespace LocoOperator.Tests
                 app.Screen.Type("LowPropNew", "41");
                 app.Screen.Tap("TuningPage2Button");
                 app.Screen.Type("MomentumNew", "x");
+                app.Screen.Tap("TuningPage3Button");
+                app.Screen.Type("SpeedCal5New", "360");
                 app.Screen.Tap("ApplyAllButton");
                 Assert.Equal("There are errors!", app.Find<Label>("TuningError").Text);
                 app.Screen.Wait(1000);
                 Assert.Equal(0, SettingsPosts(device));
+                Assert.Equal(350, device.SpeedCalib[5]);
 
+                app.Screen.Tap("TuningPage2Button");
                 app.Screen.Type("MomentumNew", "31");
                 app.Screen.Tap("ApplyAllButton");
-                app.WaitFor(() => app.Find<Label>("Momentum").Text == "31");
+                app.WaitFor(() => app.Find<Label>("Momentum").Text == "31" && app.Find<Label>("SpeedCal5").Text == "360");
                 Assert.Equal(41, (int)device.Settings["loPropTerm"]);
                 Assert.Equal(20, (int)device.Settings["propTerm"]);
+                Assert.Equal((360, 420), (device.SpeedCalib[5], device.SpeedCalib[6]));
             }
         }
 
