@@ -409,7 +409,7 @@ namespace LocoOperator
             }
             else
             {
-                ConsistDetails.IsVisible = false;
+                ConsistDetails.IsVisible = ConsistLocoDetails.IsVisible = false;
 
                 ConsistName.Text = String.Empty;
                 ConsistLocos.ItemsSource = null;

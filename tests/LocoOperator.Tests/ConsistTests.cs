@@ -91,6 +91,25 @@ namespace LocoOperator.Tests
         }
 
         [Fact]
+        public void TheMemberPanelShowsOnlyForAMemberOfTheSelectedConsist()
+        {
+            using (var app = new AppHarness())
+            {
+                app.StartWithLocos("Loco1");
+                app.Screen.Tap("Consists");
+                Assert.False(app.IsVisible("ConsistLocoDetails"));
+                app.Screen.Tap("NewConsist");
+                app.Screen.Tap("AddLoco");
+                Assert.True(app.IsVisible("ConsistLocoDetails"));
+
+                app.Screen.Tap("DeleteConsist");
+                app.Screen.Answer(true);
+                app.WaitFor(() => app.IsVisible("ConsistNoneMessage"));
+                Assert.False(app.IsVisible("ConsistLocoDetails"));
+            }
+        }
+
+        [Fact]
         public void DrivingAConsistSendsEachMemberItsDemandWithItsDirectionAndRangeDelta()
         {
             using (var app = new AppHarness())
