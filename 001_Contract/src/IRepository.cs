@@ -57,6 +57,7 @@ namespace Contract
         void InsertNewLocoControllerNets(IEnumerable<ControllerNetVM> _controllerNets);
         CapabilityVM GetControllerById(int id);
         void UpdateDrivable(DrivableVM _currentDrivable1);
+        void UpdateDrivableSoundSchedule(DrivableVM drivable);
         /// <summary>
         /// Records the database version written by this install.
         /// </summary>

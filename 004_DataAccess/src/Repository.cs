@@ -190,6 +190,10 @@ namespace DataAccess
         {
             _repository.UpdateDrivable(_drivable);
         }
+        public void UpdateDrivableSoundSchedule(DrivableVM drivable)
+        {
+            _repository.UpdateDrivableSoundSchedule(drivable);
+        }
 
         /// <summary>
         /// Null is passed through unchanged, so callers must handle a missing stored version.

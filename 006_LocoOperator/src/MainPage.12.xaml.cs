@@ -166,6 +166,21 @@ namespace LocoOperator
 			}
 		}
 
+		private void OnLocoSoundPackChanged(object sender, EventArgs e)
+		{
+			var picker = sender as Picker;
+			var item = picker.SelectedItem;
+
+			// The None entry has no SbUuid, so choosing it stores null.
+			var newSelection = item as SoundScheduleM;
+			var selectedLocoController = ControllersList.SelectedItem as CapabilityVM;
+			if (selectedLocoController != null)
+			{
+				selectedLocoController.SoundScheduleUId = newSelection.SbUuid;
+				_repository.UpdateDrivableSoundSchedule(selectedLocoController);
+			}
+		}
+
 		private void PopulateLocoControllerDetails(CapabilityVM selectedLocoController)
 		{
 			if (selectedLocoController != null)
@@ -193,6 +208,12 @@ namespace LocoOperator
 				LocoSoundCapability.SelectedItem = _soundCapabilities?.FirstOrDefault(
 					sc => sc.CapabilityId == selectedLocoController.SoundCapabilityId)
 				?? _soundCapabilities?.FirstOrDefault();
+
+				// The listed locos don't carry their sound schedule, so the stored one is read.
+				// An unknown schedule selects None.
+				var soundScheduleUId = _repository.GetControllerById(selectedLocoController.DrivableId)?.SoundScheduleUId;
+				var soundSchedules = (IList<SoundScheduleM>)LocoSoundPack.ItemsSource;
+				LocoSoundPack.SelectedItem = soundSchedules.FirstOrDefault(ss => ss.SbUuid == soundScheduleUId) ?? soundSchedules.First();
 
 				if (isLC)
 				{

@@ -116,6 +116,8 @@ namespace LocoOperator
 
             ConfigureSingleDualModeDisplay();
             _localSoundService.LoadAllPacks();   //  Load local Sounds
+            // The Locos tab's pack picker lists None, then the loaded packs' schedules.
+            LocoSoundPack.ItemsSource = new[] { new SoundScheduleM { Name = Properties.Resources.MT_SELECT_NONE } }.Concat(_localSoundService.SoundSchedules).ToList();
             _configFileManager.LoadAllConfigs();   //  Load local config files used for std DCC function decoding.
             if (localIP != null)
             {

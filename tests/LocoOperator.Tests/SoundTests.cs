@@ -4,7 +4,6 @@ using System.Linq;
 using Common;
 using Controller;
 using DataAccess;
-using SQLite;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android.StandIn;
 using Xunit;
@@ -13,7 +12,7 @@ namespace LocoOperator.Tests
 {
     public class SoundTests
     {
-        // Loco1 at .2 with the test pack in Downloads and its schedule on the loco.
+        // Loco1 at .2 with the test pack in Downloads.
         private static ControllerDevice StoreLocoWithPack(AppHarness app)
         {
             ControllerDevice loco = app.Controllers.AddLoco(app.Address(2), "Loco1");
@@ -21,12 +20,14 @@ namespace LocoOperator.Tests
             app.StoreOperatingNetwork();
             app.StoreLoco(loco);
             SoundPack.Write(Path.Combine(Phone.Downloads, "steam.ssp"));
-            // Nothing in the app sets a loco's sound schedule, so it is stored in the loco's row.
-            using (var db = new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "LocoOperator.db")))
-            {
-                db.Execute("update DrivableVM set SoundScheduleUId = ?", SoundPack.ScheduleUId);
-            }
             return loco;
+        }
+
+        // On the Locos tab, gives Loco1 (selected first) the pack's schedule.
+        private static void ChoosePack(AppHarness app)
+        {
+            app.Screen.Tap("Locos");
+            app.Screen.Pick("LocoSoundPack", 1);
         }
 
         private static ControllerDevice AddSoundController(AppHarness app)
@@ -64,6 +65,7 @@ namespace LocoOperator.Tests
             {
                 StoreLocoWithPack(app);
                 app.Start();
+                ChoosePack(app);
                 PickLoco1(app);
 
                 app.Screen.Slide("Speed1", 600);
@@ -74,13 +76,21 @@ namespace LocoOperator.Tests
         }
 
         [Fact]
-        public void TheManualSoundButtonPlaysItsSound()
+        public void ThePackChosenForALocoIsKeptAfterARestartAndItsManualButtonPlaysItsSound()
         {
             using (var app = new AppHarness())
             using (var speaker = new Speaker())
             {
                 StoreLocoWithPack(app);
                 app.Start();
+                ChoosePack(app);
+
+                Host.Reset();
+                Host.Invoke(() => Forms.Init(global::Android.App.Application.Context, null));
+                app.Screen.Start();
+                app.Screen.Tap("Locos");
+                Assert.Equal(new[] { "None", "Steam schedule" }, app.Find<Picker>("LocoSoundPack").Items);
+                Assert.Equal(1, app.Find<Picker>("LocoSoundPack").SelectedIndex);
                 PickLoco1(app);
 
                 app.Screen.Tap("Bell");
@@ -96,6 +106,8 @@ namespace LocoOperator.Tests
                 StoreLocoWithPack(app);
                 ControllerDevice sound = AddSoundController(app);
                 app.Start();
+                // The pack chosen first stays through the scan and the sound controller's choice.
+                ChoosePack(app);
                 Scan(app);
                 app.Screen.Pick("LocoSoundCapability", 1);
                 PickLoco1(app);

@@ -1019,6 +1019,12 @@ namespace LocoOperator.Properties {
             }
         }
         
+        internal static string PT_LOCOS_SOUNDPACK_LABEL {
+            get {
+                return ResourceManager.GetString("PT_LOCOS_SOUNDPACK_LABEL", resourceCulture);
+            }
+        }
+        
         internal static string PT_LOCOS_SSID_LABEL {
             get {
                 return ResourceManager.GetString("PT_LOCOS_SSID_LABEL", resourceCulture);

@@ -105,6 +105,8 @@ namespace LocoOperator.Service
             }
         }
 
+        public IEnumerable<SoundScheduleM> SoundSchedules => PackManager.Packs.Values.SelectMany(sp => sp.SoundSchedules);
+
         public SoundScheduleM FindSoundSchedule(string soundScheduleUId)
         {
             return PackManager.Packs.SelectMany(sp => sp.Value.SoundSchedules).FirstOrDefault(ss => ss.SbUuid == soundScheduleUId);

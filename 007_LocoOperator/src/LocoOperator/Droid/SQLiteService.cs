@@ -264,6 +264,13 @@ namespace LocoOperator.Droid
                 connection.Execute("update DrivableVM set DisplayName = ?, Forward = ?, FLights = ?, RLights = ?, DrivingMode = ?, SoundCapabilityId = ?, DccConfigGuid = ? where DrivableId = ?", drivable.DisplayName, drivable.Forward, drivable.FLights, drivable.RLights, drivable.DrivingMode, drivable.SoundCapabilityId, drivable.DccConfigGuid, drivable.DrivableId);
             }
         }
+        public void UpdateDrivableSoundSchedule(DrivableVM drivable)
+        {
+            using (SQLiteConnection connection = GetConnection())
+            {
+                connection.Execute("update DrivableVM set SoundScheduleUId = ? where DrivableId = ?", drivable.SoundScheduleUId, drivable.DrivableId);
+            }
+        }
         public void DeleteLocoControllerById(int drivableId)
         {
             using (SQLiteConnection connection = GetConnection())
