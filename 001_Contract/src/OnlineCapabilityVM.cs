@@ -10,8 +10,8 @@ namespace Contract
         private DccConfigM _dccConfig;
 
         /// <summary>
-        /// Copies only the fields listed here. APNetType, DrivingMode, IsDCC, IsWifiDC, IsNCEBus,
-        /// IsNonDrivable and SoundScheduleUId keep their defaults. Availability starts as Unknown.
+        /// Copies only the fields listed here. APNetType, DrivingMode, IsDCC, IsWifiDC, IsNCEBus
+        /// and IsNonDrivable keep their defaults. Availability starts as Unknown.
         /// </summary>
         public OnlineCapabilityVM(CapabilityVM capabilityVM)
         {
@@ -30,6 +30,7 @@ namespace Contract
             APSSID = capabilityVM.APSSID;
             SoundCapabilityId = capabilityVM.SoundCapabilityId;
             DccConfigGuid = capabilityVM.DccConfigGuid;
+            SoundScheduleUId = capabilityVM.SoundScheduleUId;
             Availability = ControllerAvailability.Unknown;
         }
 

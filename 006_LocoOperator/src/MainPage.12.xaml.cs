@@ -209,11 +209,9 @@ namespace LocoOperator
 					sc => sc.CapabilityId == selectedLocoController.SoundCapabilityId)
 				?? _soundCapabilities?.FirstOrDefault();
 
-				// The listed locos don't carry their sound schedule, so the stored one is read.
-				// An unknown schedule selects None.
-				var soundScheduleUId = _repository.GetControllerById(selectedLocoController.DrivableId)?.SoundScheduleUId;
+				// An unknown sound schedule selects None.
 				var soundSchedules = (IList<SoundScheduleM>)LocoSoundPack.ItemsSource;
-				LocoSoundPack.SelectedItem = soundSchedules.FirstOrDefault(ss => ss.SbUuid == soundScheduleUId) ?? soundSchedules.First();
+				LocoSoundPack.SelectedItem = soundSchedules.FirstOrDefault(ss => ss.SbUuid == selectedLocoController.SoundScheduleUId) ?? soundSchedules.First();
 
 				if (isLC)
 				{

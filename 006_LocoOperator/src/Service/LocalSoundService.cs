@@ -109,7 +109,7 @@ namespace LocoOperator.Service
 
         public SoundScheduleM FindSoundSchedule(string soundScheduleUId)
         {
-            return PackManager.Packs.SelectMany(sp => sp.Value.SoundSchedules).FirstOrDefault(ss => ss.SbUuid == soundScheduleUId);
+            return SoundSchedules.FirstOrDefault(ss => ss.SbUuid == soundScheduleUId);
         }
 
         private SoundScheduleM GetActiveSoundSchedule(string soundScheduleUId)
