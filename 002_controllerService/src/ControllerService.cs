@@ -136,8 +136,9 @@ namespace controllerService
                         querEntity = _queue.Dequeue();
                         // Keyed by IP address, so the first task taken in a pass becomes the entry
                         // for its controller; Add throws if a key is left over from an earlier
-                        // pass, which is why the finally block clears this dictionary.
-                        _resultantTasks.Add(querEntity.IPAddress, querEntity);
+                        // pass, which is why the finally block clears this dictionary. A task with
+                        // no address at all is kept under the empty key.
+                        _resultantTasks.Add(querEntity.IPAddress ?? string.Empty, querEntity);
 
                         // Drains the run of queued tasks that share Action, Channel, Path and Name
                         // with the task just taken. For the same IP a later task replaces an
@@ -156,13 +157,13 @@ namespace controllerService
 
                             querEntity = _queue.Dequeue();
 
-                            if (_resultantTasks.ContainsKey(querEntity.IPAddress))
+                            if (_resultantTasks.ContainsKey(querEntity.IPAddress ?? string.Empty))
                             {
-                                _resultantTasks[querEntity.IPAddress] = querEntity;
+                                _resultantTasks[querEntity.IPAddress ?? string.Empty] = querEntity;
                             }
                             else
                             {
-                                _resultantTasks.Add(querEntity.IPAddress, querEntity);
+                                _resultantTasks.Add(querEntity.IPAddress ?? string.Empty, querEntity);
                             }
                         }
                     }
@@ -294,16 +295,17 @@ namespace controllerService
                         }
                     }
 
-                    // Only a next task for an IP just contacted is delayed; otherwise the loop
-                    // blocks until QueueTask signals. _wait is auto-reset, so a Set made while
-                    // this pass ran lets the next pass start at once.
-                    if (t != null && _resultantTasks.ContainsKey(t.IPAddress))
+                    // Only a next task for an IP just contacted is delayed; a next task for another
+                    // IP starts at once, and with nothing queued the loop blocks until QueueTask
+                    // signals. _wait is auto-reset, so a Set made while this pass ran lets the
+                    // next pass start at once.
+                    if (t != null && _resultantTasks.ContainsKey(t.IPAddress ?? string.Empty))
                     {
                         // Wait if next task uses the same IP address - give the controller time to process the
                         // packet
                         Task.Delay(300).Wait();
                     }
-                    else
+                    else if (t == null)
                     {
                         _wait.WaitOne();
                     }

@@ -77,5 +77,42 @@ namespace LocoOperator.Tests
             Assert.True(done.Wait(10000));
             Assert.Same(task, failed);
         }
+
+        [Fact]
+        public void TasksForOtherAddressesQueuedTogetherAreAllSent()
+        {
+            _host.AddLoco("127.0.0.2", "Loco1");
+            _host.AddLoco("127.0.0.3", "Loco2");
+            _host.Start();
+            var service = new ControllerService(null);
+            var done = new CountdownEvent(2);
+            ControllerService.CommTask Read(ControllerService.CommAction action, string address, string path) =>
+                new ControllerService.CommTask { Action = action, Path = path, IPAddress = address, CompleteDelegate = (data, ipAddress) => done.Signal() };
+
+            // Queued from a reply, while the worker is busy, so both are waiting when it looks again.
+            var first = Read(ControllerService.CommAction.GetTunings, "127.0.0.2", "/settings?channel=0");
+            first.CompleteDelegate = (data, ipAddress) =>
+            {
+                service.QueueTask(Read(ControllerService.CommAction.GetTunings, "127.0.0.3", "/settings?channel=0"));
+                service.QueueTask(Read(ControllerService.CommAction.GetSpeedCalib, "127.0.0.2", "/speedcal?channel=0"));
+            };
+            service.QueueTask(first);
+
+            Assert.True(done.Wait(10000));
+        }
+
+        [Fact]
+        public void ATaskWithNoAddressLeavesTheWorkerRunning()
+        {
+            _host.AddLoco("127.0.0.2", "Loco1");
+            _host.Start();
+            var service = new ControllerService(null);
+            var done = new ManualResetEventSlim();
+
+            service.QueueTask(new ControllerService.CommTask { Action = ControllerService.CommAction.PostData, Path = "/config?command=lococab", Data = new { data = new { channel = 0, forward = 1 } } });
+            service.QueueTask(new ControllerService.CommTask { Action = ControllerService.CommAction.GetTunings, Path = "/settings?channel=0", IPAddress = "127.0.0.2", CompleteDelegate = (data, ipAddress) => done.Set() });
+
+            Assert.True(done.Wait(10000));
+        }
     }
 }
