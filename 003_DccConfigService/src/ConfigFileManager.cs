@@ -51,7 +51,7 @@ namespace DccConfigService
                 using (Stream stream = assembly.GetManifestResourceStream(resourceName))
                 {
                     string sXml = new StreamReader(stream).ReadToEnd();
-                    MemoryStream memoryStream = new MemoryStream(Encoding.ASCII.GetBytes(sXml));
+                    MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(sXml));
                     XmlTextReader xmlTextReader = new XmlTextReader(memoryStream);
                     XmlSerializer ser = new XmlSerializer(typeof(DccConfigM));
                     DccConfigM dc = (DccConfigM)ser.Deserialize(xmlTextReader);
@@ -68,7 +68,7 @@ namespace DccConfigService
             {
                 // Reads through the field, which the FileService getter has just filled.
                 string sXml = _fileService.Read(fileName);
-                MemoryStream memoryStream = new MemoryStream(Encoding.ASCII.GetBytes(sXml));
+                MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(sXml));
                 XmlTextReader xmlTextReader = new XmlTextReader(memoryStream);
                 xmlTextReader.XmlResolver = null;
                 XmlSerializer ser = new XmlSerializer(typeof(DccConfigM));

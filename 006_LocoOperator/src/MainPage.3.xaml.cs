@@ -113,15 +113,15 @@ namespace LocoOperator
         {
             int rowIdx = 0;
             int colIdx = 0;
-            // The sound buttons added below get no grid row or column, so they stack at position
-            // 0,0 unless the DCC buttons are also placed.
+            // Each channel keeps its own sound button states and remote sound service.
+            var buttonsStates = currentDriveChan == 2 ? _specialButtonsStates2 : _specialButtonsStates;
+            var remoteSoundService = currentDriveChan == 2 ? _remoteSoundService2 : _remoteSoundService1;
             holder.Children.Clear();
             if (_currentDrivable.SoundScheduleUId != null)
             {
-                // _specialButtonsStates is shared by both channels. Configuring one channel's
-                // sound buttons discards the other's states, and Add throws on a duplicate Guid
-                // from the same schedule.
-                _specialButtonsStates.Clear();
+                // Configuring a channel's sound buttons discards that channel's earlier states,
+                // and Add throws on a duplicate Guid from the same schedule.
+                buttonsStates.Clear();
                 foreach (ManualScheduledSoundInitiator initiator in
                     _localSoundService.GetManualInitiators(_currentDrivable.SoundScheduleUId))
                 {
@@ -133,14 +133,22 @@ namespace LocoOperator
                         CommandParameter = initiator.RefVariableGuid0,
                         BindingContext = BindingContext
                     };
-                    button.Clicked += OnInitiator1ButtonClicked;
+                    button.Clicked += currentDriveChan == 2 ? (EventHandler)OnInitiator2ButtonClicked : OnInitiator1ButtonClicked;
                     button.SetBinding(Button.FontSizeProperty, new Binding { Path = "SmallFontSize" });
+                    // Sound buttons fill the rows first, as the DCC buttons below do.
+                    if (rowIdx >= holder.RowDefinitions.Count)
+                    {
+                        colIdx++;
+                        rowIdx = 0;
+                    }
+                    button.SetValue(Grid.RowProperty, rowIdx++);
+                    button.SetValue(Grid.ColumnProperty, colIdx);
 
                     holder.Children.Add(button);
-                    _specialButtonsStates.Add(initiator.RefVariableGuid0, new SpecialButtonState{ManualInitiator = initiator, State = false});
+                    buttonsStates.Add(initiator.RefVariableGuid0, new SpecialButtonState{ManualInitiator = initiator, State = false});
                     // Each initiator is reset to off remotely so that the remote side matches the
                     // State = false recorded above.
-                    _remoteSoundService1.ManualInitiate(initiator.RefVariableGuid0, false);
+                    remoteSoundService.ManualInitiate(initiator.RefVariableGuid0, false);
                 }
             }
 
@@ -472,6 +480,19 @@ namespace LocoOperator
             // The local schedule is notified after the remote one, using the channel 1 schedule
             // id.
             _localSoundService.ManualInitiate(_drivable1SoundScheduleId, state.ManualInitiator.InitiatorName);
+        }
+
+        // As OnInitiator1ButtonClicked, for the sound buttons of channel 2.
+        private void OnInitiator2ButtonClicked(object sender, EventArgs e)
+        {
+            var button = sender as Button;
+            SpecialButtonState state = _specialButtonsStates2[(Guid) button.CommandParameter];
+            bool instantPlay = state.ManualInitiator.PlayOnce || !state.State;
+
+            _remoteSoundService2.ManualInitiate((Guid) button.CommandParameter, instantPlay);
+            state.State = instantPlay;
+
+            _localSoundService.ManualInitiate(_drivable2SoundScheduleId, state.ManualInitiator.InitiatorName);
         }
     }
 }

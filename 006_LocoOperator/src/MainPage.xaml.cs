@@ -24,6 +24,7 @@ namespace LocoOperator
         private bool _moreLayoutCapabilities = true;
         private ControllerNetVM _noneOperatingNetwork = new ControllerNetVM { NetType = NetworkType.None, DisplayName = "None", Id = -1, SSID = "None", Subnet3 = 192, Subnet2 = 168, Subnet1 = 4, StartIP = 1, EndIP = 1 };
         private Dictionary<Guid, SpecialButtonState> _specialButtonsStates = new Dictionary<Guid, SpecialButtonState>();
+        private Dictionary<Guid, SpecialButtonState> _specialButtonsStates2 = new Dictionary<Guid, SpecialButtonState>();
         private Dictionary<Guid, SpecialButtonState> _soundButtonsStates = new Dictionary<Guid, SpecialButtonState>();
         private int _dccAddrs = 1;
         private int _dccAcAddrs = 1;

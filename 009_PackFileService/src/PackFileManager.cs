@@ -66,9 +66,7 @@ namespace PackFileService
             { 
                 var file = _fileService.Read(item);
 
-                // Text is re-encoded as ASCII before parsing, so characters outside ASCII become
-                // '?' in the parsed pack.
-                var reader = new XmlTextReader(new MemoryStream(Encoding.ASCII.GetBytes(file)));
+                var reader = new XmlTextReader(new MemoryStream(Encoding.UTF8.GetBytes(file)));
                 reader.XmlResolver = null;
                 // The extra types let the serializer read elements typed as the three initiator
                 // subclasses; without them such triggers fail to deserialize.

@@ -56,14 +56,14 @@ namespace LocoOperator.Tests
         {
             using (var app = new AppHarness())
             {
-                File.WriteAllText(Path.Combine(Phone.Downloads, "mine.dcg"), "<DccConfigM><DccConfigUuid>0123456789ABCDEF0123456789ABCDEF</DccConfigUuid><ProductName>Steam</ProductName><VendorName>Mine</VendorName>" +
+                File.WriteAllText(Path.Combine(Phone.Downloads, "mine.dcg"), "<DccConfigM><DccConfigUuid>0123456789ABCDEF0123456789ABCDEF</DccConfigUuid><ProductName>Steam</ProductName><VendorName>Müller</VendorName>" +
                     "<Functions><DccFunctionM><DisplayName>Whistle</DisplayName><DccFunction>2</DccFunction><IsSpecial>true</IsSpecial></DccFunctionM></Functions></DccConfigM>");
                 app.StoreOperatingNetwork();
                 app.StoreLoco(app.Controllers.AddLoco(app.Address(2), "Loco1", "WFD-1"));
                 app.Start();
                 app.Screen.Tap("Locos");
                 Picker maps = app.Find<Picker>("LocoDccConfig");
-                Assert.Equal(new[] { "None", "Standard-Sound Decoder", "Mine-Steam" }, maps.Items);
+                Assert.Equal(new[] { "None", "Standard-Sound Decoder", "Müller-Steam" }, maps.Items);
 
                 app.Screen.Pick("LocoDccConfig", 2);
                 app.Screen.Tap("Loco");

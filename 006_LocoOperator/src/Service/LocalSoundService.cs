@@ -190,7 +190,7 @@ namespace LocoOperator.Service
                         }
                         if (played) break;
                     }
-                    foreach (var scheduledSound in scheduledSounds.Where(ss => ss.Initiator is CyclicRangeScheduledSoundInitiator))
+                    foreach (var scheduledSound in scheduledSounds.Where(ss => !played && ss.Initiator is CyclicRangeScheduledSoundInitiator))
                     {
                         var cyclicInitiator = scheduledSound.Initiator as CyclicRangeScheduledSoundInitiator;
                         var reference = cyclicInitiator.ReferenceVariable;
