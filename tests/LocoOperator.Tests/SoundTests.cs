@@ -70,6 +70,9 @@ namespace LocoOperator.Tests
 
                 app.Screen.Slide("Speed1", 600);
                 app.WaitFor(() => speaker.Heard.Contains("play " + Downloaded("horn.wav")));
+                // The cyclic sound on the same channel gives way to the range sound playing.
+                app.Screen.Wait(2500);
+                Assert.DoesNotContain("chuff.wav", speaker.Heard);
                 app.Screen.Tap("StopBt1");
                 app.WaitFor(() => speaker.Heard.Contains("stop " + Downloaded("horn.wav")));
             }
@@ -89,12 +92,53 @@ namespace LocoOperator.Tests
                 Host.Invoke(() => Forms.Init(global::Android.App.Application.Context, null));
                 app.Screen.Start();
                 app.Screen.Tap("Locos");
-                Assert.Equal(new[] { "None", "Steam schedule" }, app.Find<Picker>("LocoSoundPack").Items);
+                Assert.Equal(new[] { "None", "Steam schedule", "Électrique" }, app.Find<Picker>("LocoSoundPack").Items);
                 Assert.Equal(1, app.Find<Picker>("LocoSoundPack").SelectedIndex);
                 PickLoco1(app);
 
                 app.Screen.Tap("Bell");
                 Assert.Contains("play " + Downloaded("bell.wav"), speaker.Heard);
+            }
+        }
+
+        [Fact]
+        public void InDualModeEachLocosManualButtonPlaysFromItsOwnSchedule()
+        {
+            using (var app = new AppHarness())
+            using (var speaker = new Speaker())
+            {
+                StoreLocoWithPack(app);
+                app.StoreLoco(app.Controllers.AddLoco(app.Address(3), "Loco2"));
+                app.Start();
+                ChoosePack(app);
+                app.Screen.Select("ControllersList", 1);
+                app.Screen.Pick("LocoSoundPack", 2);
+                PickLoco1(app);
+                app.Screen.Tap("SingleDualButton");
+                app.Screen.Pick("LocoPicker2", 1);
+
+                app.Screen.Tap("Horn");
+                Assert.Contains("play " + Downloaded("horn.wav"), speaker.Heard);
+                app.Screen.Tap("Bell");
+                Assert.Contains("play " + Downloaded("bell.wav"), speaker.Heard);
+            }
+        }
+
+        [Fact]
+        public void ADccLocosSoundButtonsTakeTheirOwnCellsBeforeItsFunctionButtons()
+        {
+            using (var app = new AppHarness())
+            {
+                app.StoreOperatingNetwork();
+                // The built-in DCC map has five function buttons.
+                app.StoreLoco(app.Controllers.AddLoco(app.Address(2), "Loco1", "WFD-1"), new Guid("119D801611F3447EB870FD235D134471"));
+                SoundPack.Write(Downloaded("steam.ssp"));
+                app.Start();
+                ChoosePack(app);
+                PickLoco1(app);
+
+                var cells = Host.Invoke(() => app.Find<Grid>("SpecialButtons1").Children.Select(b => (Grid.GetRow(b), Grid.GetColumn(b))).ToArray());
+                Assert.Equal(6, cells.Distinct().Count());
             }
         }
 
