@@ -256,10 +256,11 @@ namespace LocoOperator
             UpdateAvailableLocosDetails(selectConsist?.DrivableId);
             _unsavedData = false;
             // Adding locos and creating or deleting consists are only allowed while no drivable is
-            // in use. This runs after UpdateAvailableLocosDetails, so it overrides the AddLoco
-            // state set there, which can enable the button even when no loco is available.
+            // in use. This runs after UpdateAvailableLocosDetails, so AddLoco also keeps the state
+            // set there, which disables it when no loco is available.
             bool enabled = ((_currentDrivable1 == null) && (_currentDrivable2 == null));
-            AddLoco.IsEnabled = NewConsist.IsEnabled = DeleteConsist.IsEnabled = enabled;
+            NewConsist.IsEnabled = DeleteConsist.IsEnabled = enabled;
+            AddLoco.IsEnabled &= enabled;
         }
         public void OnConsistLocoCoupledButtonLongPressed(object sender, System.EventArgs e)
         {

@@ -262,7 +262,7 @@ namespace LocoOperator
 			for (var i = retryCount; i > 0 && !pingSuccessful; i--)
 			{
 				var pingComplete = false;
-				_locoService1.PingLocoController(_operatingNetwork, null, 0, capability =>
+				_locoService1.PingLocoController(_operatingNetwork, iPAddress, 0, capability =>
 				{
 					var availability = capability == null
 						? ControllerAvailability.Unavailable : ControllerAvailability.Available;
@@ -347,9 +347,9 @@ namespace LocoOperator
 							//for sofware controller ... pull the subnet index from the end of the SSID
 							//	e.g. wftrx_NetStatus_Controller_00
 							var parts = cn.Ssid.Split('_');
-							if (parts.Length == 5)
+							if (parts.Length == 4)
 							{
-								if (!Int32.TryParse(parts[4], out subnetIndex))
+								if (!Int32.TryParse(parts[3], out subnetIndex))
 									subnetIndex = 0;
 							}
 						}

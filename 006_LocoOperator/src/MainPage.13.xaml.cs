@@ -255,12 +255,12 @@ namespace LocoOperator
                             }
                             else if (cn.Ssid.StartsWith("wftrx"))
                             {
-                                // A "wftrx" SSID must split into exactly five '_' parts, and the
-                                // last part is the third octet. For example, "wftrx_a_b_c_7" gives
-                                // 192.168.7.1. Any other shape, or a last part that isn't a
-                                // number, leaves it at 0.
+                                // A "wftrx" SSID must split into exactly four '_' parts, and the
+                                // last part is the third octet. For example,
+                                // "wftrx_NetStatus_Controller_07" gives 192.168.7.1. Any other
+                                // shape, or a last part that isn't a number, leaves it at 0.
                                 var parts = cn.Ssid.Split('_');
-                                if (parts.Length == 5 && !Int32.TryParse(parts[4], out num))
+                                if (parts.Length == 4 && !Int32.TryParse(parts[3], out num))
                                 {
                                     num = 0;
                                 }
@@ -396,7 +396,7 @@ namespace LocoOperator
             InstallerP2NetworksList.ItemsSource = _networks.Where(nw => nw.NetType == NetworkType.InfrastructureAP).ToArray();
             // The preselection is matched by SSID against all networks. It enables Next only if
             // that network is a Home network.
-            InstallerP2NetworksList.SelectedItem = _networks.FirstOrDefault(nw => nw.SSID == _homeNetwork.SSID);
+            InstallerP2NetworksList.SelectedItem = _networks.FirstOrDefault(nw => nw.SSID == _homeNetwork?.SSID);
             var net = InstallerP2NetworksList.SelectedItem as ControllerNetVM;
             InstallP2NextButton.IsEnabled = net != null && net.NetType == NetworkType.InfrastructureAP;
             ShowProgressReport(false);

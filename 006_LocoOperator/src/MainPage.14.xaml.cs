@@ -291,8 +291,8 @@ namespace LocoOperator
                 LocoOperatingParameters1.ScaleSpeed = _heartbeat1VM.scaleSpeed;
                 LocoOperatingParameters1.Demand = _heartbeat1VM.demandSpeed;
                 // The first IP address of the current drivable is passed to the sound services;
-                // this throws if no drivable is selected while heartbeats arrive.
-                LocoOperatingParameters1.IpAddress = _currentDrivable1.IPAddresses.FirstOrDefault();
+                // a heartbeat arriving after the drivable was released passes none.
+                LocoOperatingParameters1.IpAddress = _currentDrivable1?.IPAddresses.FirstOrDefault();
                 _localSoundService.UpdateOperatingParameters(Loco1SoundChan, LocoOperatingParameters1);
                 _remoteSoundService1.UpdateOperatingParameters(LocoOperatingParameters1);
             }

@@ -390,9 +390,9 @@ namespace LocoOperator
 					{
 						// The mode offsets the key by 0, 10 or 20. In F10 mode key 3 sends
 						// function 13, and in F20 mode it sends function 23.
-						if (_dCCMode == DccMode.Normal) { _locoService1?.SendDccFunc(Fn, true, null); }
-						if (_dCCMode == DccMode.F10) { _locoService1?.SendDccFunc(Fn + 10, true, null); }
-						if (_dCCMode == DccMode.F20) { _locoService1?.SendDccFunc(Fn + 20, true, null); }
+						if (_dCCMode == DccMode.Normal) { _dccLocoService?.SendDccFunc(Fn, true, null); }
+						if (_dCCMode == DccMode.F10) { _dccLocoService?.SendDccFunc(Fn + 10, true, null); }
+						if (_dCCMode == DccMode.F20) { _dccLocoService?.SendDccFunc(Fn + 20, true, null); }
 					}
 					break;
 			}
@@ -418,7 +418,7 @@ namespace LocoOperator
 					{
 						// A release is sent only in Normal mode; in F10 and F20 modes only the
 						// press is sent.
-						if (_dCCMode == DccMode.Normal) { _locoService1?.SendDccFunc(Fn, false, null); }
+						if (_dCCMode == DccMode.Normal) { _dccLocoService?.SendDccFunc(Fn, false, null); }
 					}
 					// Colours are refreshed after any digit release, whatever the mode.
 					SetDCCColors();

@@ -273,7 +273,7 @@ namespace LocoOperator
         {
             // The mode only changes once the service reports success; the failure callback is
             // empty, so on failure the keypad stays in Normal.
-            _dccLocoService.EnterDirectProgrammingMode(() =>
+            _dccLocoService?.EnterDirectProgrammingMode(() =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {

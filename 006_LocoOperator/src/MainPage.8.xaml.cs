@@ -630,8 +630,9 @@ namespace LocoOperator
 
             bool error = false;
 
-            string stationSSID = SSIDNew.Text;
-            string stationPassword = PasswordNew.Text;
+            // A field never typed into reads as empty.
+            string stationSSID = SSIDNew.Text ?? string.Empty;
+            string stationPassword = PasswordNew.Text ?? string.Empty;
 
             // SSID must be no more than 32 chars...
             if (stationSSID.Length > 32)

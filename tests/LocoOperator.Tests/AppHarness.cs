@@ -36,9 +36,9 @@ namespace LocoOperator.Tests
         /// Stores HomeNet (this harness's subnet, range 2-6) as the home and operating network, as
         /// the Install and Settings tabs would; the Install wizard leaves SelectedNetwork "None".
         /// </summary>
-        public ControllerNetVM StoreOperatingNetwork(string ssid = "HomeNet", string selectedNetwork = null)
+        public ControllerNetVM StoreOperatingNetwork(string ssid = "HomeNet", string selectedNetwork = null, NetworkType netType = NetworkType.InfrastructureAP)
         {
-            var network = new ControllerNetVM { DisplayName = ssid, SSID = ssid, NetType = NetworkType.InfrastructureAP, Subnet3 = 127, Subnet2 = 0, Subnet1 = Subnet, StartIP = 2, EndIP = 6, Password = "secret" };
+            var network = new ControllerNetVM { DisplayName = ssid, SSID = ssid, NetType = netType, Subnet3 = 127, Subnet2 = 0, Subnet1 = Subnet, StartIP = 2, EndIP = 6, Password = "secret" };
             var repository = new Repository();
             repository.InsertNewLocoControllerNets(new[] { network });
             repository.UpdateSettings(new[]

@@ -40,6 +40,10 @@ namespace LocoOperator.Tests
                 Assert.Equal(new[] { "Loco1", "Loco2" }, Names(app, "ConsistLocos"));
                 Assert.Empty(Names(app, "LocosList"));
                 Assert.Equal("Freight", new Repository().GetConsists().Single().DisplayName);
+                // With no loco left to add, AddLoco stays off when the tab is shown again.
+                app.Screen.Tap("Loco");
+                app.Screen.Tap("Consists");
+                Assert.False(app.Find<VisualElement>("AddLoco").IsEnabled);
             }
         }
 

@@ -114,6 +114,34 @@ namespace LocoOperator.Tests
         }
 
         [Fact]
+        public void AnAccessoryAddressIsSentAsItsBoardAndPair()
+        {
+            using (var app = new AppHarness())
+            {
+                ControllerDevice device = app.StartWithLoco("WFD-1", StandardMap);
+                // Accessory 4 is the last pair of board 1.
+                Keys(app, "Dcc1", "DccSWButton", "DccAddrs", "Dcc4Button", "DccCVWButton");
+                app.WaitFor(() => device.LastDccValues == "81FE7F");
+            }
+        }
+
+        [Fact]
+        public void TheSecondLocosKeysSendItsFunctionsToIt()
+        {
+            using (var app = new AppHarness())
+            {
+                var locos = app.StartWithLocos("Loco1", "Loco2");
+                app.Screen.Pick("LocoPicker1", 1);
+                app.Screen.Tap("SingleDualButton");
+                app.Screen.Pick("LocoPicker2", 1);
+                Keys(app, "Dcc2", "Dcc1Button");
+
+                app.WaitFor(() => locos[1].DccValues.Contains("81"));
+                Assert.DoesNotContain("81", locos[0].DccValues);
+            }
+        }
+
+        [Fact]
         public void CvReadShowsTheValueTheLocoReturns()
         {
             using (var app = new AppHarness())

@@ -83,6 +83,20 @@ namespace LocoOperator.Tests
         }
 
         [Fact]
+        public void SettingUpAHomeNetworkWhenTheRadioSeesNoneOffersNothingToChoose()
+        {
+            using (var app = new AppHarness("ESP_01"))
+            {
+                app.Start();
+                app.Screen.Tap("InstallP1SetupHmNetButton");
+
+                Assert.True(app.IsVisible("InstallerP2"));
+                Assert.Empty(app.Find<ListView>("InstallerP2NetworksList").ItemsSource.Cast<object>());
+                Assert.False(app.Find<Button>("InstallP2NextButton").IsEnabled);
+            }
+        }
+
+        [Fact]
         public void SkippingTheHomeNetworkWithNoWifiLeadsToP5WithTheNoneNetworkStored()
         {
             using (var app = new AppHarness(""))

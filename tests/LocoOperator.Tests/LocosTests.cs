@@ -123,6 +123,22 @@ namespace LocoOperator.Tests
         }
 
         [Fact]
+        public void AScanOfControllerNetworksEndsWhenOneCannotBeJoined()
+        {
+            using (var app = new AppHarness("HomeNet=secret,ESP_01=secret"))
+            {
+                // The scan joins each controller's own network without a password.
+                app.StoreOperatingNetwork("ESP_01", netType: NetworkType.ControllerAP);
+                app.Start();
+                app.Screen.Tap("Locos");
+                app.Screen.Tap("LocoScan");
+                app.Answer(true);
+
+                app.WaitFor(() => app.IsVisible("ScanContinue"), 30000);
+            }
+        }
+
+        [Fact]
         public void RefreshShowsALocoThatDoesNotAnswerItsPingAsUnavailable()
         {
             using (var app = StartWithControllers())

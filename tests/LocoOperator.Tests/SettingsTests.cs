@@ -34,16 +34,18 @@ namespace LocoOperator.Tests
         [Fact]
         public void NetScanStoresTheNetworksTheRadioSeesWithTheirTypes()
         {
-            using (var app = new AppHarness("HomeNet=secret,ESP_01"))
+            using (var app = new AppHarness("HomeNet=secret,ESP_01,wftrx_NetStatus_Controller_05"))
             {
                 var repository = StartOnSettings(app, "HomeNet");
                 app.Screen.Tap("SettingsPage2Button");
                 app.Screen.Tap("NetScan");
                 app.Answer(true);
 
-                app.WaitFor(() => app.Find<Picker>("NetworkPicker").Items.SequenceEqual(new[] { "None", "HomeNet", "ESP_01" }));
+                app.WaitFor(() => app.Find<Picker>("NetworkPicker").Items.SequenceEqual(new[] { "None", "HomeNet", "ESP_01", "wftrx_NetStatus_Controller_05" }));
                 var esp = repository.GetLocoControllerNets().Single(n => n.SSID == "ESP_01");
                 Assert.Equal((NetworkType.ControllerAP, 4, 1, 1), (esp.NetType, esp.Subnet1, esp.StartIP, esp.EndIP));
+                // A software controller's SSID ends in its subnet.
+                Assert.Equal(5, repository.GetLocoControllerNets().Single(n => n.SSID.StartsWith("wftrx")).Subnet1);
                 Assert.Equal(NetworkType.InfrastructureAP, repository.GetLocoControllerNets().Single(n => n.SSID == "HomeNet").NetType);
             }
         }

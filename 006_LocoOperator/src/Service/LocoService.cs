@@ -761,7 +761,7 @@ namespace LocoOperator.Service
                 List<OnlineLayoutCapabilityVM> layoutControllers =
                     layoutList.Select(c => new OnlineLayoutCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Available }).ToList();
                 List<OnlineSoundCapabilityVM> soundControllers = soundList.Select(c => new OnlineSoundCapabilityVM(c) { Availability = Contract.Enums.ControllerAvailability.Available }).ToList();
-                findLocoControllersProgress(1, $"Scan complete. {locoControllers.Count()} Locomotives Found");
+                findLocoControllersProgress?.Invoke(1, $"Scan complete. {locoControllers.Count()} Locomotives Found");
 
                 findControllersComplete(locoControllers, layoutControllers, soundControllers);
             }, (progress, message) =>
@@ -852,10 +852,9 @@ namespace LocoOperator.Service
         }
 
         /// <summary>
-        /// If the connect call itself returns false, neither success nor fail is called; the
-        /// returned task just completes. Otherwise the method polls up to 11 times. It waits 1
-        /// second while the SSID or address is not yet ready, and 2 seconds after each capability
-        /// request.
+        /// If the connect call itself returns false, fail is called at once. Otherwise the method
+        /// polls up to 11 times. It waits 1 second while the SSID or address is not yet ready, and
+        /// 2 seconds after each capability request.
         /// </summary>
         public Task ConnectAndCheck(
             string ssid, Action<CapabilityVM> success, Action fail, Action<string> progress, string password = null)
@@ -902,6 +901,10 @@ namespace LocoOperator.Service
                         progress?.Invoke($"Failed to obtain controller details from {ssid}");
                         fail?.Invoke();
                     }
+                }
+                else
+                {
+                    fail?.Invoke();
                 }
             });
         }
@@ -1982,11 +1985,11 @@ namespace LocoOperator.Service
         {
             if (_drivable is CapabilityVM)
             {
-                byte cmd1 = (byte)(0b10000000 | (((dccAcAddrs / 4) + 1) & 0b111111));
+                byte cmd1 = (byte)(0b10000000 | ((((dccAcAddrs - 1) / 4) + 1) & 0b111111));
                 // The board number's bits above six are inverted into bits 4–6. The pair within
                 // the board goes in bits 1–2, bit 3 is the activate bit, and bit 0 is the switch
                 // position.
-                byte cmd2 = (byte)(0b10000000 | ((((((dccAcAddrs / 4) + 1) >> 6) & 0b111) ^ 0b111) << 4) & 0b1110000 | 0b1000 | (((dccAcAddrs - 1) % 4) << 1) & 0b110 | (swVal & 0b1));
+                byte cmd2 = (byte)(0b10000000 | (((((((dccAcAddrs - 1) / 4) + 1) >> 6) & 0b111) ^ 0b111) << 4) & 0b1110000 | 0b1000 | (((dccAcAddrs - 1) % 4) << 1) & 0b110 | (swVal & 0b1));
                 byte cmd3 = (byte)(cmd1 ^ cmd2);
                 string values = $"{cmd1:X2}{cmd2:X2}{cmd3:X2}";
 
