@@ -80,9 +80,7 @@ namespace DataAccess
                 var locos = _repository.GetConsistMembersByConsistId(consist.DrivableId);
                 foreach (ConsistMemberLocoVM loco in locos)
                 {
-                    // Only the drive fields listed here are copied; Range1DeltaSpeed,
-                    // Range5DeltaSpeed and Channel are left at their defaults on consists read
-                    // through GetConsists, unlike GetConsistById.
+                    // The same drive fields as GetConsistById copies.
                     consist.Locos.Add(new ConsistMemberLocoVM
                     {
                         DrivableId = loco.DrivableId,
@@ -91,10 +89,13 @@ namespace DataAccess
                         MacAddress = loco.MacAddress,
                         Coupled = loco.Coupled,
                         SequenceNumber = loco.SequenceNumber,
+                        Range1DeltaSpeed = loco.Range1DeltaSpeed,
                         Range2DeltaSpeed = loco.Range2DeltaSpeed,
                         Range3DeltaSpeed = loco.Range3DeltaSpeed,
                         Range4DeltaSpeed = loco.Range4DeltaSpeed,
-                        Forward = loco.Forward
+                        Range5DeltaSpeed = loco.Range5DeltaSpeed,
+                        Forward = loco.Forward,
+                        Channel = loco.Channel
                     });
                 }
             }

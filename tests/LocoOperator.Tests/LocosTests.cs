@@ -112,6 +112,10 @@ namespace LocoOperator.Tests
         {
             using (var app = StartWithControllers("None"))
             {
+                // A consist made before any loco was stored.
+                app.Screen.Tap("Consists");
+                app.Screen.Tap("NewConsist");
+                app.Screen.Tap("Locos");
                 ScanAndDone(app);
                 app.Screen.Tap("ClearLocos");
                 app.Answer(true);
@@ -119,6 +123,9 @@ namespace LocoOperator.Tests
                 app.WaitFor(() => app.IsVisible("ControllerNoneMessage"));
                 Assert.Empty(Listed(app));
                 Assert.Empty(new Repository().GetLocoControllers("HomeNet"));
+                // Scanned again, no loco takes the place of the cleared consist.
+                ScanAndDone(app);
+                Assert.Empty(new Repository().GetConsists());
             }
         }
 

@@ -287,8 +287,10 @@ namespace LocoOperator.Droid
         {
             using (SQLiteConnection connection = GetConnection())
             {
-                // We must remove lingering consist members...
+                // We must remove lingering consist members, and the consists, whose DrivableVM
+                // rows go too...
                 connection.Execute("Delete from ConsistMemberVM");
+                connection.Execute("Delete from ConsistVM");
                 connection.Execute("Delete from " + nameof(CapabilityVM));
                 connection.Execute("Delete from DrivableVM");
             }
@@ -562,7 +564,7 @@ namespace LocoOperator.Droid
                 {
                     var localController = connection.Query<LayoutControllerM>("select ct.* from LayoutControllerM ct where ct.MacAddress = ? and ct.APSSID = ?",
                         controllerToUpdate.MacAddress, controllerToUpdate.APSSID).FirstOrDefault();
-                    if (controllerToUpdate != null)
+                    if (localController != null)
                     {
                         connection.Execute(
                             "update LayoutControllerM set DisplayName = ?, Product = ?, IPAddress = ?, SSid = ?, APSSID = ? where ControllerId = ?",
@@ -664,7 +666,7 @@ namespace LocoOperator.Droid
                 {
                     var localController = connection.Query<LayoutControllerM>("select ct.* from SoundControllerM ct where ct.MacAddress = ? and ct.APSSID = ?",
                         controllerToUpdate.MacAddress, controllerToUpdate.APSSID).FirstOrDefault();
-                    if (controllerToUpdate != null)
+                    if (localController != null)
                     {
                         connection.Execute(
                             "update SoundControllerM set DisplayName = ?, Product = ?, IPAddress = ?, SSid = ?, APSSID = ? where ControllerId = ?",

@@ -260,7 +260,7 @@ namespace Install.Droid.DependencyService
 
         /// <summary>
         /// Blocks up to two seconds for scan results, then calls complete with whatever results the
-        /// manager holds, which may be from an older scan; prefix is not used.
+        /// manager holds, which may be from an older scan if none came in time; prefix is not used.
         /// </summary>
         public void GetNetworkSSIDs(Action<IEnumerable<NetworkInfo>> complete, string prefix = null)
         {
@@ -274,6 +274,7 @@ namespace Install.Droid.DependencyService
             global::Android.App.Application.Context.RegisterReceiver(wifiReceiver, new IntentFilter(global::Android.Net.Wifi.WifiManager.ScanResultsAvailableAction), null, handler);
 
             // initiate scan
+            handle.Reset();
             wifiManager.StartScan();
 
             // wait for receiver
