@@ -89,9 +89,9 @@ namespace LocoOperator.Droid.Controls
 
             int bWidth;
             int bHeight;
-            // Fits along the axis where the bitmap overflows most, keeping aspect ratio. Example:
-            // bitmap 200x100 in a 100x100 area gives deltas 0 and 100, so width 100 and height 50.
-            if (HeightDelta >= WidthDelta)
+            // Fits the full height when the width it gives fits too, else the full width, keeping
+            // aspect ratio. Example: bitmap 200x100 in a 100x100 area gives width 100 and height 50.
+            if ((long)cHeight * bitmap.Width <= (long)cWidth * bitmap.Height)
             {
                 bHeight = cHeight;
                 bWidth = bHeight * bitmap.Width / bitmap.Height;
@@ -129,7 +129,7 @@ namespace LocoOperator.Droid.Controls
             if (Enabled)
             {
                 // Raised only when enabled.
-                this.Tapped(this, new ImageControlEventArgs(this));
+                this.Tapped?.Invoke(this, new ImageControlEventArgs(this));
             }
             return true;
         }
@@ -137,7 +137,7 @@ namespace LocoOperator.Droid.Controls
         public virtual void OnLongPress(MotionEvent e)
         {
             // Fires whether or not the view is enabled.
-            this.LongPress(this, new ImageControlEventArgs(this));
+            this.LongPress?.Invoke(this, new ImageControlEventArgs(this));
         }
     }
 }

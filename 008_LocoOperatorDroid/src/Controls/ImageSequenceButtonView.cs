@@ -18,8 +18,8 @@ namespace LocoOperator.Droid.Controls
         private Context mContext = null;
         private String _imageFile;
         /// <summary>
-        /// These margins shadow the base ones, stay zero and are what Draw here uses; the
-        /// renderer's margins go to the base properties.
+        /// These margins shadow the base ones and stay zero; Draw here uses the base properties,
+        /// which the renderer sets.
         /// </summary>
         private int _marginLeft = 0;
         private int _marginTop = 0;
@@ -74,15 +74,16 @@ namespace LocoOperator.Droid.Controls
             var resId = (int)typeof(Resource.Drawable).GetField(ImageResourceName).GetValue(null);
             var bitmap = BitmapFactory.DecodeResource(Context.Resources, resId);
 
-            int cHeight = canvas.Height - _marginTop - _marginBottom;
-            int cWidth = canvas.Width - _marginLeft - _marginRight;
+            int cHeight = canvas.Height - TopMargin - BottomMargin;
+            int cWidth = canvas.Width - LeftMargin - RightMargin;
 
             int HeightDelta = bitmap.Height - cHeight;
             int WidthDelta = bitmap.Width - cWidth;
 
             int bWidth;
             int bHeight;
-            if (HeightDelta >= WidthDelta)
+            // The same fit as ImageControlView.Draw.
+            if ((long)cHeight * bitmap.Width <= (long)cWidth * bitmap.Height)
             {
                 bHeight = cHeight;
                 bWidth = bHeight * bitmap.Width / bitmap.Height;
@@ -93,8 +94,8 @@ namespace LocoOperator.Droid.Controls
                 bHeight = bWidth * bitmap.Height / bitmap.Width;
             }
 
-            int cX = _marginLeft + cWidth / 2;
-            int cY = _marginTop + cHeight / 2;
+            int cX = LeftMargin + cWidth / 2;
+            int cY = TopMargin + cHeight / 2;
 
             int l = cX - bWidth / 2;
             int t = cY - bHeight / 2;

@@ -41,9 +41,11 @@ namespace LocoOperator.Droid.Renderers
                     control.BottomMargin = (int)lever.Margin.Bottom;
                     control.Enabled = lever.IsEnabled;
                     // ImageStates is set after SetNativeControl; the view reads ImageStates at
-                    // draw time, so it must be set before the first draw.
+                    // draw time, so it must be set before the first draw. The view then starts at
+                    // the element's state.
                     SetNativeControl(control);
                     control.ImageStates = e.NewElement.ImageStates;
+                    control.StateId = e.NewElement.StateId;
                 }
             }
         }

@@ -48,6 +48,9 @@ namespace LocoOperator.Droid.Service
         private AutoResetEvent handle;
         private Handler handler;
 
+        // maximum time to wait in milliseconds for a broadcast
+        private const int WAIT_MS = 2000;
+
         public WiFiServiceImplementation()
         {
             // Receivers are registered with this handler, so broadcasts arrive on this thread
@@ -76,7 +79,8 @@ namespace LocoOperator.Droid.Service
             // entry both use the quoted form, e.g. MyNet becomes "MyNet".
             var ssid = string.Format("\"{0}\"", sSID);
             string preSharedKey = null;
-            WifiConfiguration wifiConfig = wifiManager.ConfiguredNetworks.FirstOrDefault(n => n.Ssid == ssid);
+            // With Wi-Fi disabled there is no list of configured networks.
+            WifiConfiguration wifiConfig = wifiManager.ConfiguredNetworks?.FirstOrDefault(n => n.Ssid == ssid);
             int networkId;
 
             if (wifiConfig != null)
@@ -133,21 +137,20 @@ namespace LocoOperator.Droid.Service
             Application.Context.RegisterReceiver(receiver, filter, null, handler);
 
             // Each Reset, action, WaitOne pair blocks the caller until some broadcast arrives
-            // after the action; there is no timeout, so a step that raises no broadcast waits
-            // forever.
+            // after the action, or for WAIT_MS when a step raises none.
             handle.Reset();
             wifiManager.Disconnect();
-            handle.WaitOne();
+            handle.WaitOne(WAIT_MS);
 
             handle.Reset();
             // The return value is what EnableNetwork reports, not whether the connection actually
             // completed.
             returnValue = wifiManager.EnableNetwork(networkId, true);
-            handle.WaitOne();
+            handle.WaitOne(WAIT_MS);
 
             handle.Reset();
             wifiManager.CreateWifiLock(WifiMode.Full, "myLockId");
-            handle.WaitOne();
+            handle.WaitOne(WAIT_MS);
 
             Application.Context.UnregisterReceiver(receiver);
 
@@ -189,10 +192,11 @@ namespace LocoOperator.Droid.Service
             wifiReceiver.WifiBroadcast += WifiReceiver_WifiBroadcast;
 
             // Blocks until a scan result broadcast (or any other broadcast signalling the shared
-            // handle) arrives, with no timeout.
+            // handle) arrives after the scan starts, or for WAIT_MS.
             Application.Context.RegisterReceiver(wifiReceiver, new IntentFilter("android.net.wifi.SCAN_RESULTS"), null, handler);
+            handle.Reset();
             wifiManager.StartScan();
-            handle.WaitOne();
+            handle.WaitOne(WAIT_MS);
 
             Application.Context.UnregisterReceiver(wifiReceiver);
 
@@ -202,7 +206,8 @@ namespace LocoOperator.Droid.Service
 
         void WifiReceiver_WifiBroadcast(Context context, Intent intent)
         {
-            handle.Set();
+            // A broadcast delivered while the constructor is still registering finds no handle yet.
+            handle?.Set();
         }
 
     }
