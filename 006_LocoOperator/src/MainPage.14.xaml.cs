@@ -373,9 +373,9 @@ namespace LocoOperator
             }
 
             // Power is scaled against the highest power seen so far onto the speedometer range,
-            // e.g. power 40 with _maxKAV 80 shows half of SpeedometerMaxMph. When _maxKAV is zero,
-            // the division yields NaN or infinity.
-            KV.Text = String.Format("{0,3:F0}", (((double)_heartbeat1VM.power / (double)_maxKAV) * SpeedometerMaxMph));
+            // e.g. power 40 with _maxKAV 80 shows half of SpeedometerMaxMph. While _maxKAV is
+            // still zero, 0 is shown.
+            KV.Text = String.Format("{0,3:F0}", _maxKAV == 0 ? 0 : (((double)_heartbeat1VM.power / (double)_maxKAV) * SpeedometerMaxMph));
 
             CLE.Text = _heartbeat1VM.cLim.ToString();
 
@@ -486,15 +486,13 @@ namespace LocoOperator
                 displayVal = _heartbeat2VM.scaleSpeed;
             }
 
-            // Unlike loco 1, this gauge uses the heartbeat's scale speed, not the consist average
-            // computed above.
             if (_lengthUnitsSetting == SpeedUnit.KPH)
             {
-                    Speedometer2.Value = MilesToKilometers * _heartbeat2VM.scaleSpeed;
+                    Speedometer2.Value = MilesToKilometers * displayVal;
             }
             else
             {
-                Speedometer2.Value = _heartbeat2VM.scaleSpeed;
+                Speedometer2.Value = displayVal;
             }
 
             if (_currentDrivable2 != null)

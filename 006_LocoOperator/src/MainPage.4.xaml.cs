@@ -763,7 +763,7 @@ namespace LocoOperator
                 CapabilitiesGrid.SetValue(Grid.RowSpanProperty, _moreLayoutCapabilities ? 5 : 2);
 
                 // Capabilities are loaded once, off the UI thread. The heartbeat starts only after
-                // loading finishes.
+                // loading finishes, if the view is still shown.
                 if (_layoutCapabilities == null)
                 {
                     CapabilitiesView.IsVisible = false;
@@ -772,7 +772,8 @@ namespace LocoOperator
                     Task.Run(() =>
                         {
                             LoadLayoutCapabilities();
-                            _layoutService.StartHeartbeat();
+                            if (_layoutVisible)
+                                _layoutService.StartHeartbeat();
                         });
                 }
                 else 

@@ -796,6 +796,7 @@ namespace LocoOperator
                     SpeedCal10New.BackgroundColor = SpeedCal11New.BackgroundColor =
                     SpeedCal12New.BackgroundColor = SpeedCal13New.BackgroundColor =
                     SpeedCal14New.BackgroundColor = ScaleNew.BackgroundColor =
+                    SSIDNew.BackgroundColor = ScanAddressFirstNew.BackgroundColor = ScanAddressLastNew.BackgroundColor =
                     Color.White;
         }
 

@@ -102,8 +102,10 @@ namespace LocoOperator.Service
         private void HeartbeatUpdate()
         {
             // Cancellation is only checked here. After StopHeartbeat, the pass already in its
-            // delay still finishes and may queue one more round.
-            while (!_hearbeatCancellationToken.Token.IsCancellationRequested)
+            // delay still finishes and may queue one more round. The loop keeps the token it
+            // started with, so a later start does not revive it.
+            CancellationToken token = _hearbeatCancellationToken.Token;
+            while (!token.IsCancellationRequested)
             {
                 Task.Delay(1000).Wait();
                 if (_heartbeatInhibit == 0)

@@ -1045,7 +1045,9 @@ namespace LocoOperator.Service
         /// </summary>
         private void HeartbeatUpdate()
         {
-            while (!_hearbeatCancellationToken.Token.IsCancellationRequested)
+            // The loop keeps the token it started with, so a later start does not revive it.
+            CancellationToken token = _hearbeatCancellationToken.Token;
+            while (!token.IsCancellationRequested)
             {
                 Task.Delay(1000).Wait();
                 FilterDemand();
@@ -2163,10 +2165,9 @@ namespace LocoOperator.Service
                     }
                 };
 
-                PostDataToPath(0, "svmMsg", data, "/config?command=lococab");
-                // The flag is cleared after the post is queued, so an acknowledge that arrives in
-                // between is lost.
+                // The flag is cleared before the post is queued, so a quick acknowledge is kept.
                 serviceModeResponse = false;
+                PostDataToPath(0, "svmMsg", data, "/config?command=lococab");
                 for (int i = 0; i < 5; i++)
                 {
                     Thread.Sleep(1000);
