@@ -84,9 +84,6 @@ namespace LocoOperator.Droid.Controls
             int cHeight = canvas.Height - TopMargin - BottomMargin;
             int cWidth = canvas.Width - LeftMargin - RightMargin;
 
-            int HeightDelta = bitmap.Height - cHeight;
-            int WidthDelta = bitmap.Width - cWidth;
-
             int bWidth;
             int bHeight;
             // Fits the full height when the width it gives fits too, else the full width, keeping

@@ -17,14 +17,6 @@ namespace LocoOperator.Droid.Controls
     {
         private Context mContext = null;
         private String _imageFile;
-        /// <summary>
-        /// These margins shadow the base ones and stay zero; Draw here uses the base properties,
-        /// which the renderer sets.
-        /// </summary>
-        private int _marginLeft = 0;
-        private int _marginTop = 0;
-        private int _marginRight = 0;
-        private int _marginBottom = 0;
         private IList<ImageState> _imageStates = null;
         private int _stateId = 0;
 
@@ -66,45 +58,6 @@ namespace LocoOperator.Droid.Controls
         {
             mContext = ctx;
 
-        }
-
-        public override void Draw(Canvas canvas)
-        {
-            var paint = new Paint();
-            var resId = (int)typeof(Resource.Drawable).GetField(ImageResourceName).GetValue(null);
-            var bitmap = BitmapFactory.DecodeResource(Context.Resources, resId);
-
-            int cHeight = canvas.Height - TopMargin - BottomMargin;
-            int cWidth = canvas.Width - LeftMargin - RightMargin;
-
-            int HeightDelta = bitmap.Height - cHeight;
-            int WidthDelta = bitmap.Width - cWidth;
-
-            int bWidth;
-            int bHeight;
-            // The same fit as ImageControlView.Draw.
-            if ((long)cHeight * bitmap.Width <= (long)cWidth * bitmap.Height)
-            {
-                bHeight = cHeight;
-                bWidth = bHeight * bitmap.Width / bitmap.Height;
-            }
-            else
-            {
-                bWidth = cWidth;
-                bHeight = bWidth * bitmap.Height / bitmap.Width;
-            }
-
-            int cX = LeftMargin + cWidth / 2;
-            int cY = TopMargin + cHeight / 2;
-
-            int l = cX - bWidth / 2;
-            int t = cY - bHeight / 2;
-            int r = cX + bWidth / 2;
-            int b = cY + bHeight / 2;
-
-            canvas.DrawBitmap(bitmap, 
-                new Rect(0, 0, bitmap.Width, bitmap.Height), 
-                new Rect(l, t, r, b ), paint);
         }
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
