@@ -36,7 +36,7 @@ namespace LocoOperator.Tests
         /// Stores HomeNet (this harness's subnet, range 2-6) as the home and operating network, as
         /// the Install and Settings tabs would; the Install wizard leaves SelectedNetwork "None".
         /// </summary>
-        public ControllerNetVM StoreOperatingNetwork(string ssid = "HomeNet", string selectedNetwork = null, NetworkType netType = NetworkType.InfrastructureAP)
+        public ControllerNetVM StoreOperatingNetwork(string ssid = "HomeNet", string selectedNetwork = null, NetworkType netType = NetworkType.InfrastructureAP, string homeNetwork = null)
         {
             var network = new ControllerNetVM { DisplayName = ssid, SSID = ssid, NetType = netType, Subnet3 = 127, Subnet2 = 0, Subnet1 = Subnet, StartIP = 2, EndIP = 6, Password = "secret" };
             var repository = new Repository();
@@ -47,7 +47,7 @@ namespace LocoOperator.Tests
                 new SettingVM { DisplayName = "LocoTimeout", Value = "3000" },
                 new SettingVM { DisplayName = "LengthUnits", Value = "0" },
                 new SettingVM { DisplayName = "SelectedNetwork", Value = selectedNetwork ?? ssid },
-                new SettingVM { DisplayName = "HomeNetwork", Value = ssid },
+                new SettingVM { DisplayName = "HomeNetwork", Value = homeNetwork ?? ssid },
                 new SettingVM { DisplayName = "OperatingNetwork", Value = ssid },
             });
             return repository.GetLocoControllerNets().Single(n => n.SSID == ssid);
@@ -105,10 +105,10 @@ namespace LocoOperator.Tests
 
         public void Dispose() => Controllers.Dispose();
 
-        /// <summary>Stores the device's loco (channel 0) on HomeNet, as a scan would.</summary>
-        public void StoreLoco(ControllerDevice device, Guid dccConfig = default)
+        /// <summary>Stores the device's loco (channel 0) on HomeNet, or that network, as a scan would.</summary>
+        public void StoreLoco(ControllerDevice device, Guid dccConfig = default, string apssid = "HomeNet")
         {
-            new Repository().UpdateLocoControllers(new[] { new CapabilityVM { Capability = "21", DisplayName = device.Name, IPAddress = device.Address, MacAddress = device.MacAddress, SSid = device.SSid, APSSID = "HomeNet", Product = device.Product, DccConfigGuid = dccConfig, Channel = 0 } });
+            new Repository().UpdateLocoControllers(new[] { new CapabilityVM { Capability = "21", DisplayName = device.Name, IPAddress = device.Address, MacAddress = device.MacAddress, SSid = device.SSid, APSSID = apssid, Product = device.Product, DccConfigGuid = dccConfig, Channel = 0 } });
         }
 
         /// <summary>Picks the first stored loco in LocoPicker1, once the app has pinged it.</summary>

@@ -14,7 +14,7 @@ namespace LocoOperator.Tests
     public class DccTests
     {
         // The built-in map (Configs/Standard.dcg): F1 Bell latching, F2 Horn momentary.
-        private static readonly Guid StandardMap = new Guid("119D801611F3447EB870FD235D134471");
+        internal static readonly Guid StandardMap = new Guid("119D801611F3447EB870FD235D134471");
 
         private static void Keys(AppHarness app, params string[] names)
         {

@@ -131,7 +131,7 @@ namespace LocoOperator.Tests
             {
                 app.StoreOperatingNetwork();
                 // The built-in DCC map has five function buttons.
-                app.StoreLoco(app.Controllers.AddLoco(app.Address(2), "Loco1", "WFD-1"), new Guid("119D801611F3447EB870FD235D134471"));
+                app.StoreLoco(app.Controllers.AddLoco(app.Address(2), "Loco1", "WFD-1"), DccTests.StandardMap);
                 SoundPack.Write(Downloaded("steam.ssp"));
                 app.Start();
                 ChoosePack(app);

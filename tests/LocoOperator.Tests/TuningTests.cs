@@ -176,25 +176,12 @@ namespace LocoOperator.Tests
         {
             using (var app = new AppHarness("ESP_01"))
             {
-                // As the first run's discovery stores them: the home network open, with no
-                // password, and the loco's own access point, where the phone reaches it at .1.
-                var repository = new Repository();
-                repository.InsertNewLocoControllerNets(new[]
-                {
-                    new ControllerNetVM { DisplayName = "HomeNet", SSID = "HomeNet", NetType = NetworkType.InfrastructureAP, Subnet3 = 127, Subnet2 = 0, Subnet1 = app.Subnet, StartIP = 2, EndIP = 6 },
-                    new ControllerNetVM { DisplayName = "ESP_01", SSID = "ESP_01", NetType = NetworkType.ControllerAP, Subnet3 = 127, Subnet2 = 0, Subnet1 = 0, StartIP = 1, EndIP = 1 }
-                });
-                repository.UpdateSettings(new[]
-                {
-                    new SettingVM { DisplayName = "Tap Amount", Value = "10" },
-                    new SettingVM { DisplayName = "LocoTimeout", Value = "3000" },
-                    new SettingVM { DisplayName = "LengthUnits", Value = "0" },
-                    new SettingVM { DisplayName = "SelectedNetwork", Value = "None" },
-                    new SettingVM { DisplayName = "HomeNetwork", Value = "HomeNet" },
-                    new SettingVM { DisplayName = "OperatingNetwork", Value = "ESP_01" },
-                });
+                // The home network as the first run's discovery stores it, open, with no password;
+                // the loco's own access point, where the phone reaches it at .1, is operated on.
+                new Repository().InsertNewLocoControllerNets(new[] { new ControllerNetVM { DisplayName = "HomeNet", SSID = "HomeNet", NetType = NetworkType.InfrastructureAP, Subnet3 = 127, Subnet2 = 0, Subnet1 = app.Subnet, StartIP = 2, EndIP = 6 } });
+                app.StoreOperatingNetwork("ESP_01", "None", NetworkType.ControllerAP, "HomeNet");
                 ControllerDevice device = app.Controllers.AddLoco("127.0.0.1", "Loco1");
-                repository.UpdateLocoControllers(new[] { new CapabilityVM { Capability = "21", DisplayName = "Loco1", IPAddress = device.Address, MacAddress = device.MacAddress, SSid = "ESP_01", APSSID = "ESP_01", Product = device.Product } });
+                app.StoreLoco(device, apssid: "ESP_01");
                 app.Start();
                 app.PickLoco1();
                 OpenTuning(app);
