@@ -132,9 +132,10 @@ namespace LocoOperator.Tests
         [Fact]
         public void AScanOfControllerNetworksEndsWhenOneCannotBeJoined()
         {
-            using (var app = new AppHarness("HomeNet=secret,ESP_01=secret"))
+            using (var app = new AppHarness("HomeNet=secret,ESP_7F=secret"))
             {
-                // The scan joins each controller's own network without a password.
+                // The scan joins each controller's own network the radio sees without a password;
+                // the app itself only ever joins the operating network, out of range here.
                 app.StoreOperatingNetwork("ESP_01", netType: NetworkType.ControllerAP);
                 app.Start();
                 app.Screen.Tap("Locos");
