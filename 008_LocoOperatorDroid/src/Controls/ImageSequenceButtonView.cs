@@ -60,6 +60,44 @@ namespace LocoOperator.Droid.Controls
 
         }
 
+        public override void Draw(Canvas canvas)
+        {
+            var paint = new Paint();
+            var resId = (int)typeof(Resource.Drawable).GetField(ImageResourceName).GetValue(null);
+            var bitmap = BitmapFactory.DecodeResource(Context.Resources, resId);
+
+            // The margins are the base ones, which the renderer sets from the element.
+            int cHeight = canvas.Height - TopMargin - BottomMargin;
+            int cWidth = canvas.Width - LeftMargin - RightMargin;
+
+            int bWidth;
+            int bHeight;
+            // Fits the full height when the width it gives fits too, else the full width, keeping
+            // aspect ratio.
+            if ((long)cHeight * bitmap.Width <= (long)cWidth * bitmap.Height)
+            {
+                bHeight = cHeight;
+                bWidth = bHeight * bitmap.Width / bitmap.Height;
+            }
+            else
+            {
+                bWidth = cWidth;
+                bHeight = bWidth * bitmap.Height / bitmap.Width;
+            }
+
+            int cX = LeftMargin + cWidth / 2;
+            int cY = TopMargin + cHeight / 2;
+
+            int l = cX - bWidth / 2;
+            int t = cY - bHeight / 2;
+            int r = cX + bWidth / 2;
+            int b = cY + bHeight / 2;
+
+            canvas.DrawBitmap(bitmap, 
+                new Rect(0, 0, bitmap.Width, bitmap.Height), 
+                new Rect(l, t, r, b ), paint);
+        }
+
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
             // Width and height specs are passed swapped and the result swapped back.
