@@ -33,12 +33,12 @@ namespace PackFileService
                     typeof(ProjectFileM),
                     extraTypes: new[] { typeof(RangeScheduledSoundInitiator), typeof(CyclicRangeScheduledSoundInitiator), typeof(ManualScheduledSoundInitiator) });
 
-                var object1 = (ProjectFileM)deserializer.Deserialize(reader);
+                var projectFile = (ProjectFileM)deserializer.Deserialize(reader);
                 // The path is set after deserializing, so any value stored in the file is
                 // replaced.
-                object1.FilePathName = pathName;
+                projectFile.FilePathName = pathName;
 
-                return object1;
+                return projectFile;
             }
         }
 
@@ -57,12 +57,12 @@ namespace PackFileService
         {
             Packs.Clear();
             // No registered file service, or no file list, leaves Packs empty.
-            var l = FileService?.GetFiles("ssp");
-            if (l == null)
+            var fileNames = FileService?.GetFiles("ssp");
+            if (fileNames == null)
             {
                 return;
             }
-            foreach (var item in l)
+            foreach (var item in fileNames)
             { 
                 var file = _fileService.Read(item);
 
