@@ -41,8 +41,8 @@ namespace DccConfigService
             int nextId = 0;
             // The "None" entry carries Guid.Empty, so FindDccConfig(Guid.Empty) returns it, and it
             // has no Functions.
-            DccConfigM dn = new DccConfigM() { DccConfigGuid = Guid.Empty, VendorName = "None", DccConfigId = nextId++ };
-            DccConfigs.Add(dn);
+            DccConfigM noneConfig = new DccConfigM() { DccConfigGuid = Guid.Empty, VendorName = "None", DccConfigId = nextId++ };
+            DccConfigs.Add(noneConfig);
 
             Assembly assembly = Assembly.GetExecutingAssembly();
             // Matches any resource name containing ".dcg", not only names ending with it.
