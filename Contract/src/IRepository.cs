@@ -54,9 +54,9 @@ namespace Contract
         /// </summary>
         ConsistMemberLocoVM GetConsistMemberBySequence(int consistId, int sequenceNumber);
         void DeleteLocoControllerById(int drivableId);
-        void InsertNewLocoControllerNets(IEnumerable<ControllerNetVM> _controllerNets);
+        void InsertNewLocoControllerNets(IEnumerable<ControllerNetVM> controllerNets);
         CapabilityVM GetControllerById(int id);
-        void UpdateDrivable(DrivableVM _currentDrivable1);
+        void UpdateDrivable(DrivableVM drivable);
         void UpdateDrivableSoundSchedule(DrivableVM drivable);
         /// <summary>
         /// Records the database version written by this install.
