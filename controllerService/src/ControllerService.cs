@@ -128,42 +128,42 @@ namespace controllerService
             {
                 lock (_locker)
                 {
-                    CommTask querEntity = null;
-                    CommTask peekEntity = null;
+                    CommTask queuedTask = null;
+                    CommTask nextTask = null;
 
                     if (_queue.Count > 0)
                     {
-                        querEntity = _queue.Dequeue();
+                        queuedTask = _queue.Dequeue();
                         // Keyed by IP address, so the first task taken in a pass becomes the entry
                         // for its controller; Add throws if a key is left over from an earlier
                         // pass, which is why the finally block clears this dictionary. A task with
                         // no address at all is kept under the empty key.
-                        _resultantTasks.Add(querEntity.IPAddress ?? string.Empty, querEntity);
+                        _resultantTasks.Add(queuedTask.IPAddress ?? string.Empty, queuedTask);
 
                         // Drains the run of queued tasks that share Action, Channel, Path and Name
                         // with the task just taken. For the same IP a later task replaces an
                         // earlier one, so only the newest request per controller in a run is sent.
                         while (_queue.Count > 0)
                         {
-                            peekEntity = _queue.Peek();
+                            nextTask = _queue.Peek();
 
                             // Any difference in these four fields ends the batch; the differing
                             // task stays queued and heads the next pass.
-                            if ((peekEntity.Action != querEntity.Action) || (peekEntity.Channel != querEntity.Channel) ||
-                                    (peekEntity.Path != querEntity.Path) || (peekEntity.Name != querEntity.Name))
+                            if ((nextTask.Action != queuedTask.Action) || (nextTask.Channel != queuedTask.Channel) ||
+                                    (nextTask.Path != queuedTask.Path) || (nextTask.Name != queuedTask.Name))
                             {
                                 break;
                             }
 
-                            querEntity = _queue.Dequeue();
+                            queuedTask = _queue.Dequeue();
 
-                            if (_resultantTasks.ContainsKey(querEntity.IPAddress ?? string.Empty))
+                            if (_resultantTasks.ContainsKey(queuedTask.IPAddress ?? string.Empty))
                             {
-                                _resultantTasks[querEntity.IPAddress ?? string.Empty] = querEntity;
+                                _resultantTasks[queuedTask.IPAddress ?? string.Empty] = queuedTask;
                             }
                             else
                             {
-                                _resultantTasks.Add(querEntity.IPAddress ?? string.Empty, querEntity);
+                                _resultantTasks.Add(queuedTask.IPAddress ?? string.Empty, queuedTask);
                             }
                         }
                     }
