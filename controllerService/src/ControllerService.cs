@@ -521,7 +521,7 @@ namespace controllerService
                 {
                     Action = CommAction.GetCapability,
                     Channel = 0,
-                    Path = $"/discover?capability",
+                    Path = "/discover?capability",
                     CompleteDelegate = new CommCompleteDelegate(( data, iPAddress ) =>
                     {
                         // Once completion has been reported for a cancelled scan, later callbacks
@@ -591,7 +591,7 @@ namespace controllerService
 
                             // Progress is measured before this response is counted. With 10
                             // addresses, the first callback reports 0.0 and the last reports 0.9.
-                            findControllersProgress(((double)((double)(total - count) / (double)total)), message);
+                            findControllersProgress((double)(total - count) / total, message);
                         }
 
                         // Decrementing here counts every answered address, including ones that
