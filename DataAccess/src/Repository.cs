@@ -183,13 +183,13 @@ namespace DataAccess
         {
             _repository.ClearLocoControllers();
         }
-        public void InsertNewLocoControllerNets(IEnumerable<ControllerNetVM> _controllerNets)
+        public void InsertNewLocoControllerNets(IEnumerable<ControllerNetVM> controllerNets)
         {
-            _repository.InsertNewLocoControllerNets(_controllerNets);
+            _repository.InsertNewLocoControllerNets(controllerNets);
         }
-        public void UpdateDrivable(DrivableVM _drivable)
+        public void UpdateDrivable(DrivableVM drivable)
         {
-            _repository.UpdateDrivable(_drivable);
+            _repository.UpdateDrivable(drivable);
         }
         public void UpdateDrivableSoundSchedule(DrivableVM drivable)
         {
