@@ -28,9 +28,9 @@ namespace LocoOperator.Service
         private CancellationTokenSource _hearbeatCancellationToken;
         public delegate void HeartBeatDelegate(ControllableLayoutCapabilityVM capability, IDictionary<string, object> heartbeatData);
         private HeartBeatDelegate _heartBeatDelegate;
-        public delegate void CapabilityDelegate(CapabilityVM heartbeat);
-        public delegate void TuningsDelegate(TuningsVM heartbeat);
-        public delegate void SpeedCalibDelegate(SpeedCalibVM heartbeat);
+        public delegate void CapabilityDelegate(CapabilityVM capability);
+        public delegate void TuningsDelegate(TuningsVM tunings);
+        public delegate void SpeedCalibDelegate(SpeedCalibVM speedCalib);
         public delegate void FindLocoControllersCompleteDelegate(List<OnlineCapabilityVM> locoControllers, List<OnlineLayoutCapabilityVM> layoutControllers);
         public delegate void FindLocoControllersProgressDelegate(double percentComplete);
         public delegate void PingLocoControllerCompleteDelegate(CapabilityVM capability);

@@ -497,7 +497,7 @@ namespace LocoOperator.Service
             return _drivingMode;
         }
 
-        public delegate void CapabilityDelegate(CapabilityVM heartbeat);
+        public delegate void CapabilityDelegate(CapabilityVM capability);
 
         /// <summary>
         /// The delegate is always called exactly once, with null on failure. This lets callers
@@ -525,7 +525,7 @@ namespace LocoOperator.Service
             _controllerService.QueueTask(commTask);
         }
 
-        public delegate void TuningsDelegate(TuningsVM heartbeat);
+        public delegate void TuningsDelegate(TuningsVM tunings);
         /// <summary>
         /// Drivable must be a CapabilityVM. The delegate is called only when a TuningsVM comes
         /// back, and is never called on failure.
@@ -553,7 +553,7 @@ namespace LocoOperator.Service
             _controllerService.QueueTask(tuningsTask);
         }
 
-        public delegate void SpeedCalibDelegate(SpeedCalibVM heartbeat);
+        public delegate void SpeedCalibDelegate(SpeedCalibVM speedCalib);
         /// <summary>
         /// The delegate is called only on a successful SpeedCalibVM reply, and is never called on
         /// failure.
