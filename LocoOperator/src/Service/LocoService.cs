@@ -562,7 +562,7 @@ namespace LocoOperator.Service
         {
             CapabilityVM capabilityVMTemp = Drivable as CapabilityVM;
 
-            CommTask tuningsTask =
+            CommTask speedCalibTask =
                 new CommTask()
                 {
                     Action = CommAction.GetSpeedCalib,
@@ -570,14 +570,14 @@ namespace LocoOperator.Service
                     Path = "/speedcal?channel=" + capabilityVMTemp.Channel,
                     CompleteDelegate = new CommCompleteDelegate((data, iPAddress) =>
                     {
-                        SpeedCalibVM tunings = data as SpeedCalibVM;
-                        if (tunings != null)
+                        SpeedCalibVM speedCalib = data as SpeedCalibVM;
+                        if (speedCalib != null)
                         {
-                            speedCalibDelegate.Invoke(tunings);
+                            speedCalibDelegate.Invoke(speedCalib);
                         }
                     })
                 };
-            _controllerService.QueueTask(tuningsTask);
+            _controllerService.QueueTask(speedCalibTask);
         }
 
         public delegate void SoundScheduleDelegate(DeviceSoundScheduleM scheduleSoundData);
@@ -591,7 +591,7 @@ namespace LocoOperator.Service
             int scheduleCount = SoundScheduleCount;
             for (var i = 0; i < SoundScheduleCount; i++)
             {
-                CommTask tuningsTask =
+                CommTask scheduleTask =
                     new CommTask()
                     {
                         Action = CommAction.GetSoundSchedules,
@@ -613,7 +613,7 @@ namespace LocoOperator.Service
                             if (--scheduleCount == 0) done?.Invoke();
                         })
                     };
-                _controllerService.QueueTask(tuningsTask);
+                _controllerService.QueueTask(scheduleTask);
             }
         }
 
