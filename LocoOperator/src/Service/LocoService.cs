@@ -1432,9 +1432,9 @@ namespace LocoOperator.Service
             PostSettings(0, "wiChan", wiChan);
         }
 
-        internal void SetNetNum(int wiChan)
+        internal void SetNetNum(int netNum)
         {
-            PostSettings(0, "netNum", wiChan);
+            PostSettings(0, "netNum", netNum);
         }
 
         internal void SetOtherCabAddr1(int cb1Addr)
@@ -1481,14 +1481,14 @@ namespace LocoOperator.Service
         /// The channel is written into the caller's object before posting, so the caller's
         /// ManualTuningsVM is changed.
         /// </summary>
-        internal void SetAllTunings(ManualTuningsVM _tuningsVM)
+        internal void SetAllTunings(ManualTuningsVM tuningsVM)
         {
             if (Drivable != null)
             {
                 CapabilityVM capabilityVMTemp = Drivable as CapabilityVM;
-                _tuningsVM.settings.channel = capabilityVMTemp.Channel;
+                tuningsVM.settings.channel = capabilityVMTemp.Channel;
 
-                PostDataToPath(0, "settings", _tuningsVM, "/config?command=settings");
+                PostDataToPath(0, "settings", tuningsVM, "/config?command=settings");
             }
         }
 
