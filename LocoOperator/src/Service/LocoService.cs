@@ -2151,7 +2151,7 @@ namespace LocoOperator.Service
         /// service-mode acknowledge, or -1. The worst case blocks the caller for over 20 minutes.
         /// The CV number is sent 0-based, in bits 8–15 under the tag 4.
         /// </summary>
-        public int ReadDccDirCvVal1(int cvNmbr) // Format: 7/8=CV#, 8/0=data
+        public int ReadDccDirCvValByVerify(int cvNmbr) // Format: 7/8=CV#, 8/0=data
         {
             int result = -1;
             for (int cvData = 0; cvData < 0xFF; ++cvData)
