@@ -161,11 +161,11 @@ namespace LocoOperator.Service
         /// Re-evaluates, for each sound channel of the active schedule, which speed-range sound
         /// should play. A channel id with no active schedule is ignored.
         /// </summary>
-        internal void UpdateOperatingParameters(string loco2SoundChan, LocoOperatingParameters operatingParameters)
+        internal void UpdateOperatingParameters(string channelId, LocoOperatingParameters operatingParameters)
         {
-            if (ActiveSchedules.ContainsKey(loco2SoundChan))
+            if (ActiveSchedules.ContainsKey(channelId))
             {
-                ActiveSoundSchedule activeSchedule = ActiveSchedules[loco2SoundChan];
+                ActiveSoundSchedule activeSchedule = ActiveSchedules[channelId];
                 activeSchedule.OperatingParameters = operatingParameters;
                 ProjectFileM sp = PackManager.Packs.Values.FirstOrDefault(sp => sp.SoundSchedules.Select(ss => ss.SbUuid).Contains(activeSchedule.SoundSchedule.SbUuid));
                 // Sounds are grouped by output channel, so each channel is decided separately.
