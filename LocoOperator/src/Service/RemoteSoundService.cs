@@ -62,13 +62,13 @@ namespace LocoOperator.Service
             }
         }
 
-        internal void ManualInitiate(ManualScheduledSoundVM deviceScheduledSoundVM, bool newState)
+        internal void ManualInitiate(ManualScheduledSoundVM manualScheduledSound, bool newState)
         {
             // Unlike the GUID overload, this one posts to the channel and address carried by the
             // sound itself, not by SoundCapability.
-            var signalBase = deviceScheduledSoundVM.SignalUuid.ToString().Replace("-", "").Replace("{", "").Replace("}", "").ToUpper();
-            var data = new { selectionObj = new { address = deviceScheduledSoundVM.ControllerChannel, name = signalBase, value = (newState ? 1 : 0) } };
-            PostData(deviceScheduledSoundVM.ControllerChannel, deviceScheduledSoundVM.ManualSoundName, data, deviceScheduledSoundVM.IPAddress);
+            var signalBase = manualScheduledSound.SignalUuid.ToString().Replace("-", "").Replace("{", "").Replace("}", "").ToUpper();
+            var data = new { selectionObj = new { address = manualScheduledSound.ControllerChannel, name = signalBase, value = (newState ? 1 : 0) } };
+            PostData(manualScheduledSound.ControllerChannel, manualScheduledSound.ManualSoundName, data, manualScheduledSound.IPAddress);
         }
 
         /// <summary>
