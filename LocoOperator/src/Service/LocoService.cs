@@ -497,7 +497,7 @@ namespace LocoOperator.Service
             return _drivingMode;
         }
 
-        public delegate void CapabilityDelegate(CapabilityVM heartbeat);
+        public delegate void CapabilityDelegate(CapabilityVM capability);
 
         /// <summary>
         /// The delegate is always called exactly once, with null on failure. This lets callers
@@ -525,7 +525,7 @@ namespace LocoOperator.Service
             _controllerService.QueueTask(commTask);
         }
 
-        public delegate void TuningsDelegate(TuningsVM heartbeat);
+        public delegate void TuningsDelegate(TuningsVM tunings);
         /// <summary>
         /// Drivable must be a CapabilityVM. The delegate is called only when a TuningsVM comes
         /// back, and is never called on failure.
@@ -553,7 +553,7 @@ namespace LocoOperator.Service
             _controllerService.QueueTask(tuningsTask);
         }
 
-        public delegate void SpeedCalibDelegate(SpeedCalibVM heartbeat);
+        public delegate void SpeedCalibDelegate(SpeedCalibVM speedCalib);
         /// <summary>
         /// The delegate is called only on a successful SpeedCalibVM reply, and is never called on
         /// failure.
@@ -562,7 +562,7 @@ namespace LocoOperator.Service
         {
             CapabilityVM capabilityVMTemp = Drivable as CapabilityVM;
 
-            CommTask tuningsTask =
+            CommTask speedCalibTask =
                 new CommTask()
                 {
                     Action = CommAction.GetSpeedCalib,
@@ -570,14 +570,14 @@ namespace LocoOperator.Service
                     Path = "/speedcal?channel=" + capabilityVMTemp.Channel,
                     CompleteDelegate = new CommCompleteDelegate((data, iPAddress) =>
                     {
-                        SpeedCalibVM tunings = data as SpeedCalibVM;
-                        if (tunings != null)
+                        SpeedCalibVM speedCalib = data as SpeedCalibVM;
+                        if (speedCalib != null)
                         {
-                            speedCalibDelegate.Invoke(tunings);
+                            speedCalibDelegate.Invoke(speedCalib);
                         }
                     })
                 };
-            _controllerService.QueueTask(tuningsTask);
+            _controllerService.QueueTask(speedCalibTask);
         }
 
         public delegate void SoundScheduleDelegate(DeviceSoundScheduleM scheduleSoundData);
@@ -591,7 +591,7 @@ namespace LocoOperator.Service
             int scheduleCount = SoundScheduleCount;
             for (var i = 0; i < SoundScheduleCount; i++)
             {
-                CommTask tuningsTask =
+                CommTask scheduleTask =
                     new CommTask()
                     {
                         Action = CommAction.GetSoundSchedules,
@@ -613,7 +613,7 @@ namespace LocoOperator.Service
                             if (--scheduleCount == 0) done?.Invoke();
                         })
                     };
-                _controllerService.QueueTask(tuningsTask);
+                _controllerService.QueueTask(scheduleTask);
             }
         }
 
@@ -1432,9 +1432,9 @@ namespace LocoOperator.Service
             PostSettings(0, "wiChan", wiChan);
         }
 
-        internal void SetNetNum(int wiChan)
+        internal void SetNetNum(int netNum)
         {
-            PostSettings(0, "netNum", wiChan);
+            PostSettings(0, "netNum", netNum);
         }
 
         internal void SetOtherCabAddr1(int cb1Addr)
@@ -1481,14 +1481,14 @@ namespace LocoOperator.Service
         /// The channel is written into the caller's object before posting, so the caller's
         /// ManualTuningsVM is changed.
         /// </summary>
-        internal void SetAllTunings(ManualTuningsVM _tuningsVM)
+        internal void SetAllTunings(ManualTuningsVM tuningsVM)
         {
             if (Drivable != null)
             {
                 CapabilityVM capabilityVMTemp = Drivable as CapabilityVM;
-                _tuningsVM.settings.channel = capabilityVMTemp.Channel;
+                tuningsVM.settings.channel = capabilityVMTemp.Channel;
 
-                PostDataToPath(0, "settings", _tuningsVM, "/config?command=settings");
+                PostDataToPath(0, "settings", tuningsVM, "/config?command=settings");
             }
         }
 
@@ -2151,7 +2151,7 @@ namespace LocoOperator.Service
         /// service-mode acknowledge, or -1. The worst case blocks the caller for over 20 minutes.
         /// The CV number is sent 0-based, in bits 8–15 under the tag 4.
         /// </summary>
-        public int ReadDccDirCvVal1(int cvNmbr) // Format: 7/8=CV#, 8/0=data
+        public int ReadDccDirCvValByVerify(int cvNmbr) // Format: 7/8=CV#, 8/0=data
         {
             int result = -1;
             for (int cvData = 0; cvData < 0xFF; ++cvData)
