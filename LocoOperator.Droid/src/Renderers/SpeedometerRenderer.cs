@@ -5,9 +5,9 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(LocoOperator.Controls.Speedometer), typeof(LocoOperator.UWP.Renderers.SpeedometerRenderer))]
+[assembly: ExportRenderer(typeof(LocoOperator.Controls.Speedometer), typeof(LocoOperator.Droid.Renderers.SpeedometerRenderer))]
 
-namespace LocoOperator.UWP.Renderers
+namespace LocoOperator.Droid.Renderers
 {
     public class SpeedometerRenderer : ViewRenderer<Speedometer, SpeedometerView>
     {
