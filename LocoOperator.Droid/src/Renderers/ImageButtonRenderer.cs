@@ -38,15 +38,15 @@ namespace LocoOperator.Droid.Renderers
                 // keep the existing view and its settings.
                 if (Control == null)
                 {
-                    var lever = e.NewElement;
+                    var button = e.NewElement;
                     var control = new ImageButtonView(Context);
                     control.Tapped += ImageButtonView_Tapped;
                     control.LongPress += ImageButtonView_LongPress;
-                    control.LeftMargin = (int)lever.Margin.Left;
-                    control.TopMargin = (int)lever.Margin.Top;
-                    control.RightMargin = (int)lever.Margin.Right;
-                    control.BottomMargin = (int)lever.Margin.Bottom;
-                    control.Enabled = lever.IsEnabled;
+                    control.LeftMargin = (int)button.Margin.Left;
+                    control.TopMargin = (int)button.Margin.Top;
+                    control.RightMargin = (int)button.Margin.Right;
+                    control.BottomMargin = (int)button.Margin.Bottom;
+                    control.Enabled = button.IsEnabled;
                     SetNativeControl(control);
                     // ImageFile is read on every draw, so it must hold a value before the view
                     // first draws.

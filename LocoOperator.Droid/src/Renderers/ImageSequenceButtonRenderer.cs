@@ -31,15 +31,15 @@ namespace LocoOperator.Droid.Renderers
                 // margins, handlers or images.
                 if (Control == null)
                 {
-                    var lever = e.NewElement;
+                    var button = e.NewElement;
                     var control = new ImageSequenceButtonView(Context);
                     control.Tapped += ImageButtonView_Tapped;
                     control.LongPress += ImageButtonView_LongPress;
-                    control.LeftMargin = (int)lever.Margin.Left;
-                    control.TopMargin = (int)lever.Margin.Top;
-                    control.RightMargin = (int)lever.Margin.Right;
-                    control.BottomMargin = (int)lever.Margin.Bottom;
-                    control.Enabled = lever.IsEnabled;
+                    control.LeftMargin = (int)button.Margin.Left;
+                    control.TopMargin = (int)button.Margin.Top;
+                    control.RightMargin = (int)button.Margin.Right;
+                    control.BottomMargin = (int)button.Margin.Bottom;
+                    control.Enabled = button.IsEnabled;
                     // ImageStates is set after SetNativeControl; the view reads ImageStates at
                     // draw time, so it must be set before the first draw. The view then starts at
                     // the element's state.
