@@ -74,9 +74,9 @@ namespace Install.Droid.DependencyService
             int networkId;
 
             // Scan results hold the SSID unquoted, unlike configured networks.
-            ScanResult _ssid = manager.ScanResults.FirstOrDefault(n => n.Ssid == ssid);
+            ScanResult scanResult = manager.ScanResults.FirstOrDefault(n => n.Ssid == ssid);
 
-            if (_ssid == null)
+            if (scanResult == null)
             {
                 return false;
             }
@@ -100,7 +100,7 @@ namespace Install.Droid.DependencyService
 
                 // Capability strings such as "[WPA2-PSK-CCMP]" contain "wpa", so WPA2 networks
                 // take this branch too.
-                if (_ssid.Capabilities.ToLower().Contains("wpa"))
+                if (scanResult.Capabilities.ToLower().Contains("wpa"))
                 {
                     if (remotePassword != null)
                     {
@@ -112,7 +112,7 @@ namespace Install.Droid.DependencyService
                         return false;
                     }
                 }
-                else if (_ssid.Capabilities.ToLower().Contains("wep"))
+                else if (scanResult.Capabilities.ToLower().Contains("wep"))
                 {
                     if (remotePassword != null)
                     {
