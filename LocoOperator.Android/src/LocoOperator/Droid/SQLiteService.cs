@@ -407,7 +407,7 @@ namespace LocoOperator.Droid
         {
             using (SQLiteConnection connection = GetConnection())
             {
-                var query = connection.Insert(consistMember);
+                connection.Insert(consistMember);
             }
         }
         public void DeleteConsist(ConsistVM selectedConsist)
@@ -525,7 +525,7 @@ namespace LocoOperator.Droid
             {
                 // Deleting first keeps at most one version row.
                 connection.Execute("Delete from InstallVersionM");
-                var query = connection.Execute("Insert into InstallVersionM (VersionNumber) values (?)", currentDBVersion);
+                connection.Execute("Insert into InstallVersionM (VersionNumber) values (?)", currentDBVersion);
             }
         }
         /// <summary>

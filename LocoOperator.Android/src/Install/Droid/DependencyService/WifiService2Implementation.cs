@@ -143,7 +143,7 @@ namespace Install.Droid.DependencyService
 
 
                 // Wi-Fi must be on before AddNetwork; the result is not checked.
-                bool st = manager.SetWifiEnabled(true);
+                manager.SetWifiEnabled(true);
                 // AddNetwork returns -1 on failure, which is then passed to EnableNetwork
                 // unchanged.
                 networkId = manager.AddNetwork(wc);
@@ -165,7 +165,7 @@ namespace Install.Droid.DependencyService
             // enable.
             handle.Reset();
 
-            bool status = manager.EnableNetwork(networkId, true);
+            manager.EnableNetwork(networkId, true);
 
             // Waits up to two seconds for a supplicant state change; a timeout is not
             // distinguished from success.
@@ -238,7 +238,7 @@ namespace Install.Droid.DependencyService
                 handle.Reset();
             }
 
-            bool status = manager.EnableNetwork(networkId, true);
+            manager.EnableNetwork(networkId, true);
 
             handle.WaitOne(WAIT_MS);
 
@@ -254,7 +254,7 @@ namespace Install.Droid.DependencyService
             WifiManager wifiManager = WifiManager.FromContext(global::Android.App.Application.Context);
             int currentNetworkId = wifiManager.ConnectionInfo.NetworkId;
             // Disables the current network so the device does not reconnect to it on its own.
-            bool disabled = wifiManager.DisableNetwork(currentNetworkId);
+            wifiManager.DisableNetwork(currentNetworkId);
             wifiManager.Disconnect();
         }
 
