@@ -689,32 +689,32 @@ namespace LocoOperator.Droid
             using (SQLiteConnection connection = GetConnection())
             {
                 int capabilityId = 1;
-                var existingLayoutCapabilities = connection.Query<SoundCapabilityM>("select lcb.* from SoundCapabilityM lcb");
-                if (existingLayoutCapabilities.Any())
+                var existingSoundCapabilities = connection.Query<SoundCapabilityM>("select lcb.* from SoundCapabilityM lcb");
+                if (existingSoundCapabilities.Any())
                 {
-                    capabilityId = (existingLayoutCapabilities.Max(ec => ec.CapabilityId)) + 1;
+                    capabilityId = (existingSoundCapabilities.Max(ec => ec.CapabilityId)) + 1;
                 }
 
-                foreach (var layoutCapability in soundCapabilities)
+                foreach (var soundCapability in soundCapabilities)
                 {
-                    var existingLayoutCapability = connection.Query<LayoutCapabilityM>("select lcb.CapabilityId from SoundCapabilityM lcb inner join SoundControllerM lc on lc.ControllerId = lcb.ControllerId and lc.MacAddress = ? and lc.SSid = ? and lc.APSSID = ? and lcb.ControllerChannel = ? ",
-                        layoutCapability.MacAddress, layoutCapability.SSid, layoutCapability.APSSID, layoutCapability.ControllerChannel).FirstOrDefault();
+                    var existingSoundCapability = connection.Query<LayoutCapabilityM>("select lcb.CapabilityId from SoundCapabilityM lcb inner join SoundControllerM lc on lc.ControllerId = lcb.ControllerId and lc.MacAddress = ? and lc.SSid = ? and lc.APSSID = ? and lcb.ControllerChannel = ? ",
+                        soundCapability.MacAddress, soundCapability.SSid, soundCapability.APSSID, soundCapability.ControllerChannel).FirstOrDefault();
 
-                    if (existingLayoutCapability != null)
+                    if (existingSoundCapability != null)
                     {
-                        connection.Execute("update SoundCapabilityM set ControllerChannel = ? where CapabilityId = ?", layoutCapability.ControllerChannel, existingLayoutCapability.CapabilityId);
+                        connection.Execute("update SoundCapabilityM set ControllerChannel = ? where CapabilityId = ?", soundCapability.ControllerChannel, existingSoundCapability.CapabilityId);
                     }
                     else
                     {
-                        layoutCapability.CapabilityId = capabilityId++;
+                        soundCapability.CapabilityId = capabilityId++;
                         // Relies on UpdateSoundControllers having already stored the controller.
                         // The name is built the same way as for layout capabilities, but in a
                         // different form: "Bell" on channel 2 becomes "Bell Chan 2".
                         var localController = connection.Query<SoundCapabilityM>("select lc.* from SoundControllerM lc where lc.MacAddress = ? and lc.SSid = ? and lc.APSSID = ?",
-                        layoutCapability.MacAddress, layoutCapability.SSid, layoutCapability.APSSID).FirstOrDefault();
+                        soundCapability.MacAddress, soundCapability.SSid, soundCapability.APSSID).FirstOrDefault();
 
                         connection.Execute("insert into SoundCapabilityM(CapabilityId, ControllerId, ControllerChannel, CapabilityName) values (?, ?, ?, ?)",
-                            layoutCapability.CapabilityId, localController.ControllerId, layoutCapability.ControllerChannel, layoutCapability.DisplayName + " Chan " + layoutCapability.ControllerChannel);
+                            soundCapability.CapabilityId, localController.ControllerId, soundCapability.ControllerChannel, soundCapability.DisplayName + " Chan " + soundCapability.ControllerChannel);
 
                     }
                 }
