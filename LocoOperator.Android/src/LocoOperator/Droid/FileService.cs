@@ -16,9 +16,9 @@ namespace LocoOperator.Droid
             {
                 // Public Downloads folder; reading it needs the storage permission requested by
                 // PermissionService.
-                var documents = Environment.GetExternalStoragePublicDirectory(Environment.DirectoryDownloads);
+                var downloads = Environment.GetExternalStoragePublicDirectory(Environment.DirectoryDownloads);
 
-                return documents.AbsolutePath;
+                return downloads.AbsolutePath;
 
             }
         }
@@ -31,7 +31,7 @@ namespace LocoOperator.Droid
             var t = Task.Run<string>(() => 
             {
                
-                string path = Path.Combine(FolderPath.ToString(), pathName);
+                string path = Path.Combine(FolderPath, pathName);
 
                 string data = File.ReadAllText(path); 
 
