@@ -53,7 +53,7 @@ namespace LocoOperator.Droid
             base.OnCreate(savedInstanceState);
 
             // In Android API 23+ see if the Permissions are set
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 23)
+            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 int permissionsOK = _permissionsRequired.Count(rp => Application.Context.CheckSelfPermission(rp) == Permission.Granted);
                 _permissionsOK = (permissionsOK == _permissionsRequired.Length);

@@ -22,7 +22,7 @@ namespace PermissionService.Droid
 
             // Runtime permission checks exist only from API 23; below that the permission is
             // granted at install. An unmapped permission returns false.
-            if (permName != null && (int)global::Android.OS.Build.VERSION.SdkInt >= 23 &&
+            if (permName != null && global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.M &&
                 global::Android.App.Application.Context.CheckSelfPermission(permName) != global::Android.Content.PM.Permission.Granted)
             {
                 global::Android.Content.PM.Permission perm = global::Android.App.Application.Context.CheckSelfPermission(permName);
