@@ -109,7 +109,7 @@ namespace LocoOperator
             SpecialButtons2.Children.Clear();
             ShowDCCPanel(false);
         }
-        private void ConfigureSpecialButtons(DrivableVM _currentDrivable, Grid holder, int currentDriveChan, LocoService locoService)
+        private void ConfigureSpecialButtons(DrivableVM drivable, Grid holder, int currentDriveChan, LocoService locoService)
         {
             int rowIdx = 0;
             int colIdx = 0;
@@ -117,13 +117,13 @@ namespace LocoOperator
             var buttonsStates = currentDriveChan == 2 ? _specialButtonsStates2 : _specialButtonsStates;
             var remoteSoundService = currentDriveChan == 2 ? _remoteSoundService2 : _remoteSoundService1;
             holder.Children.Clear();
-            if (_currentDrivable.SoundScheduleUId != null)
+            if (drivable.SoundScheduleUId != null)
             {
                 // Configuring a channel's sound buttons discards that channel's earlier states,
                 // and Add throws on a duplicate Guid from the same schedule.
                 buttonsStates.Clear();
                 foreach (ManualScheduledSoundInitiator initiator in
-                    _localSoundService.GetManualInitiators(_currentDrivable.SoundScheduleUId))
+                    _localSoundService.GetManualInitiators(drivable.SoundScheduleUId))
                 {
                     // special case
                     // add a special sound button
@@ -154,10 +154,10 @@ namespace LocoOperator
 
             // Guid.Empty means the drivable has no DCC configuration, so no function buttons are
             // built.
-            if (_currentDrivable.DccConfigGuid != Guid.Empty)
+            if (drivable.DccConfigGuid != Guid.Empty)
             {
                 // Special buttons - DCC
-                foreach (var dccConfig in _configFileManager.GetManualInitiators(_currentDrivable.DccConfigGuid))
+                foreach (var dccConfig in _configFileManager.GetManualInitiators(drivable.DccConfigGuid))
                 {
                     // begin handling multicolumn grids
                     if (rowIdx >= holder.RowDefinitions.Count)
@@ -227,14 +227,14 @@ namespace LocoOperator
         /// This is the single-column variant for a StackLayout. It has no row or column limit, so
         /// every DCC initiator gets a button.
         /// </summary>
-        private void ConfigureSpecialButtons1(DrivableVM _currentDrivable, StackLayout holder, int currentDriveChan)
+        private void ConfigureSpecialButtons1(DrivableVM drivable, StackLayout holder, int currentDriveChan)
         {
             holder.Children.Clear();
-            if (_currentDrivable.SoundScheduleUId != null)
+            if (drivable.SoundScheduleUId != null)
             {
                 _specialButtonsStates.Clear();
                 foreach (ManualScheduledSoundInitiator initiator in
-                    _localSoundService.GetManualInitiators(_currentDrivable.SoundScheduleUId))
+                    _localSoundService.GetManualInitiators(drivable.SoundScheduleUId))
                 {
                     // special case
                     // add a special sound button
@@ -253,10 +253,10 @@ namespace LocoOperator
                 }
             }
 
-            if (_currentDrivable.DccConfigGuid != Guid.Empty)
+            if (drivable.DccConfigGuid != Guid.Empty)
             {
                 // Special buttons - DCC
-                foreach (var dccConfig in _configFileManager.GetManualInitiators(_currentDrivable.DccConfigGuid))
+                foreach (var dccConfig in _configFileManager.GetManualInitiators(drivable.DccConfigGuid))
                 {
                     var button = new Button
                     {

@@ -301,8 +301,8 @@ namespace LocoOperator
 
         private void ChangeDriveLoco1()
         {
-            DrivableVM _d1 = LocoPicker1.SelectedItem as DrivableVM;
-            if (_d1 != null && _currentDrivable1 != null && _d1.DrivableId == _currentDrivable1.DrivableId)
+            DrivableVM selected = LocoPicker1.SelectedItem as DrivableVM;
+            if (selected != null && _currentDrivable1 != null && selected.DrivableId == _currentDrivable1.DrivableId)
                 return;
 
             // A loco may be swapped only while the current one is unknown or its demand speed is
@@ -311,16 +311,16 @@ namespace LocoOperator
             {
                 Repository repo = new Repository();
                 
-                if (_d1 is CapabilityVM)
+                if (selected is CapabilityVM)
                 {
-                    CapabilityVM _c1 = (_d1 as CapabilityVM);
+                    CapabilityVM capability = selected as CapabilityVM;
  
-                    _currentDrivable1 = repo.GetControllerById(_d1.DrivableId);
+                    _currentDrivable1 = repo.GetControllerById(selected.DrivableId);
                     SetDrivingButtons1Enabled(true);
                     TuningShutterMessage.Text = Properties.Resources.AT_DRIVE_CONTACTINGLOCO_TEXT;
                     DrivingShutterMessage1.Text = Properties.Resources.AT_DRIVE_CONTACTINGLOCO_TEXT;
                     SpeedoShutterMessage1.Text = Properties.Resources.AT_DRIVE_NO_SPEED;
-                    string prod = _c1.Product ?? string.Empty;
+                    string prod = capability.Product ?? string.Empty;
                     _currentDrivable1.IsDCC = prod.Contains("WDMI") || prod.Contains("WFD");
                     _currentDrivable1.IsWifiDC = prod.Contains("WUFP");
                     _currentDrivable1.IsNCEBus = prod.Contains("WFD-3");
@@ -337,12 +337,12 @@ namespace LocoOperator
                     // stays hidden.
                     Dcc1.IsVisible = _currentDrivable1.IsDCC && !_dualMode;
 
-                    _locoService1.DccConfiguration = _configFileManager.DccConfigs.FirstOrDefault(dc => dc.DccConfigGuid == _d1.DccConfigGuid);
+                    _locoService1.DccConfiguration = _configFileManager.DccConfigs.FirstOrDefault(dc => dc.DccConfigGuid == selected.DccConfigGuid);
 
                 }
-                if (_d1 is ConsistVM)
+                if (selected is ConsistVM)
                 {
-                    _currentDrivable1 = repo.GetConsistById(_d1.DrivableId);
+                    _currentDrivable1 = repo.GetConsistById(selected.DrivableId);
                     SetDrivingButtons1Enabled(true);
                     TuningShutterMessage.Text = Properties.Resources.AT_DRIVE_CONTACTINGCONSIST_TEXT;
                     DrivingShutterMessage1.Text = Properties.Resources.AT_DRIVE_CONTACTINGCONSIST_TEXT;
@@ -394,18 +394,18 @@ namespace LocoOperator
 
                 // Sound, initialisation and special buttons run only for a loco or a consist. Any
                 // other selection, including an empty one, releases channel 1.
-                if (_d1 is CapabilityVM || _d1 is ConsistVM)
+                if (selected is CapabilityVM || selected is ConsistVM)
                 {
-                    _remoteSoundService1.SoundCapability = _repository.GetSoundCapability(_d1.SoundCapabilityId);
+                    _remoteSoundService1.SoundCapability = _repository.GetSoundCapability(selected.SoundCapabilityId);
                     _localSoundService.StartSoundSchedule(_currentDrivable1.SoundScheduleUId, Loco1SoundChan);
                     _drivable1SoundScheduleId = _currentDrivable1.SoundScheduleUId;
 
                     Initialize1(_currentDrivable1);
 
-                    Control1Label.Text = _d1.DisplayName;
+                    Control1Label.Text = selected.DisplayName;
 
                     // Determine the special consist locomotive (if applicable) in order to fetch the correct special buttons
-                    ConfigureSpecialButtons(_d1 is CapabilityVM
+                    ConfigureSpecialButtons(selected is CapabilityVM
                         ? _currentDrivable1
                         : (_currentDrivable1 as ConsistVM).LeadLoco, SpecialButtons1, 1, _locoService1);
                     SpecialButtonsScroll1.IsVisible = (SpecialButtons1.Children.Any());
@@ -437,25 +437,25 @@ namespace LocoOperator
 
         public void OnLocoDrive2Changed(object sender, EventArgs e)
         {
-            DrivableVM _d2 = LocoPicker2.SelectedItem as DrivableVM;
+            DrivableVM selected = LocoPicker2.SelectedItem as DrivableVM;
             // Reselecting the loco that is already being driven does nothing, so its connection
             // and sound schedule are not restarted.
-            if (_d2 != null && _currentDrivable2 != null && _d2.DrivableId == _currentDrivable2.DrivableId)
+            if (selected != null && _currentDrivable2 != null && selected.DrivableId == _currentDrivable2.DrivableId)
                 return;
 
             if (_heartbeat2VM == null || _heartbeat2VM.demandSpeed == 0)
             {
                 Repository repo = new Repository();
                 
-                if (_d2 is CapabilityVM)
+                if (selected is CapabilityVM)
                 {
-                    CapabilityVM _c2 = (_d2 as CapabilityVM);
+                    CapabilityVM capability = selected as CapabilityVM;
           
-                    _currentDrivable2 = repo.GetControllerById(_c2.DrivableId);
+                    _currentDrivable2 = repo.GetControllerById(capability.DrivableId);
                     SetDrivingButtons2Enabled(true);
                     DrivingShutterMessage2.Text = Properties.Resources.AT_DRIVE_CONTACTINGLOCO_TEXT;
                     SpeedoShutterMessage2.Text = Properties.Resources.AT_DRIVE_NO_SPEED;
-                    string prod = _c2.Product ?? string.Empty;
+                    string prod = capability.Product ?? string.Empty;
                     // Channel 2 sets only IsDCC and IsNonDrivable for a single loco, while channel
                     // 1 also sets IsWifiDC and IsNCEBus.
                     _currentDrivable2.IsDCC = prod.Contains("WDMI") || prod.Contains("WFD");
@@ -466,12 +466,12 @@ namespace LocoOperator
                     Speedometer2.IsVisible = SpeedoShutter2.IsVisible = SpeedoShutterMessage2.IsVisible = !_currentDrivable2.IsDCC;
 
 
-                    _locoService2.DccConfiguration = _configFileManager.DccConfigs.FirstOrDefault(dc => dc.DccConfigGuid == _d2.DccConfigGuid);
+                    _locoService2.DccConfiguration = _configFileManager.DccConfigs.FirstOrDefault(dc => dc.DccConfigGuid == selected.DccConfigGuid);
                 }
 
-                if (_d2 is ConsistVM)
+                if (selected is ConsistVM)
                 {
-                    _currentDrivable2 = repo.GetConsistById(_d2.DrivableId);
+                    _currentDrivable2 = repo.GetConsistById(selected.DrivableId);
                     SetDrivingButtons2Enabled(true);
                     DrivingShutterMessage2.Text = Properties.Resources.AT_DRIVE_CONTACTINGCONSIST_TEXT;
                     SpeedoShutterMessage2.Text = Properties.Resources.AT_DRIVE_NO_SPEED;
@@ -509,18 +509,18 @@ namespace LocoOperator
                     }
                 }
 
-                if (_d2 is CapabilityVM || _d2 is ConsistVM)
+                if (selected is CapabilityVM || selected is ConsistVM)
                 {
-                    _remoteSoundService2.SoundCapability = _repository.GetSoundCapability(_d2.SoundCapabilityId);
+                    _remoteSoundService2.SoundCapability = _repository.GetSoundCapability(selected.SoundCapabilityId);
                     _localSoundService.StartSoundSchedule(_currentDrivable2.SoundScheduleUId, Loco2SoundChan);
                     _drivable2SoundScheduleId = _currentDrivable2.SoundScheduleUId;
 
                     Initialize2(_currentDrivable2);
 
-                    Control2Label.Text = _d2.DisplayName;
+                    Control2Label.Text = selected.DisplayName;
 
                     // Determine the special consist locomotive (if applicable) in order to fetch the correct special buttons
-                    ConfigureSpecialButtons(_d2 is CapabilityVM
+                    ConfigureSpecialButtons(selected is CapabilityVM
                         ? _currentDrivable2
                         : (_currentDrivable2 as ConsistVM).LeadLoco, SpecialButtons2, 2, _locoService2);
                     SpecialButtonsScroll2.IsVisible = (SpecialButtons2.Children.Any());
