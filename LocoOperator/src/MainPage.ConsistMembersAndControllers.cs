@@ -37,22 +37,22 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoCoupled(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageSequenceButton;
-            if (ldri == null)
+            var button = sender as LocoOperator.Controls.ImageSequenceButton;
+            if (button == null)
             {
                 throw new Exception("Internal Error");
             }
 
-            var controllerNet = ldri.CommandParameter as ConsistMemberLocoVM;
-            if (controllerNet == null)
+            var member = button.CommandParameter as ConsistMemberLocoVM;
+            if (member == null)
             {
                 throw new Exception("Internal Error");
             }
 
             // StateId 0 is read as coupled and any other state as uncoupled, so the order of the
             // image sequence on the button decides the meaning of each state.
-            controllerNet.Coupled = ldri.StateId == 0;
-            _repository.UpdateConsistMember(controllerNet);
+            member.Coupled = button.StateId == 0;
+            _repository.UpdateConsistMember(member);
             this.UpdateConsistDetails();
         }
 
@@ -63,13 +63,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange1DeltaUp(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -92,13 +92,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange1DeltaDn(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -120,13 +120,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange2DeltaUp(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -148,13 +148,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange2DeltaDn(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -175,13 +175,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange3DeltaUp(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -202,13 +202,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange3DeltaDn(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -229,13 +229,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange4DeltaUp(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -256,13 +256,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange4DeltaDn(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -283,13 +283,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange5DeltaUp(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -310,13 +310,13 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoRange5DeltaDn(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -343,13 +343,13 @@ namespace LocoOperator
             var selectedConsist = ConsistsList.SelectedItem as global::Contract.ConsistVM;
             if (selectedConsist != null)
             {
-                var ldri = sender as LocoOperator.Controls.ImageButton;
-                if (ldri == null)
+                var button = sender as LocoOperator.Controls.ImageButton;
+                if (button == null)
                 {
                     throw new Exception("Internal Error");
                 }
 
-                var consistMember = ldri.CommandParameter as ConsistMemberLocoVM;
+                var consistMember = button.CommandParameter as ConsistMemberLocoVM;
                 if (consistMember == null)
                 {
                     throw new Exception("Internal Error");
@@ -452,22 +452,22 @@ namespace LocoOperator
         /// <param name="e">Event argument object.</param>
         public void OnConsistLocoDirection(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageSequenceButton;
-            if (ldri == null)
+            var button = sender as LocoOperator.Controls.ImageSequenceButton;
+            if (button == null)
             {
                 throw new Exception("Internal Error");
             }
 
-            var controllerNet = ldri.CommandParameter as ConsistMemberLocoVM;
-            if (controllerNet == null)
+            var member = button.CommandParameter as ConsistMemberLocoVM;
+            if (member == null)
             {
                 throw new Exception("Internal Error");
             }
 
             // StateId 0 maps to forward and any other state to reverse, so the button's first
             // image must be the forward one.
-            controllerNet.Forward = ldri.StateId == 0;
-            _repository.UpdateConsistMember(controllerNet);
+            member.Forward = button.StateId == 0;
+            _repository.UpdateConsistMember(member);
             this.UpdateConsistDetails();
             this.UpdateCurrentDrivable();
         }
@@ -481,13 +481,13 @@ namespace LocoOperator
         /// </param>
         public void OnConsistLocoForward(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -518,13 +518,13 @@ namespace LocoOperator
         /// </param>
         public void OnConsistLocoBackward(object sender, EventArgs e)
         {
-            var ldri = sender as LocoOperator.Controls.ImageButton;
+            var button = sender as LocoOperator.Controls.ImageButton;
             if (!(sender is LocoOperator.Controls.ImageButton))
             {
                 throw new Exception("Internal Error");
             }
 
-            var cm = ldri.CommandParameter as ConsistMemberLocoVM;
+            var cm = button.CommandParameter as ConsistMemberLocoVM;
             if (cm == null)
             {
                 throw new Exception("Internal Error");
@@ -573,10 +573,10 @@ namespace LocoOperator
                     Properties.Resources.AT_GENERAL_CANCEL,
                     () =>
                     {
-                        var ldri = sender as LocoOperator.Controls.ImageButton;
+                        var button = sender as LocoOperator.Controls.ImageButton;
                         // The clicked controller's MAC address is used to filter it out when the
                         // remaining controllers are reloaded below.
-                        var controllerNet = ldri.CommandParameter as CapabilityVM;
+                        var controller = button.CommandParameter as CapabilityVM;
 
                         // The store is cleared first, and the list is then rebuilt from what the
                         // repository still returns for the operating network.
@@ -585,7 +585,7 @@ namespace LocoOperator
 
                         foreach (var ctrl in this._repository.GetLocoControllers(
                             this._operatingNetwork.SSID).Select(lc => new OnlineCapabilityVM(lc))
-                            .Where(c => c.MacAddress != controllerNet.MacAddress))
+                            .Where(c => c.MacAddress != controller.MacAddress))
                         {
                             this._capabilities.Add(ctrl);
                         }
@@ -663,7 +663,7 @@ namespace LocoOperator
 
                         foreach (var locoController in this._capabilities)
                         {
-                            // In single-net mode the counter is decremented before the UI callback
+                            // On a ControllerAP network the counter is decremented before the UI callback
                             // is posted, so the callback that sees 0 belongs to the last
                             // controller.
                             this.capabilityCount--;
@@ -795,13 +795,13 @@ namespace LocoOperator
                                 }
 
                                 // This return skips the wired-LAN and hide-both branches below, so
-                                // Wifi and HubNet networks never fall through to them.
+                                // ControllerAP and InfrastructureAP networks never fall through to them.
                                 return;
                             }
                         }
                     }
 
-                    // An OverNet network counts as accessible when its SSID matches the name of a
+                    // A WiredLAN network counts as accessible when its SSID matches the name of a
                     // local wired adapter.
                     if (this._operatingNetwork != null && this._operatingNetwork.NetType == NetworkType.WiredLAN &&
                         wiredLanService != null)
@@ -923,7 +923,7 @@ namespace LocoOperator
             Task.Run(
                 () =>
                 {
-                    // Non-single-net networks describe the address range being scanned. The extra
+                    // Networks other than ControllerAP describe the address range being scanned. The extra
                     // TEXT4 warning is added when the range spans more than 10 addresses; for
                     // example, StartIP 2 and EndIP 20 give a span of 18.
                     var scanMessage = this._operatingNetwork.NetType != NetworkType.ControllerAP
@@ -977,14 +977,14 @@ namespace LocoOperator
         /// <summary>
         /// The actual scan procedure to find locomotive controllers.
         /// </summary>
-        /// <param name="_operatingNetwork">Operating network to use.</param>
+        /// <param name="operatingNetwork">Operating network to use.</param>
         /// <param name="subnet">A "300.300.300.0" or "301.301.301.0" to use.</param>
         /// <param name="startIp">Last octet start.</param>
         /// <param name="endIp">Last octet end.</param>
-        private void ScanTask(ControllerNetVM _operatingNetwork, string subnet, int startIp, int endIp)
+        private void ScanTask(ControllerNetVM operatingNetwork, string subnet, int startIp, int endIp)
         {
             this._locoService1.FindLocoControllers(
-                _operatingNetwork, 
+                operatingNetwork, 
                 subnet, 
                 startIp, 
                 endIp, 
