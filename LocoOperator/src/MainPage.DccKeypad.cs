@@ -18,8 +18,8 @@ namespace LocoOperator
         /// </summary>
         private void OnDccFuncClicked(object sender, EventArgs e)
         {
-            string cName = (sender as Button).CommandParameter as string;
-            switch (cName)
+            string cmd = (sender as Button).CommandParameter as string;
+            switch (cmd)
             {
                 #region Data Entry
 
@@ -40,7 +40,7 @@ namespace LocoOperator
                         case DccMode.DRCV:
                         case DccMode.OPCV:
                         case DccMode.MU:
-                            if (int.TryParse(cName, out int number))
+                            if (int.TryParse(cmd, out int number))
                             {
                                 switch (_dccAdrData)
                                 {
@@ -60,7 +60,7 @@ namespace LocoOperator
                             }
                             break;
                         case DccMode.SW:
-                            if (int.TryParse(cName, out number))
+                            if (int.TryParse(cmd, out number))
                             {
                                 switch (_dccAdrData)
                                 {

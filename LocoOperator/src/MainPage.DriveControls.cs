@@ -841,9 +841,9 @@ namespace LocoOperator
                 // Sound profiles are stored per network, keyed by SSID.
                 var theList = _repository.GetSoundCapabilities(_operatingNetwork.SSID);
 
-                foreach (var but in theList)
+                foreach (var soundCapability in theList)
                 {
-                    _soundCapabilities.Add(but);
+                    _soundCapabilities.Add(soundCapability);
                 }
             }
         }

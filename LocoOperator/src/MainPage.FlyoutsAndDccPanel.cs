@@ -321,11 +321,11 @@ namespace LocoOperator
 
 		void OnManualSoundButtonClicked(object sender, EventArgs e)
 		{
-			var btn = (sender as Button)?.CommandParameter as ManualScheduledSoundVM;
+			var sound = (sender as Button)?.CommandParameter as ManualScheduledSoundVM;
 			// Play-once sounds are always sent as on; other sounds toggle between on and off with
 			// each press.
-			btn.State = btn.PlayOnce || !btn.State;
-			this._remoteSoundService3.ManualInitiate(btn, btn.State);
+			sound.State = sound.PlayOnce || !sound.State;
+			this._remoteSoundService3.ManualInitiate(sound, sound.State);
 		}
 		#endregion
 

@@ -191,7 +191,7 @@ namespace LocoOperator
 
 				// A null product is treated as empty, so only products whose name contains "WDMI"
 				// or "WFD" get the DCC configuration picker.
-				bool isLC = prod.Contains("WDMI") || prod.Contains("WFD");
+				bool isDcc = prod.Contains("WDMI") || prod.Contains("WFD");
 
 				// The details pane follows the frame's visibility, so it stays hidden while the
 				// frame is hidden.
@@ -213,7 +213,7 @@ namespace LocoOperator
 				var soundSchedules = (IList<SoundScheduleM>)LocoSoundPack.ItemsSource;
 				LocoSoundPack.SelectedItem = soundSchedules.FirstOrDefault(ss => ss.SbUuid == selectedLocoController.SoundScheduleUId) ?? soundSchedules.First();
 
-				if (isLC)
+				if (isDcc)
 				{
 					LocoDccConfig.IsVisible = true;
 					// The same fallback applies here: an unknown DCC config guid selects the first
@@ -287,15 +287,15 @@ namespace LocoOperator
 				DisplayAlertOnMainThread(Properties.Resources.AT_LOCOS_REMOVE_TITLE, Properties.Resources.AT_LOCOS_REMOVE_TEXT,
 					Properties.Resources.AT_GENERAL_OK, Properties.Resources.AT_GENERAL_CANCEL, () =>
 					{
-						var cntrl = sender as LocoOperator.Controls.ImageButton;
-						var controllerNetVM = cntrl.CommandParameter as CapabilityVM;
-						_repository.DeleteLocoControllerById(controllerNetVM.DrivableId);
+						var button = sender as LocoOperator.Controls.ImageButton;
+						var controller = button.CommandParameter as CapabilityVM;
+						_repository.DeleteLocoControllerById(controller.DrivableId);
 
 						_capabilities = new CababilityListVM();
 						// The removed controller's MAC address is also filtered out of the rebuilt
 						// list, so it is excluded even if the repository still returns it.
 						foreach (var cap in _repository.GetLocoControllers(_operatingNetwork.SSID)
-							.Select(lc => new OnlineCapabilityVM(lc)).Where(c => c.MacAddress != controllerNetVM.MacAddress))
+							.Select(lc => new OnlineCapabilityVM(lc)).Where(c => c.MacAddress != controller.MacAddress))
 						{
 							_capabilities.Add(cap);
 						}
@@ -325,10 +325,10 @@ namespace LocoOperator
 			{
 				SettingsPage1.IsVisible = false;
 				SettingsPage2.IsVisible = true;
-				var wlanSrvc = DependencyService.Get<IWiredLanService>();
-				if (wlanSrvc != null)
+				var wiredLanService = DependencyService.Get<IWiredLanService>();
+				if (wiredLanService != null)
 				{
-					DoWiredLanNetScan(wlanSrvc);
+					DoWiredLanNetScan(wiredLanService);
 				}
 
 				var wifiService2 = DependencyService.Get<IWifiService2>();

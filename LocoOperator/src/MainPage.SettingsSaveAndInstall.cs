@@ -247,11 +247,11 @@ namespace LocoOperator
                     {
                         _controllerNets = networks.Select(cn =>
                         {
-                            int num = 0;
+                            int subnetIndex = 0;
                             // An "ESP_" SSID maps to third octet 4.
                             if (cn.Ssid.StartsWith("ESP_"))
                             {
-                                num = 4;
+                                subnetIndex = 4;
                             }
                             else if (cn.Ssid.StartsWith("wftrx"))
                             {
@@ -260,16 +260,16 @@ namespace LocoOperator
                                 // "wftrx_NetStatus_Controller_07" gives 192.168.7.1. Any other
                                 // shape, or a last part that isn't a number, leaves it at 0.
                                 var parts = cn.Ssid.Split('_');
-                                if (parts.Length == 4 && !Int32.TryParse(parts[3], out num))
+                                if (parts.Length == 4 && !Int32.TryParse(parts[3], out subnetIndex))
                                 {
-                                    num = 0;
+                                    subnetIndex = 0;
                                 }
                             }
                             return new ControllerNetVM()
                             {
                                 DisplayName = cn.Ssid,
                                 SSID = cn.Ssid,
-                                Subnet1 = cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? num : 0,
+                                Subnet1 = cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? subnetIndex : 0,
                                 Subnet2 = 168,
                                 Subnet3 = 192,
                                 StartIP = cn.Ssid.StartsWith("ESP") || cn.Ssid.StartsWith("wftrx") ? 1 : 2,
@@ -476,7 +476,7 @@ namespace LocoOperator
             // Filling the entries below may raise their change handlers, which set _unsavedData to
             // true. The value is saved here and restored afterwards, so only a real selection
             // change or user edit counts.
-            bool flag = _unsavedData;
+            bool unsavedData = _unsavedData;
             InstallP3HomeNetSsid.Text = net?.SSID;
             InstallP3HomeNetSubnet3.Text = net?.Subnet3.ToString() ?? string.Empty;
             InstallP3HomeNetSubnet2.Text = net?.Subnet2.ToString() ?? string.Empty;
@@ -484,7 +484,7 @@ namespace LocoOperator
             InstallP3HomeNetPassword.Text = net?.Password;
             InstallP3IPFirst.Text = net?.StartIP.ToString() ?? string.Empty;
             InstallP3IPLast.Text = net?.EndIP.ToString() ?? string.Empty;
-            _unsavedData = flag;
+            _unsavedData = unsavedData;
             // Here Next needs only a selection and all three subnet fields. After an edit,
             // OnInstallP3Changed also requires the password and the address range.
             InstallP3NextButton.IsEnabled = (InstallerP2NetworksList.SelectedItem != null && !string.IsNullOrEmpty(InstallP3HomeNetSubnet3.Text) &&

@@ -569,16 +569,16 @@ namespace LocoOperator
                         // Only entries with Capability "21" are kept. Each one takes its name,
                         // channel and address from the reply and its product, IP, MAC and SSID
                         // from the current drivable.
-                        CapabilityVM[] caps = JsonConvert.DeserializeObject<CapabilityVM[]>(capabilityDetails.Capability).Where(cjm => cjm.Capability == "21").Select(cjm => new CapabilityVM
+                        CapabilityVM[] caps = JsonConvert.DeserializeObject<CapabilityVM[]>(capabilityDetails.Capability).Where(entry => entry.Capability == "21").Select(entry => new CapabilityVM
                         {
-                            DisplayName = cjm?.DisplayName ?? capability.DisplayName,
-                            Capability = cjm.Capability,
+                            DisplayName = entry?.DisplayName ?? capability.DisplayName,
+                            Capability = entry.Capability,
                             Product = capability.Product,
                             IPAddress = capability.IPAddress,
                             MacAddress = capability.MacAddress,
                             SSid = capability.SSid,
-                            Channel = cjm.Channel,
-                            DccAddr = cjm.DccAddr
+                            Channel = entry.Channel,
+                            DccAddr = entry.DccAddr
                         }).ToArray();
 
                         // Entries are matched on channel, because one controller can report

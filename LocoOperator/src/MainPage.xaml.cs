@@ -212,11 +212,11 @@ namespace LocoOperator
             if (homeNetworkSSID != null)
                 _homeNetwork = _repository.GetLocoControllerNets().FirstOrDefault(ln => ln.SSID == homeNetworkSSID.Value);
 
-            var tap_oun = settingList.FirstOrDefault(s => s.DisplayName == "Tap Amount");
-            if (tap_oun != null)
+            var tapAmount = settingList.FirstOrDefault(s => s.DisplayName == "Tap Amount");
+            if (tapAmount != null)
             {
                 int parseOut;
-                if (int.TryParse(tap_oun.Value, out parseOut))
+                if (int.TryParse(tapAmount.Value, out parseOut))
                 {
                     _locoService1.DemandIncrement = _locoService2.DemandIncrement = _tapDelta = parseOut;
                     // In automatic control mode the tap amount reaches the services but not the
@@ -240,11 +240,11 @@ namespace LocoOperator
                 }
             }
 
-            var locoTimout = settingList.FirstOrDefault(s => s.DisplayName == "LocoTimeout");
-            if (locoTimout != null)
+            var locoTimeout = settingList.FirstOrDefault(s => s.DisplayName == "LocoTimeout");
+            if (locoTimeout != null)
             {
                 int parseOut;
-                if (int.TryParse(locoTimout.Value, out parseOut))
+                if (int.TryParse(locoTimeout.Value, out parseOut))
                 {
                     // Timeout is stored in the field and in both services so they stay the same.
                     _locoService1.LocoTimeout = _locoService2.LocoTimeout = _locoTimeout = parseOut;
@@ -586,14 +586,14 @@ namespace LocoOperator
             string textName = "TT_" + objectKey.ToUpper() + "_TEXT";
             string okName = "TT_GENERAL_OK";
 
-            TypeInfo _localType = typeof(Properties.Resources).GetTypeInfo();
+            TypeInfo resourcesType = typeof(Properties.Resources).GetTypeInfo();
             try
             {
                 // A missing resource makes GetDeclaredProperty return null, so the call throws and
                 // the generic help text is shown instead.
-                string title = _localType.GetDeclaredProperty(titleName).GetValue(null) as string;
-                string text = _localType.GetDeclaredProperty(textName).GetValue(null) as string;
-                string ok = _localType.GetDeclaredProperty(okName).GetValue(null) as string;
+                string title = resourcesType.GetDeclaredProperty(titleName).GetValue(null) as string;
+                string text = resourcesType.GetDeclaredProperty(textName).GetValue(null) as string;
+                string ok = resourcesType.GetDeclaredProperty(okName).GetValue(null) as string;
                 DisplayAlert(title, text, ok);
             }
             catch (Exception)
