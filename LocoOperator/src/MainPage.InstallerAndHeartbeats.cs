@@ -375,7 +375,7 @@ namespace LocoOperator
             // Power is scaled against the highest power seen so far onto the speedometer range,
             // e.g. power 40 with _maxKAV 80 shows half of SpeedometerMaxMph. While _maxKAV is
             // still zero, 0 is shown.
-            KV.Text = String.Format("{0,3:F0}", _maxKAV == 0 ? 0 : (((double)_heartbeat1VM.power / (double)_maxKAV) * SpeedometerMaxMph));
+            KV.Text = String.Format("{0,3:F0}", _maxKAV == 0 ? 0 : (((double)_heartbeat1VM.power / _maxKAV) * SpeedometerMaxMph));
 
             CLE.Text = _heartbeat1VM.cLim.ToString();
 

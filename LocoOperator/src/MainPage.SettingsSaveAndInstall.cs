@@ -346,7 +346,7 @@ namespace LocoOperator
         {
             ProgressReport.Text = string.Empty;
             ProgressReport.IsVisible = isVisible;
-            InstallMain.Height = isVisible ? new GridLength(80, GridUnitType.Star) : new GridLength(SpeedometerMaxMph, GridUnitType.Star);
+            InstallMain.Height = isVisible ? new GridLength(80, GridUnitType.Star) : new GridLength(100, GridUnitType.Star);
             InstallProgress.Height = isVisible ? new GridLength(20, GridUnitType.Star) : new GridLength(0, GridUnitType.Star);
         }
 

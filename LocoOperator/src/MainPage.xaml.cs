@@ -260,19 +260,19 @@ namespace LocoOperator
             // get the wide grid with narrow fonts.
             if (width > 600)
             {
-                _pageModel.SmallFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_SMALL);
-                _pageModel.MediumFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_MEDIUM);
-                _pageModel.LargeFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_LARGE);
-                _pageModel.HugeFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_HUGE);
-                _pageModel.JumboFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_JUMBO);
+                _pageModel.SmallFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_SMALL);
+                _pageModel.MediumFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_MEDIUM);
+                _pageModel.LargeFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_LARGE);
+                _pageModel.HugeFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_HUGE);
+                _pageModel.JumboFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_WIDE_JUMBO);
             }
             else
             {
-                _pageModel.SmallFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_SMALL);
-                _pageModel.MediumFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_MEDIUM);
-                _pageModel.LargeFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_LARGE);
-                _pageModel.HugeFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_HUGE);
-                _pageModel.JumboFontSize = (int)Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_JUMBO);
+                _pageModel.SmallFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_SMALL);
+                _pageModel.MediumFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_MEDIUM);
+                _pageModel.LargeFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_LARGE);
+                _pageModel.HugeFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_HUGE);
+                _pageModel.JumboFontSize = Int32.Parse(Properties.Resources.PT_FONTSIZE_NARROW_JUMBO);
             }
         }
 
