@@ -18,13 +18,6 @@ namespace LocoOperator
     using Xamarin.Forms.Xaml;
     using Convert = System.Convert;
 
-    using System;
-
-    using System.ComponentModel;
-
-    using Xamarin.Forms;
-    using Xamarin.Forms.Xaml;
-
     /// <summary>
     /// Locos view.
     /// </summary>
