@@ -106,8 +106,8 @@ namespace LocoOperator
                     DccData.IsVisible = true;
                     // With no drivable selected (null), ?? true treats it as an NCE bus, so both
                     // CV programming keys stay disabled until a drivable exists.
-                    DccDRCVButton.IsEnabled = !(_currentDrivable?.IsNCEBus ?? true);//if it is nce bus it is disabled.
-                    DccOPCVButton.IsEnabled = !(_currentDrivable?.IsNCEBus ?? true); //if it is nce bus it is disabled.
+                    DccDRCVButton.IsEnabled = !(_currentDrivable1?.IsNCEBus ?? true);//if it is nce bus it is disabled.
+                    DccOPCVButton.IsEnabled = !(_currentDrivable1?.IsNCEBus ?? true); //if it is nce bus it is disabled.
                     DccMUButton.IsEnabled = DccSWButton.IsEnabled = DccFn10Button.IsEnabled 
                         = DccFn20Button.IsEnabled = true;
                     // Address, data and CV buttons are off in Normal; they become usable only
@@ -124,18 +124,18 @@ namespace LocoOperator
                             = Dcc3Button.IsEnabled = Dcc2Button.IsEnabled = Dcc1Button.IsEnabled  
                                 = Dcc0Button.IsEnabled = true;
 
-                    // Key colour mirrors the function state held by _locoService. The index equals
+                    // Key colour mirrors the function state held by _locoService1. The index equals
                     // the label, so key N shows function N.
-                    Dcc0Button.TextColor = _locoService.GetDccFuncVal(0) ? Color.Red : Color.Black;
-                    Dcc1Button.TextColor = _locoService.GetDccFuncVal(1) ? Color.Red : Color.Black;
-                    Dcc2Button.TextColor = _locoService.GetDccFuncVal(2) ? Color.Red : Color.Black;
-                    Dcc3Button.TextColor = _locoService.GetDccFuncVal(3) ? Color.Red : Color.Black;
-                    Dcc4Button.TextColor = _locoService.GetDccFuncVal(4) ? Color.Red : Color.Black;
-                    Dcc5Button.TextColor = _locoService.GetDccFuncVal(5) ? Color.Red : Color.Black;
-                    Dcc6Button.TextColor = _locoService.GetDccFuncVal(6) ? Color.Red : Color.Black;
-                    Dcc7Button.TextColor = _locoService.GetDccFuncVal(7) ? Color.Red : Color.Black;
-                    Dcc8Button.TextColor = _locoService.GetDccFuncVal(8) ? Color.Red : Color.Black;
-                    Dcc9Button.TextColor = _locoService.GetDccFuncVal(9) ? Color.Red : Color.Black;
+                    Dcc0Button.TextColor = _locoService1.GetDccFuncVal(0) ? Color.Red : Color.Black;
+                    Dcc1Button.TextColor = _locoService1.GetDccFuncVal(1) ? Color.Red : Color.Black;
+                    Dcc2Button.TextColor = _locoService1.GetDccFuncVal(2) ? Color.Red : Color.Black;
+                    Dcc3Button.TextColor = _locoService1.GetDccFuncVal(3) ? Color.Red : Color.Black;
+                    Dcc4Button.TextColor = _locoService1.GetDccFuncVal(4) ? Color.Red : Color.Black;
+                    Dcc5Button.TextColor = _locoService1.GetDccFuncVal(5) ? Color.Red : Color.Black;
+                    Dcc6Button.TextColor = _locoService1.GetDccFuncVal(6) ? Color.Red : Color.Black;
+                    Dcc7Button.TextColor = _locoService1.GetDccFuncVal(7) ? Color.Red : Color.Black;
+                    Dcc8Button.TextColor = _locoService1.GetDccFuncVal(8) ? Color.Red : Color.Black;
+                    Dcc9Button.TextColor = _locoService1.GetDccFuncVal(9) ? Color.Red : Color.Black;
                     break;
                 // Function bank 10-19. Keys keep their 0-9 identity, but the labels and function
                 // indices are offset by 10, so Dcc3Button stands for F13.
@@ -168,16 +168,16 @@ namespace LocoOperator
                             = Dcc5Button.IsEnabled = Dcc6Button.IsEnabled
                                 = Dcc7Button.IsEnabled = Dcc8Button.IsEnabled = Dcc9Button.IsEnabled = false;
 
-                    Dcc0Button.TextColor = _locoService.GetDccFuncVal(10) ? Color.Red : Color.Black;
-                    Dcc1Button.TextColor = _locoService.GetDccFuncVal(11) ? Color.Red : Color.Black;
-                    Dcc2Button.TextColor = _locoService.GetDccFuncVal(12) ? Color.Red : Color.Black;
-                    Dcc3Button.TextColor = _locoService.GetDccFuncVal(13) ? Color.Red : Color.Black;
-                    Dcc4Button.TextColor = _locoService.GetDccFuncVal(14) ? Color.Red : Color.Black;
-                    Dcc5Button.TextColor = _locoService.GetDccFuncVal(15) ? Color.Red : Color.Black;
-                    Dcc6Button.TextColor = _locoService.GetDccFuncVal(16) ? Color.Red : Color.Black;
-                    Dcc7Button.TextColor = _locoService.GetDccFuncVal(17) ? Color.Red : Color.Black;
-                    Dcc8Button.TextColor = _locoService.GetDccFuncVal(18) ? Color.Red : Color.Black;
-                    Dcc9Button.TextColor = _locoService.GetDccFuncVal(19) ? Color.Red : Color.Black;
+                    Dcc0Button.TextColor = _locoService1.GetDccFuncVal(10) ? Color.Red : Color.Black;
+                    Dcc1Button.TextColor = _locoService1.GetDccFuncVal(11) ? Color.Red : Color.Black;
+                    Dcc2Button.TextColor = _locoService1.GetDccFuncVal(12) ? Color.Red : Color.Black;
+                    Dcc3Button.TextColor = _locoService1.GetDccFuncVal(13) ? Color.Red : Color.Black;
+                    Dcc4Button.TextColor = _locoService1.GetDccFuncVal(14) ? Color.Red : Color.Black;
+                    Dcc5Button.TextColor = _locoService1.GetDccFuncVal(15) ? Color.Red : Color.Black;
+                    Dcc6Button.TextColor = _locoService1.GetDccFuncVal(16) ? Color.Red : Color.Black;
+                    Dcc7Button.TextColor = _locoService1.GetDccFuncVal(17) ? Color.Red : Color.Black;
+                    Dcc8Button.TextColor = _locoService1.GetDccFuncVal(18) ? Color.Red : Color.Black;
+                    Dcc9Button.TextColor = _locoService1.GetDccFuncVal(19) ? Color.Red : Color.Black;
                     break;
                 // Function bank 20-29, offset by 20, so Dcc3Button stands for F23.
                 case DccMode.F20:
@@ -208,16 +208,16 @@ namespace LocoOperator
                             = Dcc6Button.IsEnabled = Dcc7Button.IsEnabled = Dcc8Button.IsEnabled
                                 = Dcc9Button.IsEnabled = false;
 
-                    Dcc0Button.TextColor = _locoService.GetDccFuncVal(20) ? Color.Red : Color.Black;
-                    Dcc1Button.TextColor = _locoService.GetDccFuncVal(21) ? Color.Red : Color.Black;
-                    Dcc2Button.TextColor = _locoService.GetDccFuncVal(22) ? Color.Red : Color.Black;
-                    Dcc3Button.TextColor = _locoService.GetDccFuncVal(23) ? Color.Red : Color.Black;
-                    Dcc4Button.TextColor = _locoService.GetDccFuncVal(24) ? Color.Red : Color.Black;
-                    Dcc5Button.TextColor = _locoService.GetDccFuncVal(25) ? Color.Red : Color.Black;
-                    Dcc6Button.TextColor = _locoService.GetDccFuncVal(26) ? Color.Red : Color.Black;
-                    Dcc7Button.TextColor = _locoService.GetDccFuncVal(27) ? Color.Red : Color.Black;
-                    Dcc8Button.TextColor = _locoService.GetDccFuncVal(28) ? Color.Red : Color.Black;
-                    Dcc9Button.TextColor = _locoService.GetDccFuncVal(29) ? Color.Red : Color.Black;
+                    Dcc0Button.TextColor = _locoService1.GetDccFuncVal(20) ? Color.Red : Color.Black;
+                    Dcc1Button.TextColor = _locoService1.GetDccFuncVal(21) ? Color.Red : Color.Black;
+                    Dcc2Button.TextColor = _locoService1.GetDccFuncVal(22) ? Color.Red : Color.Black;
+                    Dcc3Button.TextColor = _locoService1.GetDccFuncVal(23) ? Color.Red : Color.Black;
+                    Dcc4Button.TextColor = _locoService1.GetDccFuncVal(24) ? Color.Red : Color.Black;
+                    Dcc5Button.TextColor = _locoService1.GetDccFuncVal(25) ? Color.Red : Color.Black;
+                    Dcc6Button.TextColor = _locoService1.GetDccFuncVal(26) ? Color.Red : Color.Black;
+                    Dcc7Button.TextColor = _locoService1.GetDccFuncVal(27) ? Color.Red : Color.Black;
+                    Dcc8Button.TextColor = _locoService1.GetDccFuncVal(28) ? Color.Red : Color.Black;
+                    Dcc9Button.TextColor = _locoService1.GetDccFuncVal(29) ? Color.Red : Color.Black;
                     break;
             }
         }
@@ -256,7 +256,7 @@ namespace LocoOperator
         /// <summary>
         /// Every Apply handler below follows one rule: the text must parse as an int, or nothing is
         /// sent. Empty text, decimals and values outside the int range fail TryParse. No range
-        /// check is done here, so any int, including negatives or 0, reaches _locoService.
+        /// check is done here, so any int, including negatives or 0, reaches _locoService1.
         /// </summary>
         public void OnLowPropApply(object sender, EventArgs e)
         {
@@ -271,7 +271,7 @@ namespace LocoOperator
                 // The flag is raised before the service call, so it is already true even if the
                 // call throws. It marks values applied to the loco but not yet written to flash.
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetLowProp(lowPropVal);
+                _locoService1.SetLowProp(lowPropVal);
                 // The entry box is cleared only on success. After a failed parse the bad text
                 // stays in place, next to the red background, for the user to correct.
                 LowPropNew.Text = string.Empty;
@@ -301,7 +301,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetLowPropThresh(lowPropThreshVal);
+                _locoService1.SetLowPropThresh(lowPropThreshVal);
                 LowPropThreshNew.Text = string.Empty;
                 UpdateTuningView(false);
             }
@@ -326,7 +326,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetMidProp(midPropVal);
+                _locoService1.SetMidProp(midPropVal);
                 MidPropNew.Text = string.Empty;
                 UpdateTuningView(false);
             }
@@ -351,7 +351,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetMidPropThresh(midPropThreshVal);
+                _locoService1.SetMidPropThresh(midPropThreshVal);
                 MidPropThreshNew.Text = string.Empty;
                 UpdateTuningView(false);
             }
@@ -377,7 +377,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetHighProp(highPropVal);
+                _locoService1.SetHighProp(highPropVal);
                 HighPropNew.Text = string.Empty;
                 UpdateTuningView(false);
             }
@@ -402,7 +402,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetDerivTerm(derivTermVal);
+                _locoService1.SetDerivTerm(derivTermVal);
                 DerivTermNew.Text = string.Empty;
                 UpdateTuningView(false);
             }
@@ -427,7 +427,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetIntegTerm(integTermVal);
+                _locoService1.SetIntegTerm(integTermVal);
                 IntegTermNew.Text = string.Empty;
                 UpdateTuningView(false);
             }
@@ -453,7 +453,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetMinSpeed(minSpeedVal);
+                _locoService1.SetMinSpeed(minSpeedVal);
                 MinSpeedNew.Text = string.Empty;
                 UpdateTuningView(false);
             }

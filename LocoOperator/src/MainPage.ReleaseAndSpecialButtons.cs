@@ -227,7 +227,7 @@ namespace LocoOperator
         /// This is the single-column variant for a StackLayout. It has no row or column limit, so
         /// every DCC initiator gets a button.
         /// </summary>
-        private void ConfigureSpecialButtons1(DrivableVM drivable, StackLayout holder, int currentDriveChan)
+        private void ConfigureSpecialButtonsInColumn(DrivableVM drivable, StackLayout holder, int currentDriveChan)
         {
             holder.Children.Clear();
             if (drivable.SoundScheduleUId != null)

@@ -39,7 +39,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetMass(result);
+                _locoService1.SetMass(result);
                 MomentumNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -65,7 +65,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetCurrentLim(result);
+                _locoService1.SetCurrentLim(result);
                 CurrentLimNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -91,7 +91,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetOverCurrentTime(result);
+                _locoService1.SetOverCurrentTime(result);
                 OverCurrentTimeNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -117,7 +117,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetIdleStop(result);
+                _locoService1.SetIdleStop(result);
                 IdleStopNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -224,7 +224,7 @@ namespace LocoOperator
                 // The flag is set before the service call, so the page reports unsaved flash
                 // changes even if the send fails.
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetSpeedCal(index, result);
+                _locoService1.SetSpeedCal(index, result);
                 // The entry is cleared only on success, so a rejected value stays visible with its
                 // red highlight for correction.
                 field.Text = string.Empty;
@@ -259,7 +259,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetScale(result);
+                _locoService1.SetScale(result);
                 ScaleNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -298,7 +298,7 @@ namespace LocoOperator
                 }
 
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetDccAddr(result);
+                _locoService1.SetDccAddr(result);
                 DccAddrNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -329,7 +329,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetDccEnChan(result);
+                _locoService1.SetDccEnChan(result);
                 DccEnChanNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -358,7 +358,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetModuleName(name);
+                _locoService1.SetModuleName(name);
                 ModuleNameNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -385,7 +385,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetWiFiChan(result);
+                _locoService1.SetWiFiChan(result);
                 WifiChanNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -412,7 +412,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetNetNum(result);
+                _locoService1.SetNetNum(result);
                 NetNumNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -440,7 +440,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetOtherCabAddr1(result);
+                _locoService1.SetOtherCabAddr1(result);
                 CABAddr1New.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -466,7 +466,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetOtherCabAddr2(result);
+                _locoService1.SetOtherCabAddr2(result);
                 CABAddr2New.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -493,7 +493,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetReversed(result);
+                _locoService1.SetReversed(result);
                 ReversedNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -520,7 +520,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetLghtsReversed(result);
+                _locoService1.SetLghtsReversed(result);
                 LghtsReversedNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -547,16 +547,16 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetLocoName(name);
+                _locoService1.SetLocoName(name);
                 LocoNameNew.Text = string.Empty;
                 UpdateTuningView();
                 // This cast assumes the current drivable is a CapabilityVM. Any other type gives
                 // null here, and capability.IPAddress below then throws.
-                CapabilityVM capability = _currentDrivable as CapabilityVM;
+                CapabilityVM capability = _currentDrivable1 as CapabilityVM;
                 // The rename is sent first, then the controller is pinged to read the name back.
                 // The stored drivable is updated from that reply rather than from the text the
                 // user typed.
-                _locoService.PingLocoController(_operatingNetwork, capability.IPAddress, capability.Channel, delegate (CapabilityVM capabilityDetails)
+                _locoService1.PingLocoController(_operatingNetwork, capability.IPAddress, capability.Channel, delegate (CapabilityVM capabilityDetails)
                 {
                     // A reply with Capability "21" describes a single loco, and its name is taken
                     // as it is. Any other reply is treated as a JSON array of capability entries.
@@ -613,7 +613,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.SetSerialNumber(result);
+                _locoService1.SetSerialNumber(result);
                 SerialNumberNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -677,7 +677,7 @@ namespace LocoOperator
                         // RegisterController is called right after the shutter is queued, not
                         // after it closes. Its callback is empty, so a failure is not reported on
                         // this page.
-                        _locoService.RegisterController(stationSSID, stationPassword, delegate { });
+                        _locoService1.RegisterController(stationSSID, stationPassword, delegate { });
                     });
             }
             else
@@ -717,7 +717,7 @@ namespace LocoOperator
 
                     // Its completion callback is empty, so the page relies only on the fixed delay
                     // before reloading the view.
-                    _locoService.DeregisterController(null, delegate
+                    _locoService1.DeregisterController(null, delegate
                     {
 
                     });
@@ -741,7 +741,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.ScanAddressFirst(result);
+                _locoService1.ScanAddressFirst(result);
                 ScanAddressFirstNew.Text = string.Empty;
                 UpdateTuningView();
             }
@@ -767,7 +767,7 @@ namespace LocoOperator
             if (!error)
             {
                 _tuningsNotSavedToFlash = true;
-                _locoService.ScanAddressLast(result);
+                _locoService1.ScanAddressLast(result);
                 ScanAddressLastNew.Text = string.Empty;
                 UpdateTuningView();
             }

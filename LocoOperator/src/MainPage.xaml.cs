@@ -33,7 +33,6 @@ namespace LocoOperator
         private const int SpeedometerMaxMph = 100;
         private const double MilesToKilometers = 1.609344;
         private LocoService _locoService1, _locoService2, _dccLocoService;
-        private LocoService _locoService => _locoService1;
         private LayoutService _layoutService;
         private LocalSoundService _localSoundService;
         private RemoteSoundService _remoteSoundService1, _remoteSoundService2, _remoteSoundService3;
@@ -48,7 +47,6 @@ namespace LocoOperator
         private List<DrivableVM> _allDrivables;
         private bool reentryPrevent1, reentryPrevent2;
         private DrivableVM _currentDrivable1, _currentDrivable2;
-        private DrivableVM _currentDrivable => _currentDrivable1;
         private bool _unsavedData, _tuningsNotSavedToFlash, _tuningsNotSavedNoWarn;
         private string _drivable1SoundScheduleId, _drivable2SoundScheduleId;
         private int _maxKAV;
