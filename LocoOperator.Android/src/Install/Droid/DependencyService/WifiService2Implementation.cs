@@ -183,7 +183,7 @@ namespace Install.Droid.DependencyService
         /// Unlike Connect, this needs no scan result and always sets key management to None, even
         /// with a password.
         /// </summary>
-        public bool Connect1(string ssid, string password = null)
+        public bool ConnectWithoutScan(string ssid, string password = null)
         {
             WifiManager manager = (WifiManager)global::Android.App.Application.Context.GetSystemService("wifi");
             string SSID = $"\"{ssid}\"";
