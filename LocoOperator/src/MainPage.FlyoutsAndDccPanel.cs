@@ -154,7 +154,7 @@ namespace LocoOperator
 		{
 			var lc = (sender as Button).CommandParameter as ControllableLayoutCapabilityVM;
 			var entry = lc.EditEntry as Entry;
-			var label = lc.EditLabel as Label;
+			var label = lc.EditLabel;
 			entry.IsVisible = true;
 			label.IsVisible = false;
 			_editCapability = lc;
@@ -168,15 +168,15 @@ namespace LocoOperator
 			foreach(var lc in _layoutCapabilities)
 			{
 				var entry = lc.EditEntry as Entry;
-				var label = lc.EditLabel as Label;
+				var label = lc.EditLabel;
 				entry.IsVisible = _editingLayout;
 				label.IsVisible = !_editingLayout;
 				// Only products whose name contains "WFD" have DCC address fields, and those
 				// fields may still be unset, hence the null check.
 				if( lc.Product.Contains("WFD"))
 				{
-					var dccEntry = lc.EditDccAddrEntry as Entry;
-					var dccLabel = lc.EditDccAddrLabel as Label;
+					var dccEntry = lc.EditDccAddrEntry;
+					var dccLabel = lc.EditDccAddrLabel;
 					if (dccEntry != null && dccLabel != null)
 					{
 						dccEntry.IsVisible = _editingLayout;
@@ -200,7 +200,7 @@ namespace LocoOperator
 		void DccAddrEntry_Unfocused(object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			var entry = sender as Entry;
-			var label = _editCapability.EditDccAddrLabel as Label;
+			var label = _editCapability.EditDccAddrLabel;
 			int dccAddr = 0;
 			// Text that does not parse as an int is ignored, leaving the stored address, the label
 			// and the layout unchanged.

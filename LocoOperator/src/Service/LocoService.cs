@@ -796,7 +796,7 @@ namespace LocoOperator.Service
                     var retries = 3;
                     do
                     {
-                        findLocoControllersProgress?.Invoke((double)i / (double)netCount, $"Connecting to {controllerNetworks[i].Ssid}");
+                        findLocoControllersProgress?.Invoke((double)i / netCount, $"Connecting to {controllerNetworks[i].Ssid}");
                         // The Wait keeps every attempt strictly in sequence. The phone can be
                         // joined to only one controller access point at a time, and the callbacks
                         // read the loop index i.
@@ -823,14 +823,14 @@ namespace LocoOperator.Service
                             success = true;
                         }, () => { --retries; }, (prgress) =>
                         {
-                            findLocoControllersProgress?.Invoke((double)i / (double)netCount, prgress);
+                            findLocoControllersProgress?.Invoke((double)i / netCount, prgress);
                         }).Wait();
                         // The phone disconnects after every attempt, successful or not, so the
                         // next network starts from a clean state.
                         WifiService2.Disconnect();
 
                     } while (!success && retries > 0);
-                    findLocoControllersProgress?.Invoke((double)i / (double)netCount, null);
+                    findLocoControllersProgress?.Invoke((double)i / netCount, null);
 
                 }
                 findLocoControllersProgress?.Invoke(1, "Scan Complete.");
